@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DynamicDataUser : MonoBehaviour
+{
+    private void OnDestroy()
+    {
+    }
+
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class NotOnMobile : MonoBehaviour {
+
+	void DestroyAllChildren(GameObject GO) {
+		for(int i = 0; i < GO.transform.childCount; i++) {
+			GameObject G = GO.transform.GetChild(i).gameObject;
+			
+			DestroyAllChildren(G);
+		}
+		Destroy(GO);
+	}
+	
+	// Use this for initialization
+	void Start () {
+	}
+
+}

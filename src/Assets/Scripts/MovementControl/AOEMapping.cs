@@ -1,0 +1,8 @@
+internal class AOEMapping {
+	public AreaOfEffect AOE;
+	public SharedProperty[] Props;
+	public AOEMapping(AreaOfEffect E,SharedProperty[] Prp) {
+		AOE=E;
+		Props=Prp;
+	}
+}

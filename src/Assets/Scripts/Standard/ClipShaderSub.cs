@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class ClipShaderSub {
+	
+	public Shader Conventional;
+	public Shader Clip;
+}

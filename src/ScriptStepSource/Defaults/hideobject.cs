@@ -1,0 +1,45 @@
+using UnityEngine;
+
+public class hideobject : ScriptStep {
+	//Items You Can Count On Having, mostly a copy of the source code
+
+	#region Parameters
+	public string Target;
+	public string AndChildren = "yes";
+	#endregion
+
+	#region Script-Specific Functions
+	//hideobject hide a target and all its child objects
+	void ShowChildren(GameObject G)
+	{
+		if (G.GetComponent<Renderer>() != null)
+			G.GetComponent<Renderer>().enabled = false;
+		int Count = G.transform.childCount;
+		for (int x = 0; x < Count; x++)
+		{
+			ShowChildren(G.transform.GetChild(x).gameObject);
+		}
+	}
+	#endregion
+
+	#region ScriptStep Overloads
+	public override void Begin()
+	{
+		GameObject Obj = Parent.GetObjectByName( Target);
+
+		if (Obj == null)
+		{
+			Debug.LogError("Could Not Find Target Object");
+		}
+		else
+		{
+
+			if (Obj.GetComponent<Renderer>() != null)
+				Obj.GetComponent<Renderer>().enabled = false;
+			if ( AndChildren == "yes" )
+				ShowChildren(Obj);
+		}
+		Finished();
+	}
+	#endregion
+}

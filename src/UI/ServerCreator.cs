@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ServerCreator : UITransition
+{
+    public Text URL;
+    public Text Username;
+    public InputField Password;
+
+    public void CloseCreator()
+    {
+        CloseUI();
+    }
+
+
+    public void Connect()
+    {
+        ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
+        string CreateURL = URL.text;
+        if (Username.text != string.Empty)
+        {
+            CreateURL = Username.text + ":" + Password.text + "@" + CreateURL;
+        }
+        Debug.Log("Connecting To " + CreateURL);
+        Srv.Connect(CreateURL);
+        CloseUI();
+    }
+}

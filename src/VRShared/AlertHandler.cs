@@ -1,0 +1,125 @@
+using System.Xml;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using System.Net;
+
+public class AlertHandler : MonoBehaviour
+{
+    string responseFromServer = string.Empty;
+    public Scene360 Scene;
+
+    public GameObject AlertIcon;
+
+    bool AlertsRecieved = false;
+    bool CheckingForAlerts = false;
+
+    public List <Alert> Alerts;
+    public bool AlertsEnabled = true;
+
+    public class Alert
+    {
+        public GameObject Target;
+        public GameObject Icon;
+    }
+
+    void Start()
+    {
+        Alerts = new List<Alert>();
+    }
+
+    IEnumerator GetAlerts()
+    {
+        
+        ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
+        string sceneNum = Scene.currentScene.ARDIID.ToString();
+        string ServerConfirm = "http://" + Srv.WebServerURL + "/api/360/getalerts?id=" + sceneNum;
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerConfirm);
+        WebResponse response = request.GetResponse();
+        Debug.Log(((HttpWebResponse)response).StatusDescription);
+        System.IO.Stream dataStream = response.GetResponseStream();
+        System.IO.StreamReader reader = new System.IO.StreamReader(dataStream);
+        responseFromServer = reader.ReadToEnd();
+        Debug.Log(responseFromServer);
+        yield return responseFromServer;
+        AlertsRecieved = true;
+    }
+
+    void Update()
+    {
+        if (CheckingForAlerts)
+        {
+            if (AlertsRecieved)
+            {
+                CheckingForAlerts = false;
+                AlertsRecieved = false;
+                if (responseFromServer != string.Empty)
+                {
+                    XmlDocument Doc = new XmlDocument();
+                    Doc.XmlResolver = null;
+                    Doc.LoadXml(responseFromServer);
+                    XmlNodeList QueryStatus = Doc.GetElementsByTagName("alert");
+                    foreach (XmlNode Alert in QueryStatus)
+                    {
+                        string AssetIDStr = Alert.Attributes["asset"].Value;
+                        try
+                        {
+                            int AssetID = int.Parse(AssetIDStr);
+                            GameObject Target = Scene.FindAssetInScene(AssetID);
+                            if (Target != null)
+                            {
+                                Debug.Log("Asset: " + AssetIDStr + " has an alert");
+                                DynamicServerSource DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
+                                SharedProperty SA = Target.AddComponent<SharedProperty>();
+                                SA.Name = Alert.Attributes["name"].Value;
+                                SA.Value = Alert.Attributes["state"].Value;
+                                DSS.AddData(SA, AssetIDStr + ":-1:" + Alert.Attributes["id"].Value, false);
+                                if (Target.GetComponentInChildren<AlertPulse>() == null)
+                                {
+                                    Alert NewAlert = new Alert();
+                                    NewAlert.Target = Target;
+                                    NewAlert.Icon = Instantiate(AlertIcon) as GameObject;
+                                    Indicator Ind = Target.GetComponentInChildren<Indicator>();
+                                    NewAlert.Icon.transform.SetParent(Ind.transform.GetChild(0));
+                                    NewAlert.Icon.transform.localPosition = Vector3.zero;
+                                    NewAlert.Icon.transform.rotation = Ind.transform.GetChild(0).rotation;
+                                    NewAlert.Icon.SetActive(AlertsEnabled);
+                                    Alerts.Add(NewAlert);
+                                }
+                            }
+                        }
+                        catch { }
+                    }
+                    responseFromServer = string.Empty;
+                }
+            }
+        }
+    }
+
+    public void ToggleAlerts()
+    {
+        AlertsEnabled = !AlertsEnabled;
+        SetAlerts(AlertsEnabled);
+    }
+
+    void SetAlerts(bool Active)
+    {
+        foreach(Alert Target in Alerts)
+        {
+            Target.Icon.SetActive(Active);
+        }
+    }
+
+    public void GenerateAlerts()
+    {
+        while(Alerts.Count > 0)
+        {
+            Destroy(Alerts[0].Icon);
+            Alerts.Remove(Alerts[0]);
+        }
+        Alerts.Clear();
+        AlertsRecieved = false;
+        CheckingForAlerts = true;
+        StartCoroutine(GetAlerts());
+    }
+}
