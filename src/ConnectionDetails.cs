@@ -136,7 +136,7 @@ public class ConnectionDetails : UITransition
         }
         else
         {
-            if (Srv.Connection == ARDIServer.ConnectionStatus.none)
+            if (Srv.Connection == ARDIServer.ConnectionStatus.disconnected)
             {
                 Status.text = "No ARDI Connection Available";
                 NewConnection = true;

@@ -5,6 +5,6 @@ public class PinButton : MonoBehaviour {
 
 	public void PinToggle()
 	{
-		PinnedUI.Pinnie.ToggleTag(Var);
+		PinList.ToggleTag(Var);
 	}
 }

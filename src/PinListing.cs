@@ -128,6 +128,19 @@ public class PinList : UITransition
         tr.sizeDelta = new Vector2(0, -Instance.ybase);
     }
 
+    // Pins the live value behind a variable, or unpins it when it is pinned.
+    public static void ToggleTag(SharedVariable Var)
+    {
+        DynamicServerSource DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
+        DynamicServerSource.DynamicData Data = DSS.DataList.Find(D => System.Array.IndexOf(D.Prop, Var) >= 0);
+        if (Data == null)
+            return;
+        if (Pins.Exists(P => P.Code == Data.Source))
+            RemovePin(Data.Source);
+        else
+            AddPin(Var.Name, Data.Source, Var.Format, string.Empty);
+    }
+
     public static void RemovePin(string Prop)
     {
         for (int i = Pins.Count - 1; i >= 0; i--)

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using VE2.Common;
 
 public class activate : ScriptStep {
     public string Target = string.Empty;
@@ -365,7 +364,7 @@ public class voiceover : ScriptStep {
     }
 
     public override void Cleanup() {
-        Destroy(Src);
+        UnityEngine.Object.Destroy(Src);
         base.Cleanup();
     }
 

@@ -1592,7 +1592,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		try
 		{
 			string PropID = "12";
-			ARDIServer.Prop[] aRDIProperties = Srv.ARDIProperties;
+			ARDIServer.Prop[] aRDIProperties = Srv.ARDIProperties.ToArray();
 			for (int i = 0; i < aRDIProperties.Length; i++)
 			{
 				ARDIServer.Prop P = aRDIProperties[i];
@@ -1797,7 +1797,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					this.ActiveVariableSet = new string[1];
 					this.ActiveVariableSet[0] = this.ActiveMode.Name;
 					ARDIServer ArdiSrv = DataCore.GetCore().GetComponent<ARDIServer>();
-					ARDIServer.Prop[] aRDIProperties2 = ArdiSrv.ARDIProperties;
+					ARDIServer.Prop[] aRDIProperties2 = ArdiSrv.ARDIProperties.ToArray();
 					for (int i = 0; i < aRDIProperties2.Length; i++)
 					{
 						ARDIServer.Prop P2 = aRDIProperties2[i];
@@ -1832,7 +1832,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					this.ActiveVariableSet = new string[1];
 					this.ActiveVariableSet[0] = this.ActiveMode.Name;
 					ARDIServer ArdiSrv2 = DataCore.GetCore().GetComponent<ARDIServer>();
-					ARDIServer.Prop[] aRDIProperties3 = ArdiSrv2.ARDIProperties;
+					ARDIServer.Prop[] aRDIProperties3 = ArdiSrv2.ARDIProperties.ToArray();
 					for (int i = 0; i < aRDIProperties3.Length; i++)
 					{
 						ARDIServer.Prop P3 = aRDIProperties3[i];

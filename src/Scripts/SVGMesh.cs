@@ -60,10 +60,10 @@ public class SVGMesh
 		return Color.black;
 	}
 
-	public bool FromText(GameObject G, string Txt)
+	public bool FromText(GameObject G, string Svg)
     {
 		XmlDocument doc = new XmlDocument();
-		doc.LoadXml(Txt);
+		doc.LoadXml(Svg);
 
 		List<Vector3> Verts = new List<Vector3>();
 		List<int> Tris = new List<int>();

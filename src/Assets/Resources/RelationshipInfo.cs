@@ -4,7 +4,7 @@ using System;
 
 public class RelationshipInfo : MonoBehaviour
 {
-	public RelationshipDetail[] Details;
+	public RelDetail[] Details;
 	public TagDescription[] TagDescriptions;
 	public GameObject ObjectToDescribe;
 	public string AudioPath;

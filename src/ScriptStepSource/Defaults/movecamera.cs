@@ -82,7 +82,7 @@ public class movecamera : ScriptStep {
 	//Cleanup
 	public override void Cleanup()
 	{
-		Destroy(CameraTarget);
+		UnityEngine.Object.Destroy(CameraTarget);
 	}
 	#endregion
 }

@@ -63,7 +63,7 @@ public class playaudio : ScriptStep {
 	{
 		Src.Stop();
 		if (Created == true)
-			Destroy(Src);
+			UnityEngine.Object.Destroy(Src);
 		Created = false;
         base.Skip();
 	}
@@ -74,7 +74,7 @@ public class playaudio : ScriptStep {
 		if ( Src.isPlaying == false )
 		{
 			if ( Created == true )
-		   		Destroy( Src );
+		   		UnityEngine.Object.Destroy( Src );
 			Created = false;
 			Finished();
 		}
@@ -84,7 +84,7 @@ public class playaudio : ScriptStep {
 	public override void Cleanup()
 	{
 		if ( Created == true )
-			Destroy( Src );	//Hard Cleanup
+			UnityEngine.Object.Destroy( Src );	//Hard Cleanup
 		Created = false;
 	}
 	#endregion

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 using NSpeex;
 
-using NetworkConnection;
 
 namespace ColabClient
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class MouseMovement : MonoBehaviour
+public class MouseMovement : MonoBehaviour, IControlMethod
 {
     bool Holding;
     public Vector2 InitialPos;
@@ -22,7 +22,34 @@ public class MouseMovement : MonoBehaviour
     public float RotationSpeed = 1f;
     void Start()
     {
+        ControlSystem.ActiveControlMethod(this);
+    }
 
+    public void DisableController()
+    {
+        LockMovement = true;
+    }
+
+    public void EnableController()
+    {
+        LockMovement = false;
+    }
+
+    public void Sync()
+    {
+        Pitch = transform.localRotation.eulerAngles.x;
+        Yaw = -transform.localRotation.eulerAngles.y;
+    }
+
+    public void LookAt(Vector3 V)
+    {
+        Quaternion Q = Quaternion.LookRotation(V - transform.position);
+        SetRotation(transform.parent == null ? Q : Quaternion.Inverse(transform.parent.rotation) * Q);
+    }
+
+    public void SetRotation(Quaternion Q)
+    {
+        RotateTo(Q);
     }
 
     public void ResetCamera()

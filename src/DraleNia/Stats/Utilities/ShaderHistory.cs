@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Audio;
 using UnityEngine.Rendering;
-using Valve.VR;
 
 public class ShaderHistory : MonoBehaviour {
 	//singelton is here, easy as hell to implement and use, plz don't hurt me :/

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Audio;
 using UnityEngine.Rendering;
-using Valve.VR;
 
 public class Tagged : MonoBehaviour {
 

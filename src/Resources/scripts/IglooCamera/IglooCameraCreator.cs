@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 using UnityEngine.SceneManagement;
-using UnityEngine.VR;
 
 public class IglooCameraCreator : MonoBehaviour
 {

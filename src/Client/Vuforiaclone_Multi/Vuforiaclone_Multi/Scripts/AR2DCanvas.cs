@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Runtime.InteropServices.WindowsRuntime;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.VR;
 
 public class IglooSpoutCamera : IglooCamera
 {

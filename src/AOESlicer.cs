@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// The areas of effect that a cluster's mesh was built from.
+public class AOESlicer : MonoBehaviour
+{
+    public AreaOfEffect[] AOEs;
+}

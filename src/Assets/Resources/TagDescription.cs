@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[System.Serializable]
+public class TagDescription
+{
+	public string[] Tags;
+	public AudioClip Leading;
+	public AudioClip Trailing;
+}
