@@ -77,6 +77,7 @@ namespace UnityEngine
                 return transform;
             }
             Component c = (Component)Activator.CreateInstance(type, true);
+            InitSerialized(c);
             Attach(c);
             foreach (RequireComponent r in type.GetCustomAttributes<RequireComponent>(true))
                 foreach (Type needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })

@@ -281,7 +281,7 @@ public class ARDIServer : MonoBehaviour {
         if (LoadingFromParameters)
         {
             bool Found = false;
-            for (int i = 0; i < Args.Length - 2; i++)
+            for (int i = 0; i < Args.Length - 1; i++)
             {
                 if (Args[i] == "--server")
                 {
@@ -587,7 +587,6 @@ public class ARDIServer : MonoBehaviour {
                     Debug.Log("Site List Loaded");
                 }
                 XnL = doc.GetElementsByTagName("service");
-                WebServerURL = ServerName;
                 WebPortNumber = Port;
                 foreach (XmlNode XN in XnL)
                 {
@@ -895,7 +894,7 @@ public class ARDIServer : MonoBehaviour {
     {
         if (MonitorThread != null)
         {
-            MonitorThread.Abort();
+            MonitorThread.Join();
         }
     }
 

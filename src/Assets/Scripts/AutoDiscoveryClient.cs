@@ -16,6 +16,7 @@ namespace ARDI
 
         public int PortNumber = 19250;
         public string ServerName = "ARDI";
+        public static string BroadcastAddress = "255.255.255.255";
 
         public AutoDiscoveryClient()
         {
@@ -27,7 +28,7 @@ namespace ARDI
             UdpClient udp = new UdpClient();
             udp.EnableBroadcast = true;
             udp.Client.ReceiveTimeout = 5000;
-            IPEndPoint ep = new IPEndPoint(IPAddress.Parse("255.255.255.255"), PortNumber);
+            IPEndPoint ep = new IPEndPoint(IPAddress.Parse(BroadcastAddress), PortNumber);
 
             try
             {

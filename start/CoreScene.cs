@@ -1,0 +1,48 @@
+// The start: Unity would load the client's scene; no scene is written, so this builds its core objects with the
+// project's real components, joined as the scene joins them (its inspector references).
+// The scripts find the core both as GameObject "DataCore" and as Camera.main (DataCore.GetCore, ARDIHistoryPlayback,
+// DisplayModeBase, playvideo): the scene's DataCore is its main camera.
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class CoreScene
+{
+    public static GameObject Build()
+    {
+        // No run sends discovery to the broadcast address: it goes to this machine.
+        ARDI.AutoDiscoveryClient.BroadcastAddress = "127.0.0.1";
+
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+
+        // Built inactive, so that what the scene holds disabled never starts enabled.
+        GameObject core = new GameObject("DataCore");
+        core.SetActive(false);
+        core.tag = "MainCamera";
+        core.AddComponent<Camera>();
+        core.AddComponent<AudioListener>();
+        core.AddComponent<DataCore>();
+        ARDIServer server = core.AddComponent<ARDIServer>();
+        core.AddComponent<DynamicServerSource>();
+        core.AddComponent<InteractionSystem>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<Escapable>();
+        core.AddComponent<FaderSystem>();
+        core.AddComponent<ShaderHistory>();
+        core.AddComponent<ScriptSystemNewUI>();
+        core.AddComponent<DataChangeRecorder>();
+        core.AddComponent<RelationshipDetails>();
+        DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
+        modes.AOERenderer = core.AddComponent<AOEEngine>();
+        modes.AOERenderer.enabled = false;
+
+        CollabConnection collab = server.CollabUI = core.AddComponent<CollabConnection>();
+        collab.enabled = false;
+        collab.CollabButton = new GameObject("CollabButton").AddComponent<Button>();
+        collab.MessageButton = new GameObject("MessageButton").AddComponent<Button>();
+        collab.ScreenShotButton = new GameObject("ScreenShotButton").AddComponent<Button>();
+
+        core.SetActive(true);
+        return core;
+    }
+}

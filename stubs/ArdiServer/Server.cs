@@ -1,0 +1,181 @@
+// The replacement ARDI server: the web API on HTTP and LAN discovery on UDP, answering from the site folder.
+// It listens on 127.0.0.1 only.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+
+namespace ArdiServer
+{
+    public class Server : IDisposable
+    {
+        public int WebPort = 80, DataPort = 8079, CollabPort = 8895, MumblePort = 6632, DiscoveryPort = 19250;
+        public readonly Site Site;
+        readonly HttpListener http = new HttpListener();
+        UdpClient discovery;
+        readonly CancellationTokenSource stop = new CancellationTokenSource();
+        // authcode -> user name
+        readonly ConcurrentDictionary<string, string> sessions = new ConcurrentDictionary<string, string>();
+
+        public Server(string siteFolder) { Site = new Site(siteFolder); }
+
+        public void Start()
+        {
+            http.Prefixes.Add("http://127.0.0.1:" + WebPort + "/");
+            http.Start();
+            Task.Run(Serve);
+            discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
+            Task.Run(Discover);
+        }
+
+        public void Dispose()
+        {
+            stop.Cancel();
+            try { http.Stop(); http.Close(); } catch (ObjectDisposedException) { }
+            discovery?.Close();
+        }
+
+        async Task Serve()
+        {
+            while (!stop.IsCancellationRequested)
+            {
+                HttpListenerContext c;
+                try { c = await http.GetContextAsync(); }
+                catch (Exception) { return; }
+                _ = Task.Run(() => Handle(c));
+            }
+        }
+
+        // Answers "ACK|data port|web port" to a discovery packet that names this server: 5, 200, 100, name length, name.
+        async Task Discover()
+        {
+            while (!stop.IsCancellationRequested)
+            {
+                UdpReceiveResult r;
+                try { r = await discovery.ReceiveAsync(); }
+                catch (Exception) { return; }
+                byte[] b = r.Buffer;
+                if (b.Length < 4 || b[0] != 5 || b[1] != 200 || b[2] != 100 || b.Length < 4 + b[3]) continue;
+                if (Encoding.ASCII.GetString(b, 4, b[3]) != "ARDI") continue;
+                byte[] reply = Encoding.ASCII.GetBytes("ACK|" + DataPort + "|" + WebPort);
+                await discovery.SendAsync(reply, reply.Length, r.RemoteEndPoint);
+            }
+        }
+
+        void Handle(HttpListenerContext c)
+        {
+            string path = c.Request.Url.AbsolutePath;
+            Reply reply;
+            try { reply = Route(path, c.Request); }
+            catch (Exception e) { reply = new Reply(500, "<error>" + SecurityElement.Escape(e.Message) + "</error>"); }
+            c.Response.StatusCode = reply.Status;
+            c.Response.ContentType = reply.Type;
+            c.Response.ContentLength64 = reply.Body.Length;
+            try { c.Response.OutputStream.Write(reply.Body, 0, reply.Body.Length); c.Response.Close(); }
+            catch (Exception) { }
+        }
+
+        public class Reply
+        {
+            public int Status;
+            public string Type = "text/xml";
+            public byte[] Body;
+            public Reply(int status, string xml) { Status = status; Body = Encoding.UTF8.GetBytes(xml); }
+        }
+
+        Reply Route(string path, HttpListenerRequest request)
+        {
+            if (path == "/api/connect") return Connect();
+            if (path == "/api/auth") return Auth(Form(request));
+            if (path == "/api/getconfiguration") return Configuration();
+            if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
+            return new Reply(404, "<error>Not found: " + SecurityElement.Escape(path) + "</error>");
+        }
+
+        static Dictionary<string, string> Form(HttpListenerRequest request)
+        {
+            Dictionary<string, string> form = new Dictionary<string, string>();
+            if (!request.HasEntityBody) return form;
+            string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+            foreach (string pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                string key = Uri.UnescapeDataString((eq < 0 ? pair : pair.Substring(0, eq)).Replace('+', ' '));
+                form[key] = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+            }
+            return form;
+        }
+
+        static string Esc(string s) { return SecurityElement.Escape(s ?? ""); }
+
+        Reply Connect()
+        {
+            StringBuilder b = new StringBuilder("<ardi>");
+            b.Append("<name>").Append(Esc(Site.Text("name"))).Append("</name>");
+            b.Append("<authrequired>").Append(Esc(Site.Text("authrequired"))).Append("</authrequired>");
+            XmlNodeList sites = Site.All("sites/site");
+            if (sites.Count > 0)
+            {
+                b.Append("<sites>");
+                foreach (XmlElement s in sites) b.Append("<site url=\"").Append(Esc(s.GetAttribute("url"))).Append("\">").Append(Esc(s.InnerText)).Append("</site>");
+                b.Append("</sites>");
+            }
+            b.Append("<services>");
+            b.Append("<service name=\"web\" port=\"").Append(WebPort).Append("\" />");
+            b.Append("<service name=\"data\" port=\"").Append(DataPort).Append("\" />");
+            b.Append("<service name=\"collab\" port=\"").Append(CollabPort).Append("\" defaultgroup=\"")
+             .Append(Esc(((XmlElement)Site.Root.SelectSingleNode("collab"))?.GetAttribute("defaultgroup"))).Append("\" />");
+            b.Append("<service name=\"mumble\" port=\"").Append(MumblePort).Append("\" />");
+            b.Append("</services><settings>");
+            foreach (XmlElement s in Site.All("settings/setting"))
+                b.Append("<setting name=\"").Append(Esc(s.GetAttribute("name"))).Append("\">").Append(Esc(s.InnerText)).Append("</setting>");
+            b.Append("</settings></ardi>");
+            return new Reply(200, b.ToString());
+        }
+
+        Reply Auth(Dictionary<string, string> form)
+        {
+            form.TryGetValue("username", out string name);
+            form.TryGetValue("password", out string password);
+            XmlElement user = string.IsNullOrEmpty(name) ? null : Site.User(name);
+            if (user == null || user.GetAttribute("password") != password)
+                return new Reply(200, "<auth><error>Invalid username or password</error></auth>");
+            string code = Guid.NewGuid().ToString("N");
+            sessions[code] = name;
+            return new Reply(200, "<auth><authcode>" + code + "</authcode><level>" + Esc(user.GetAttribute("level")) + "</level></auth>");
+        }
+
+        // The user behind a signed request, or null.
+        public string UserOf(string apicode)
+        {
+            return apicode != null && sessions.TryGetValue(apicode, out string name) ? name : null;
+        }
+
+        Reply Configuration()
+        {
+            StringBuilder b = new StringBuilder("<configuration><properties>");
+            foreach (XmlElement p in Site.All("properties/property")) b.Append(p.OuterXml);
+            b.Append("</properties><relationships>");
+            foreach (XmlElement r in Site.All("relationships/relationship")) b.Append(r.OuterXml);
+            b.Append("</relationships></configuration>");
+            return new Reply(200, b.ToString());
+        }
+
+        // A signed request gets its user's data; an unsigned one, the anonymous user's (none).
+        Reply Persistent(string apicode)
+        {
+            string name = UserOf(apicode);
+            if (apicode != null && name == null) return new Reply(401, "<error>Unknown apicode</error>");
+            if (name == null) return new Reply(200, "<persistent />");
+            XmlNode data = Site.User(name).SelectSingleNode("persistent");
+            return new Reply(200, "<persistent user=\"" + Esc(name) + "\">" + (data == null ? "" : data.InnerXml) + "</persistent>");
+        }
+    }
+}
