@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -12,20 +16,63 @@ public static class Scene
     static Scene()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ardi-tests-" + Guid.NewGuid().ToString("N"));
     }
 
-    // Clears what the last test left and returns a new active object.
+    // Clears what the last test left (objects, saved preferences) and returns a new active object.
     public static GameObject New(string name)
     {
         Player.Reset();
         DataCore.Core = null;
         Input.down.Clear();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ardi-tests-" + Guid.NewGuid().ToString("N"));
         return new GameObject(name);
+    }
+
+    // The client's core scene as the start builds it, started with these command-line arguments.
+    public static ARDIServer Client(params string[] args)
+    {
+        New("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        ARDIServer server = CoreScene.Build().GetComponent<ARDIServer>();
+        server.TestLineArgs = args.Length == 0 ? null : args;
+        return server;
     }
 
     public static void Frames(int count)
     {
         for (int i = 0; i < count; i++) Player.Frame();
+    }
+
+    // Runs frames until the condition holds; false after the time is up.
+    public static bool Until(Func<bool> condition, float seconds = 10f)
+    {
+        Stopwatch w = Stopwatch.StartNew();
+        while (w.Elapsed.TotalSeconds < seconds)
+        {
+            Player.Frame();
+            if (condition()) return true;
+            Thread.Sleep(5);
+        }
+        return false;
+    }
+
+    public static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    // The replacement ARDI server with its example site, on free ports of this machine.
+    public static ArdiServer.Server Server(int discoveryPort = 0)
+    {
+        ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site"))
+        {
+            WebPort = FreePort(), DataPort = FreePort(), CollabPort = FreePort(), MumblePort = FreePort(),
+            DiscoveryPort = discoveryPort == 0 ? FreePort() : discoveryPort
+        };
+        s.Start();
+        return s;
     }
 }
