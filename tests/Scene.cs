@@ -55,21 +55,28 @@ public static class Scene
         return false;
     }
 
-    public static int FreePort()
+    static int lowPort = 20000 + Environment.ProcessId % 5000;
+
+    // A free port; below a limit when the caller keeps ports in a short.
+    public static int FreePort(int below = 0)
     {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
+        while (true)
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, below == 0 ? 0 : lowPort++ % below);
+            try { l.Start(); }
+            catch (SocketException) { continue; }
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
     }
 
     // The replacement ARDI server with its example site, on free ports of this machine.
-    public static ArdiServer.Server Server(int discoveryPort = 0)
+    public static ArdiServer.Server Server(int discoveryPort = 0, int dataPort = 0)
     {
         ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site"))
         {
-            WebPort = FreePort(), DataPort = FreePort(), CollabPort = FreePort(), MumblePort = FreePort(),
+            WebPort = FreePort(), DataPort = dataPort == 0 ? FreePort() : dataPort, CollabPort = FreePort(), MumblePort = FreePort(),
             DiscoveryPort = discoveryPort == 0 ? FreePort() : discoveryPort
         };
         s.Start();

@@ -1,5 +1,6 @@
 // The replacement ARDI server's command line:
 //   dotnet run --project stubs/ArdiServer [--site DIR] [--web PORT] [--data PORT] [--collab PORT] [--mumble PORT] [--discovery PORT]
+// While it runs, a line "code=value" on its input changes that live value.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,6 +40,16 @@ namespace ArdiServer
             }
             Console.WriteLine("ARDI server '" + s.Site.Text("name") + "' on http://127.0.0.1:" + s.WebPort + "/ (data " + s.DataPort +
                               ", collab " + s.CollabPort + ", discovery " + s.DiscoveryPort + ")");
+            // A line "code=value" changes a live value, as the plant would.
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    int eq = line.IndexOf('=');
+                    if (eq > 0) s.Live.SetValue(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
+                }
+            }) { IsBackground = true }.Start();
             ManualResetEvent done = new ManualResetEvent(false);
             Console.CancelKeyPress += (o, e) => { e.Cancel = true; done.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (o, e) => done.Set();

@@ -18,19 +18,27 @@ namespace ArdiServer
     {
         public int WebPort = 80, DataPort = 8079, CollabPort = 8895, MumblePort = 6632, DiscoveryPort = 19250;
         public readonly Site Site;
-        readonly HttpListener http = new HttpListener();
+        public readonly LiveData Live;
+        readonly HttpListener http = new HttpListener(), data = new HttpListener();
         UdpClient discovery;
         readonly CancellationTokenSource stop = new CancellationTokenSource();
         // authcode -> user name
         readonly ConcurrentDictionary<string, string> sessions = new ConcurrentDictionary<string, string>();
 
-        public Server(string siteFolder) { Site = new Site(siteFolder); }
+        public Server(string siteFolder)
+        {
+            Site = new Site(siteFolder);
+            Live = new LiveData(Path.Combine(siteFolder, "live.csv"));
+        }
 
         public void Start()
         {
             http.Prefixes.Add("http://127.0.0.1:" + WebPort + "/");
             http.Start();
-            Task.Run(Serve);
+            Task.Run(() => Serve(http, Route));
+            data.Prefixes.Add("http://127.0.0.1:" + DataPort + "/");
+            data.Start();
+            Task.Run(() => Serve(data, DataRoute));
             discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
             Task.Run(Discover);
         }
@@ -38,18 +46,19 @@ namespace ArdiServer
         public void Dispose()
         {
             stop.Cancel();
-            try { http.Stop(); http.Close(); } catch (ObjectDisposedException) { }
+            foreach (HttpListener l in new[] { http, data })
+                try { l.Stop(); l.Close(); } catch (ObjectDisposedException) { }
             discovery?.Close();
         }
 
-        async Task Serve()
+        async Task Serve(HttpListener listener, Func<string, HttpListenerRequest, Reply> route)
         {
             while (!stop.IsCancellationRequested)
             {
                 HttpListenerContext c;
-                try { c = await http.GetContextAsync(); }
+                try { c = await listener.GetContextAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Handle(c));
+                _ = Task.Run(() => Handle(c, route));
             }
         }
 
@@ -69,11 +78,11 @@ namespace ArdiServer
             }
         }
 
-        void Handle(HttpListenerContext c)
+        void Handle(HttpListenerContext c, Func<string, HttpListenerRequest, Reply> route)
         {
             string path = c.Request.Url.AbsolutePath;
             Reply reply;
-            try { reply = Route(path, c.Request); }
+            try { reply = route(path, c.Request); }
             catch (Exception e) { reply = new Reply(500, "<error>" + SecurityElement.Escape(e.Message) + "</error>"); }
             c.Response.StatusCode = reply.Status;
             c.Response.ContentType = reply.Type;
@@ -96,6 +105,30 @@ namespace ArdiServer
             if (path == "/api/auth") return Auth(Form(request));
             if (path == "/api/getconfiguration") return Configuration();
             if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
+            return new Reply(404, "<error>Not found: " + SecurityElement.Escape(path) + "</error>");
+        }
+
+        // The live-data service, and its admin calls that stand for the plant.
+        Reply DataRoute(string path, HttpListenerRequest request)
+        {
+            string id = request.QueryString["id"];
+            switch (path)
+            {
+                case "/subscribe":
+                    Form(request).TryGetValue("codes", out string codes);
+                    return new Reply(200, Live.Subscribe(codes ?? ""));
+                case "/update":
+                    string changes = Live.Update(id);
+                    return changes == null ? new Reply(404, "<response><error>Unknown subscription</error></response>") : new Reply(200, changes);
+                case "/unsubscribe":
+                    return Live.Unsubscribe(id) ? new Reply(200, "<response><ok /></response>") : new Reply(404, "<response><error>Unknown subscription</error></response>");
+                case "/admin/set":
+                    Live.SetValue(request.QueryString["code"], request.QueryString["value"]);
+                    return new Reply(200, "<response><ok /></response>");
+                case "/admin/event":
+                    Live.Event(request.QueryString["code"], request.QueryString["value"]);
+                    return new Reply(200, "<response><ok /></response>");
+            }
             return new Reply(404, "<error>Not found: " + SecurityElement.Escape(path) + "</error>");
         }
 
