@@ -37,6 +37,24 @@ public static class Scene
         return server;
     }
 
+    // The core scene with no server to find.
+    public static ARDIServer Offline()
+    {
+        ARDIServer c = Client();
+        c.Passive = true;
+        return c;
+    }
+
+    // A live variable on a new object, in the registry.
+    public static SharedVariable Var(string obj, string name, string value)
+    {
+        SharedVariable v = new GameObject(obj).AddComponent<SharedVariable>();
+        v.Name = name;
+        v.Value = value;
+        InteractionSystem.ISys.UpdateListUnder(v.gameObject);
+        return v;
+    }
+
     public static void Frames(int count)
     {
         for (int i = 0; i < count; i++) Player.Frame();

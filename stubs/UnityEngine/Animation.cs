@@ -1,5 +1,6 @@
-// Stand-in for Unity's engine: Animator, Animation, AnimationState and AnimationClip hold what is set on them;
-// an Animation advances its states' time each frame it is playing.
+// Stand-in for Unity's engine: Animator, Animation, AnimationState and AnimationClip hold what is set on them.
+// Nothing is posed; an Animation only moves its playing states' time on, and a state that runs off either end
+// stops and rewinds, as a clip that does not loop does.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -41,6 +42,15 @@ namespace UnityEngine
         }
         public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.normalizedTime = 0f; } }
         public void Sample() { }
+        void Update()
+        {
+            foreach (AnimationState st in states)
+            {
+                if (!st.enabled) continue;
+                st.time += Time.deltaTime * st.speed;
+                if (st.normalizedTime >= 1f || st.normalizedTime < 0f) { st.enabled = false; st.normalizedTime = 0f; }
+            }
+        }
     }
 
     public class Animator : Behaviour

@@ -49,16 +49,16 @@ namespace UnityEngine
         {
             get
             {
-                if (!isPlaying || clip == null || clip.samples == 0) return 0;
+                if (!playing || clip == null || clip.samples == 0) return 0;
                 int s = (int)((Time.time - playStarted) * clip.frequency);
                 return loop ? s % clip.samples : Math.Min(s, clip.samples);
             }
         }
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = clip != null; playStarted = Time.time; }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) { }
+        bool playing;
+        // A clip that does not loop stops at its end.
+        public bool isPlaying { get { return playing && clip != null && (loop || Time.time - playStarted < clip.length); } }
+        public void Play() { playing = clip != null; playStarted = Time.time; }
+        public void Stop() { playing = false; }
     }
 
     public static class Microphone

@@ -149,6 +149,7 @@ public class SharedProperty : MonoBehaviour
                 }
                 FloatValue = (float)o;
                 Value = FloatValue.ToString();
+                Notify();
                 break;
 
             case "Int32":

@@ -93,7 +93,7 @@ public class InteractionSystem : MonoBehaviour {
 					}
 					SharedProperty[] SPI = G.GetComponentsInChildren<SharedProperty>();
 					foreach (SharedProperty SP in SPI) {
-						if (SP.Name == Name) {
+						if (SP.Name == PropName) {
 							return SP;
 						}
 					}
@@ -183,7 +183,7 @@ public class InteractionSystem : MonoBehaviour {
 					}
 					SharedProperty[] SPI = G.GetComponentsInChildren<SharedProperty>();
 					foreach (SharedProperty SP in SPI) {
-						if(SP.Name==Name) {
+						if(SP.Name==PropName) {
 							return SP;
 						}
 					}
@@ -218,9 +218,9 @@ public class InteractionSystem : MonoBehaviour {
 								return SV.Property;
 							}
 						}
-						SharedProperty[] SPI = G.GetComponentsInChildren<SharedProperty>();
+						SharedProperty[] SPI = Other.GetComponentsInChildren<SharedProperty>();
 						foreach (SharedProperty SP in SPI) {
-							if(SP.Name==Name) {
+							if(SP.Name==PropName) {
 								return SP;
 							}
 						}
