@@ -16,6 +16,8 @@ public static class Scene
     static Scene()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        // What the scripts keep in the user's documents goes to a folder of the tests'.
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("ardi-home").FullName);
     }
 
     // Clears what the last test left (objects, saved preferences) and returns a new active object.
