@@ -404,9 +404,9 @@ public class voiceover : ScriptStep {
 }
 
 public class setvalue : ScriptStep {
-    private string Target = string.Empty;
-    private string Property = string.Empty;
-    private string Value = string.Empty;
+    public string Target = string.Empty;
+    public string Property = string.Empty;
+    public string Value = string.Empty;
     private string OldValue = string.Empty;
 
     protected BindingReflectionOptions T;
@@ -498,8 +498,8 @@ internal class scriptfadeto : ScriptStep {
 
     public override void OnUpdate() {
         float C = Time.time - Timing;
+        Parent.UI.FadeTo.color = new Color(BaseColor.r, BaseColor.g, BaseColor.b, C);
         if (C > 1.0f) {
-            Parent.UI.FadeTo.color = new Color(BaseColor.r, BaseColor.g, BaseColor.b, C);
             Finished();
         }
     }
@@ -526,8 +526,8 @@ internal class scriptfadefrom : ScriptStep {
 
     public override void OnUpdate() {
         float C = Time.time - Timing;
+        Parent.UI.FadeTo.color = new Color(BaseColor.r, BaseColor.g, BaseColor.b, 1.0f - C);
         if (C > 1.0f) {
-            Parent.UI.FadeTo.color = new Color(BaseColor.r, BaseColor.g, BaseColor.b, 1.0f - C);
             Parent.UI.FadeTo.gameObject.SetActive(false);
             Finished();
         }

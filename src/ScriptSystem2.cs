@@ -38,7 +38,7 @@ public class ScriptSystem2 : MonoBehaviour {
         int res = Filename.IndexOf("//");
         if (res == -1) {
             proto = "file";
-            U = string.Concat(U, proto, "///", Filename.Replace("\\", "/"));
+            U = string.Concat(U, proto, ":///", Filename.Replace("\\", "/").TrimStart('/'));
         } else {
             proto = Filename.Substring(0, res).ToLower();
             U = Filename;
@@ -283,7 +283,7 @@ public class ScriptSystem2 : MonoBehaviour {
 
     public bool AnyWaiting() {
         foreach (ScriptStep SS in WaitingOn) {
-            if (SS.State == ScriptStep.StepStyle.blocking) {
+            if (SS.State == ScriptStep.StepStyle.running) {
                 return true;
             }
         }

@@ -24,6 +24,7 @@ public static class Scene
     public static GameObject New(string name)
     {
         Player.Reset();
+        Time.timeScale = 1f;
         DataCore.Core = null;
         Input.down.Clear();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ardi-tests-" + Guid.NewGuid().ToString("N"));

@@ -40,11 +40,13 @@ public class URLButton : MonoBehaviour
             if(URL[0] == '{')
             {
                 DataChangeRecorder.StartPlayback(URL.Substring(1));
+                return;
             }
 
             if (URL[0] == '&')
             {
                 ScriptSystem2.RunFile(DataCore.GetCore(), URL.Substring(1));
+                return;
             }
 
             if (URL[0] == '%')
@@ -59,6 +61,7 @@ public class URLButton : MonoBehaviour
                 {
                     Debug.LogWarning("Error Running Script");
                 }
+                return;
             }
 
             if(URL[0]=='+')

@@ -105,7 +105,26 @@ namespace ArdiServer
             if (path == "/api/auth") return Auth(Form(request));
             if (path == "/api/getconfiguration") return Configuration();
             if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
-            return new Reply(404, "<error>Not found: " + SecurityElement.Escape(path) + "</error>");
+            return StaticFile(path);
+        }
+
+        // A file of the site folder (scripts, scene XML, images, audio), never outside it.
+        Reply StaticFile(string path)
+        {
+            string root = Path.GetFullPath(Site.Folder);
+            string file = Path.GetFullPath(Path.Combine(root, Uri.UnescapeDataString(path).TrimStart('/')));
+            if (!file.StartsWith(root + Path.DirectorySeparatorChar) || !File.Exists(file))
+                return new Reply(404, "<error>Not found: " + SecurityElement.Escape(path) + "</error>");
+            Reply r = new Reply(200, "") { Body = File.ReadAllBytes(file) };
+            switch (Path.GetExtension(file).ToLowerInvariant())
+            {
+                case ".png": r.Type = "image/png"; break;
+                case ".jpg": r.Type = "image/jpeg"; break;
+                case ".ogg": r.Type = "audio/ogg"; break;
+                case ".xml": r.Type = "text/xml"; break;
+                default: r.Type = "application/octet-stream"; break;
+            }
+            return r;
         }
 
         // The live-data service, and its admin calls that stand for the plant.

@@ -24,6 +24,20 @@ namespace UnityEngine
             for (int i = 0; i < source.Length && data.Length > 0; i++) data[(offsetSamples * channels + i) % data.Length] = source[i];
             return true;
         }
+        // Audio data as Unity takes it: Ogg Vorbis (decoded by NVorbis) or 16-bit PCM RIFF/WAVE; anything else is an empty clip.
+        internal static AudioClip Decode(byte[] b, string name)
+        {
+            if (b.Length > 4 && b[0] == 'O' && b[1] == 'g' && b[2] == 'g' && b[3] == 'S')
+                using (NVorbis.VorbisReader r = new NVorbis.VorbisReader(new System.IO.MemoryStream(b), true))
+                {
+                    AudioClip clip = Create(name, (int)r.TotalSamples, r.Channels, r.SampleRate, false);
+                    r.ReadSamples(clip.data, 0, clip.data.Length);
+                    return clip;
+                }
+            if (b.Length > 44 && b[0] == 'R' && b[1] == 'I' && b[2] == 'F' && b[3] == 'F') return FromWav(b);
+            return Create(name, 0, 1, 44100, false);
+        }
+
         // 16-bit PCM RIFF/WAVE
         internal static AudioClip FromWav(byte[] b)
         {

@@ -130,7 +130,7 @@ namespace UnityEngine
         }
     }
 
-    // Resources.Load from a folder (Resources.Root): textures from .png/.jpg, audio from .wav, text from .txt/.xml; null when absent.
+    // Resources.Load from a folder (Resources.Root): textures from .png/.jpg, audio from .wav/.ogg, text from .txt/.xml; null when absent.
     public static class Resources
     {
         public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -138,13 +138,13 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path, Type type)
         {
-            foreach (string ext in new[] { ".png", ".jpg", ".wav", ".txt", ".xml" })
+            foreach (string ext in new[] { ".png", ".jpg", ".wav", ".ogg", ".txt", ".xml" })
             {
                 string file = Path.Combine(Root, path + ext);
                 if (!File.Exists(file)) continue;
                 Object loaded = null;
                 if (ext == ".png" || ext == ".jpg") { Texture2D t = new Texture2D(2, 2); t.LoadImage(File.ReadAllBytes(file)); loaded = t; }
-                else if (ext == ".wav") loaded = AudioClip.FromWav(File.ReadAllBytes(file));
+                else if (ext == ".wav" || ext == ".ogg") loaded = AudioClip.Decode(File.ReadAllBytes(file), path);
                 else loaded = new TextAsset(File.ReadAllText(file));
                 if (!type.IsInstanceOfType(loaded)) continue;
                 loaded.name = Path.GetFileName(path);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: WWW and WWWForm over HTTP. A request starts at once and runs in the background;
+// Stand-in for Unity's engine: WWW and WWWForm over HTTP (and file:// addresses). A request starts at once and runs in the background;
 // a coroutine that yields it resumes when it is done.
 using System;
 using System.Collections.Generic;
@@ -41,6 +41,14 @@ namespace UnityEngine
             {
                 try
                 {
+                    if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+                    {
+                        // A local file, as Unity's WWW reads file:// addresses.
+                        string path = new Uri(url).LocalPath;
+                        body = System.IO.File.Exists(path) ? System.IO.File.ReadAllBytes(path) : new byte[0];
+                        if (!System.IO.File.Exists(path)) failure = "Couldn't open file " + path;
+                        return;
+                    }
                     HttpResponseMessage r;
                     if (postData == null) r = await client.GetAsync(url);
                     else
@@ -75,7 +83,7 @@ namespace UnityEngine
                 return t;
             }
         }
-        public AudioClip GetAudioClip() { return isDone && body.Length > 44 ? AudioClip.FromWav(body) : AudioClip.Create(url, 0, 1, 44100, false); }
+        public AudioClip GetAudioClip() { return AudioClip.Decode(isDone ? body : new byte[0], url); }
         public void LoadImageIntoTexture(Texture2D tex) { if (isDone) tex.LoadImage(body); }
         public void Dispose() { }
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }

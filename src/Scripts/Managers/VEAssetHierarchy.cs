@@ -41,6 +41,7 @@ public class VEAssetHierarchy
 			{
 				int ID = int.Parse(S.Substring (1));
 				GameObject Env = GameObject.Find("Environment");
+				Result = System.Array.Find(Env.GetComponentsInChildren<Identity>(), I => I.ARDIID == ID).gameObject;
 				i++;
 			}
 			if(Commands[0] == string.Empty)

@@ -16,7 +16,7 @@ public class animatedata : ScriptStep
 	public override void Begin ()
 	{
 		GameObject Env = GameObject.Find("Environment");
-		int ID = 0;
+		int ID = -1;
 		if(ID == -1)
 		{
 			GameObject DOB = GameObject.Find ("Dynamic Object Base");

@@ -10,7 +10,7 @@ public class setdata : ScriptStep
 	public override void Begin ()
 	{
 		GameObject Env = GameObject.Find("Environment");
-		int ID = 0;
+		int ID = -1;
 		if(ID == -1)
 		{
 			GameObject DOB = GameObject.Find ("Dynamic Object Base");
@@ -54,5 +54,6 @@ public class setdata : ScriptStep
 		DSS = (DynamicServerSource)DataCore.GetCore().GetComponent<DynamicServerSource>();
 		string Translation = ID.ToString() + ":" +PropertyID.ToString() +  ":" + PropertyType;
 		DSS.Inject(Translation,Value);
+		Finished();
 	}
 }
