@@ -82,7 +82,6 @@ public class ScriptTests
         using (ArdiServer.Server srv = Scene.Server())
         {
             core = Scene.Offline().gameObject;
-            Time.timeScale = 5f;
             Scene.Frames(1);
             GameObject pump = Plant();
             pump.name = "Pump101";
