@@ -15,9 +15,15 @@ public static class CoreScene
 
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
+        // The camera rides a rig that the mouse look turns (MouseMovement, the control method that ControlSystem
+        // hands LookAt and SetRotation to), so that what the scripts do to the camera itself is not overwritten.
+        GameObject rig = new GameObject("CameraRig");
+        rig.AddComponent<MouseMovement>();
+
         // Built inactive, so that what the scene holds disabled never starts enabled.
         GameObject core = new GameObject("DataCore");
         core.SetActive(false);
+        core.transform.SetParent(rig.transform);
         core.tag = "MainCamera";
         core.AddComponent<Camera>();
         core.AddComponent<AudioListener>();

@@ -62,10 +62,14 @@ public class EscapeTests
     }
 
     [Fact]
-    public void EscapeWithNothingOpenQuitsWhenSetTo()
+    public void EscapeWithNothingOpenQuitsOrLoadsItsScene()
     {
         Start(Escapable.EscapeOptions.exitapplication);
         Escapable.Escape();
         Assert.False(Player.Running);
+
+        Start(Escapable.EscapeOptions.gotoscene).SceneName = "SiteSelect";
+        Escapable.Escape();
+        Assert.Equal("SiteSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 }

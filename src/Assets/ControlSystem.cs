@@ -179,7 +179,7 @@ public class ControlSystem : MonoBehaviour {
 			Core.Active.EnableController();
 		}
 		
-		Core.Controllers[Core.Controllers.Count-1].Sync();
+		Core.Active.Sync();
 	}
 	
 	public static void LockUI(GameObject G) {

@@ -116,7 +116,8 @@ namespace UnityEngine.AI
         public bool hit;
     }
 
-    // No navigation mesh is baked: every point is on it and a path is the straight line between its ends.
+    // No navigation mesh is baked: the walkable ground is the plane y = 0 less the footprints of the colliders on it,
+    // and a path is the straight line between its ends.
     public static class NavMesh
     {
         public const int AllAreas = -1;
@@ -126,10 +127,22 @@ namespace UnityEngine.AI
             path.status = NavMeshPathStatus.PathComplete;
             return true;
         }
+        // The nearest walkable point: the point on the ground below or above, pushed out of any footprint it falls in.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, hit = true };
-            return true;
+            Vector3 p = new Vector3(sourcePosition.x, 0f, sourcePosition.z);
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            {
+                Bounds b = c.bounds;
+                if (!c.enabled || p.x <= b.min.x || p.x >= b.max.x || p.z <= b.min.z || p.z >= b.max.z) continue;
+                float[] push = { b.min.x - p.x, b.max.x - p.x, b.min.z - p.z, b.max.z - p.z };
+                int best = 0;
+                for (int i = 1; i < 4; i++) if (Mathf.Abs(push[i]) < Mathf.Abs(push[best])) best = i;
+                if (best < 2) p.x += push[best]; else p.z += push[best];
+            }
+            float distance = (p - sourcePosition).magnitude;
+            hit = new NavMeshHit { position = p, distance = distance, hit = distance <= maxDistance };
+            return hit.hit;
         }
     }
 }

@@ -55,6 +55,9 @@ public abstract class Interaction : MonoBehaviour {
 		bool OK = true;
 		int FalseCount = 0;
 		foreach (InteractionLink IL in Conditions) {
+			if (Action != ConditionType.all) {
+				OK = true;
+			}
 			if (IL.Prop == null) {
 				IL.Prop = InteractionSystem.Link(gameObject, IL.Variable);
 				if (IL.Prop == null) {
