@@ -33,7 +33,9 @@ public static class CoreScene
         core.AddComponent<InteractionSystem>();
         core.AddComponent<ControlSystem>();
         core.AddComponent<Escapable>();
-        core.AddComponent<FaderSystem>();
+        FaderSystem fader = core.AddComponent<FaderSystem>();
+        fader.DefaultShader = Shader.Find("Transparent/Diffuse");
+        fader.DefaultAlphaColour = "_Color";
         core.AddComponent<ShaderHistory>();
         ScriptSystemNewUI scriptUI = core.AddComponent<ScriptSystemNewUI>();
         scriptUI.UI = new GameObject("ScriptPanel");
@@ -54,9 +56,21 @@ public static class CoreScene
         history.Recorder = recorder;
         core.AddComponent<RelationshipDetails>();
         core.AddComponent<SearchIndex>();
+        // The scene's material and texture assets, in their plainest form.
         DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
-        modes.AOERenderer = core.AddComponent<AOEEngine>();
-        modes.AOERenderer.enabled = false;
+        modes.DefaultVariableMaterial = new Material(Shader.Find("ARDI/Variable")) { name = "Variable" };
+        modes.DefaultVariableFlowMaterial = new Material(Shader.Find("ARDI/VariableFlow")) { name = "VariableFlow" };
+        modes.DefaultDiscreteMaterial = new Material(Shader.Find("ARDI/Discrete")) { name = "Discrete" };
+        modes.OtherMaterial = new Material(Shader.Find("ARDI/Other")) { name = "Other" };
+        modes.DefaultScale = new Texture2D(256, 1) { name = "Scale" };
+        modes.DefaultDiffScale = new Texture2D(256, 1) { name = "DifferentialScale" };
+        modes.Black = new Texture2D(1, 1) { name = "Black" };
+        AOEEngine aoe = modes.AOERenderer = core.AddComponent<AOEEngine>();
+        aoe.AOEMaterial = new Material(Shader.Find("ARDI/AOE")) { name = "AOE" };
+        aoe.AOEPointMaterial = new Material(Shader.Find("ARDI/AOEPoint")) { name = "AOEPoint" };
+        aoe.SolidMaterial = new Material(Shader.Find("ARDI/AOESolid")) { name = "AOESolid" };
+        aoe.IncompleteSolidMaterial = new Material(Shader.Find("ARDI/AOESolid")) { name = "AOEIncomplete" };
+        aoe.enabled = false;
 
         CollabConnection collab = server.CollabUI = core.AddComponent<CollabConnection>();
         collab.enabled = false;

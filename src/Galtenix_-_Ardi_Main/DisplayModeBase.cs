@@ -2046,7 +2046,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 						{
 							this.ToUpdate[this.ToUpdate.Count - 1].SEx = this.CustomSampler.BuildExpression(ref Rel);
 						}
-						bool ForceVis = false;
+						bool ForceVis = true;
 						if (!VIS)
 						{
 							ForceVis = false;

@@ -45,6 +45,11 @@ namespace ArdiServer
             lock (gate) return values.TryGetValue(code, out KeyValuePair<string, long> v) ? v.Key : null;
         }
 
+        public List<KeyValuePair<string, string>> Values()
+        {
+            lock (gate) return values.Select(v => new KeyValuePair<string, string>(v.Key, v.Value.Key)).ToList();
+        }
+
         // An out-of-band event for every subscriber.
         public void Event(string code, string value)
         {

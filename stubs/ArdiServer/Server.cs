@@ -105,7 +105,21 @@ namespace ArdiServer
             if (path == "/api/auth") return Auth(Form(request));
             if (path == "/api/getconfiguration") return Configuration();
             if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
+            if (path == "/api/ve/getadditional") return Additional(request.QueryString["prop"]);
             return StaticFile(path);
+        }
+
+        // Every asset's current value of one property (live codes are asset:property:node).
+        Reply Additional(string prop)
+        {
+            StringBuilder b = new StringBuilder("<additional prop=\"" + Esc(prop) + "\">");
+            foreach (KeyValuePair<string, string> v in Live.Values())
+            {
+                string[] code = v.Key.Split(':');
+                if (code.Length == 3 && code[1] == prop)
+                    b.Append("<value asset=\"").Append(Esc(code[0])).Append("\" node=\"").Append(Esc(code[2])).Append("\">").Append(Esc(v.Value)).Append("</value>");
+            }
+            return new Reply(200, b.Append("</additional>").ToString());
         }
 
         // A file of the site folder (scripts, scene XML, images, audio), never outside it.

@@ -120,13 +120,32 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material[] mats = new Material[] { new Material((Shader)null) };
+        // As in Unity: reading material(s) gives this renderer its own copies of shared materials, once.
+        Material[] shared = new Material[] { new Material((Shader)null) { name = "Default-Material" } };
+        bool[] owned = new bool[1];
         bool on = true;
         public bool enabled { get { return on; } set { on = value; } }
-        public Material material { get { return mats.Length > 0 ? mats[0] : null; } set { mats = new[] { value }; } }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-        public Material[] materials { get { return (Material[])mats.Clone(); } set { mats = (Material[])value.Clone(); } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
+        public Material material
+        {
+            get { return materials.Length > 0 ? shared[0] : null; }
+            set { shared[0] = value; owned[0] = true; }
+        }
+        public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < shared.Length; i++)
+                    if (!owned[i] && shared[i] != null) { shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" }; owned[i] = true; }
+                return (Material[])shared.Clone();
+            }
+            set { shared = (Material[])value.Clone(); owned = new bool[shared.Length]; for (int i = 0; i < owned.Length; i++) owned[i] = true; }
+        }
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])shared.Clone(); }
+            set { shared = (Material[])value.Clone(); owned = new bool[shared.Length]; }
+        }
         public Rendering.ShadowCastingMode shadowCastingMode;
         public bool castShadows { get { return shadowCastingMode != Rendering.ShadowCastingMode.Off; } set { shadowCastingMode = value ? Rendering.ShadowCastingMode.On : Rendering.ShadowCastingMode.Off; } }
         public bool receiveShadows;

@@ -55,6 +55,7 @@ public class Sampler {
 				case '/':
 					Frag.Class=SamplerExpression.Fragment.FragType.div;
 					break;
+				case 'x':
 				case '*':
 					Frag.Class=SamplerExpression.Fragment.FragType.times;
 					break;
@@ -129,6 +130,7 @@ public class Sampler {
 				case '/':
 					Total/=Working;
 					break;
+				case '*':
 				case 'x':
 					Total*=Working;
 					break;

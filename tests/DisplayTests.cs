@@ -1,0 +1,274 @@
+using System.Collections.Generic;
+using System.Linq;
+using MIConvexHull;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Display modes colour the visualised assets by their live values.
+public class DisplayTests
+{
+    static DisplayModeBase modes;
+
+    // A few visualised assets in front of the camera, each with an Identity, a renderer and a Temperature.
+    static Renderer[] Assets(params float[] values)
+    {
+        modes = Scene.Offline().GetComponent<DisplayModeBase>();
+        Time.timeScale = 5f;
+        List<Renderer> r = new List<Renderer>();
+        GameObject plant = new GameObject("Plant");
+        for (int i = 0; i < values.Length; i++)
+        {
+            GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            g.transform.SetParent(plant.transform);
+            g.name = "Tank" + i;
+            g.tag = "Visualisation";
+            g.transform.position = new Vector3(i * 2 - 2, 0, 10);
+            g.AddComponent<Identity>().ARDIID = 200 + i;
+            SharedVariable v = g.AddComponent<SharedVariable>();
+            v.Name = "Temperature";
+            v.Value = values[i].ToString();
+            v.Format = "{0} C";
+            r.Add(g.GetComponent<Renderer>());
+        }
+        modes.DisplayModes = new[]
+        {
+            new DisplayModeInfo { Name = "Temperature", Title = "Temperature", Hotkey = KeyCode.F, RangeStyle = DisplayModeInfo.RangeType.zeroup },
+            new DisplayModeInfo { Name = "Status", Hotkey = KeyCode.G, RangeStyle = DisplayModeInfo.RangeType.lockedrange, DefaultRange = new Vector2(0, 4) },
+        };
+        return r.ToArray();
+    }
+
+    static float Level(Renderer r) { return r.materials[0].GetFloat("_Level"); }
+
+    [Fact]
+    public void AModeColoursEachAssetByItsValue()
+    {
+        Renderer[] tanks = Assets(10, 20, 40);
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Active && Mathf.Abs(Level(tanks[2]) - 1f) < 0.005f));
+        Assert.Equal("0 C - 40 C", modes.Range);
+        Assert.StartsWith("Variable", tanks[0].materials[0].name);
+        Assert.Equal(0.25f, Level(tanks[0]), 2);
+        Assert.Equal(0.5f, Level(tanks[1]), 2);
+        Assert.True(Escapable.Contains(modes));
+
+        tanks[1].GetComponent<SharedVariable>().Set("30");
+        Assert.True(Scene.Until(() => Mathf.Abs(Level(tanks[1]) - 0.75f) < 0.01f));
+
+        modes.ModeName = "None";
+        Assert.True(Scene.Until(() => !modes.Active));
+    }
+
+    [Fact]
+    public void AHotkeySwitchesTheModeOnAndOff()
+    {
+        Renderer[] tanks = Assets(1, 2);
+        Scene.Frames(1);
+        Input.down.Add(KeyCode.F);
+        Scene.Frames(1);
+        Input.down.Clear();
+        Assert.Equal("Temperature", modes.ModeName);
+        Assert.True(Scene.Until(() => modes.Active && Level(tanks[1]) > 0.99f));
+        Input.down.Add(KeyCode.F);
+        Scene.Frames(1);
+        Input.down.Clear();
+        Assert.Equal("None", modes.ModeName);
+        Assert.True(Scene.Until(() => !modes.Active));
+    }
+
+    [Theory]
+    [InlineData(DisplayModeInfo.RangeType.zerodown, -20f, -5f, "-20 C - 0 C")]
+    [InlineData(DisplayModeInfo.RangeType.fixedrange, 10f, 30f, "10 C - 30 C")]
+    [InlineData(DisplayModeInfo.RangeType.lockedrange, 10f, 30f, "0 C - 100 C")]
+    [InlineData(DisplayModeInfo.RangeType.zerocenter, -5f, 20f, "-20 C - 20 C")]
+    public void RangeStylesSetTheScale(DisplayModeInfo.RangeType style, float low, float high, string range)
+    {
+        Assets(low, high);
+        modes.DisplayModes[0].RangeStyle = style;
+        modes.DisplayModes[0].DefaultRange = new Vector2(0, 100);
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Range == range));
+    }
+
+    [Fact]
+    public void ALockedRangeHoldsUntilAutoRange()
+    {
+        Renderer[] tanks = Assets(10, 30);
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Range == "0 C - 30 C"));
+        modes.LockRange(0, 60);
+        Assert.True(Scene.Until(() => Mathf.Abs(Level(tanks[1]) - 0.5f) < 0.005f));
+        Assert.Equal("0 C - 60 C", modes.Range);
+        modes.AutoRange();
+        Assert.True(Scene.Until(() => modes.Range == "0 C - 30 C"));
+    }
+
+    [Fact]
+    public void AnEnumeratedModeTintsByTableAndListsItsLegend()
+    {
+        Renderer[] tanks = Assets(0, 2);
+        ColourLookupTable table = new ColourLookupTable();
+        table.Set(0, "Stopped", ColourLookupTable.GetDefaultColor(0));
+        table.Set(2, "Running", ColourLookupTable.GetDefaultColor(7));
+        modes.DisplayModes[0].ColourLookup = table;
+        GameObject box = new GameObject("LegendBox", typeof(RectTransform));
+        GameObject rows = new GameObject("Rows", typeof(RectTransform));
+        rows.transform.SetParent(box.transform);
+        GameObject row = new GameObject("Row", typeof(RectTransform));
+        row.transform.SetParent(rows.transform);
+        row.AddComponent<Image>();
+        new GameObject("Label").AddComponent<Text>().transform.SetParent(row.transform);
+        DisplayModeLegend legend = box.AddComponent<DisplayModeLegend>();
+        legend.LegendBase = row;
+        modes.Legends = new[] { legend };
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Active && tanks[1].materials[0].GetColor("_Tint") == (Color)ColourLookupTable.GetDefaultColor(7)));
+        Assert.Equal((Color)ColourLookupTable.GetDefaultColor(0), tanks[0].materials[0].GetColor("_Tint"));
+        Assert.Equal(new[] { "Stopped", "Running" }, Labels(rows));
+
+        legend.Differential = true;
+        legend.Refresh();
+        Scene.Frames(1);
+        Assert.Equal(new[] { "No Change", "Changed" }, Labels(rows));
+    }
+
+    static IEnumerable<string> Labels(GameObject rows) { return rows.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => t != ""); }
+
+    [Fact]
+    public void ACustomModeColoursByItsExpression()
+    {
+        Renderer[] tanks = Assets(10, 20);
+        foreach (Renderer r in tanks)
+        {
+            SharedVariable f = r.gameObject.AddComponent<SharedVariable>();
+            f.Name = "Flow";
+            f.Value = "2";
+        }
+        modes.CustomDisplayMode("Heat", new[]
+        {
+            new Sampler.CalcElement(Sampler.CalcElement.Action.variable, "Temperature"),
+            new Sampler.CalcElement(Sampler.CalcElement.Action.operation, "x"),
+            new Sampler.CalcElement(Sampler.CalcElement.Action.variable, "Flow"),
+        });
+        Assert.True(Scene.Until(() => modes.Active && modes.Range == "20 C - 40 C"));
+
+        Sampler avg = new Sampler { Aggregator = Sampler.AggregatorType.Avg, Elements = new List<Sampler.CalcElement>() };
+        SharedVariable[] both = tanks.Select(t => t.GetComponent<SharedVariable>()).ToArray();
+        Assert.Equal(15f, avg.GetSingleValue(both));
+        avg.Aggregator = Sampler.AggregatorType.Max;
+        Assert.Equal(20f, avg.GetSingleValue(both));
+        avg.Elements.AddRange(new[] { new Sampler.CalcElement(Sampler.CalcElement.Action.variable, "Temperature"), new Sampler.CalcElement(Sampler.CalcElement.Action.operation, "*"), new Sampler.CalcElement(Sampler.CalcElement.Action.variable, "Flow") });
+        Assert.Equal(40f, avg.GetSingleValue(tanks[1].GetComponents<SharedVariable>()));
+    }
+
+    [Fact]
+    public void AModeWithAdditionalDataFetchesItFromTheServer()
+    {
+        using (ArdiServer.Server s = Scene.Server())
+        {
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
+            modes = c.GetComponent<DisplayModeBase>();
+            modes.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", AdditionalData = true } };
+            Assert.True(Scene.Until(() => c.ARDIProperties.Count > 0));
+            modes.ModeName = "Temperature";
+            Assert.True(Scene.Until(() => modes.Active));
+            Assert.Contains("<value asset=\"101\" node=\"measurement\">18.5</value>", modes.LastAdditionalData);
+            Assert.Contains("prop=1&time=0", modes.LastAdditionalDataURL);
+        }
+    }
+
+    [Fact]
+    public void AreasOfEffectBecomeSpheresAndHulls()
+    {
+        Renderer[] tanks = Assets(10);
+        AOEEngine engine = modes.AOERenderer;
+        AreaOfEffect lone = new GameObject("Lone").AddComponent<AreaOfEffect>();
+        lone.transform.position = new Vector3(50, 0, 0);
+        lone.Size = 2f;
+        Vector3[] corners = { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1), new Vector3(1, 1, 1) };
+        foreach (Vector3 p in corners)
+        {
+            AreaOfEffect a = new GameObject("Probe").AddComponent<AreaOfEffect>();
+            a.transform.position = p;
+            a.Size = 3f;
+            a.Value = 0.5f;
+        }
+        engine.enabled = true;
+        Assert.True(GameObject.Find("AOE Radius Sphere #0") || GameObject.Find("AOE Radius Sphere #1"));
+        MeshFilter hull = Object.FindObjectsOfType<AOESlicer>().Single().GetComponent<MeshFilter>();
+        Assert.Equal(5, hull.sharedMesh.vertexCount);
+        Assert.Equal(6 * 3, hull.sharedMesh.triangles.Length);
+        engine.enabled = false;
+        Scene.Frames(1);
+        Assert.Empty(Object.FindObjectsOfType<AOESlicer>());
+    }
+
+    class V : IVertex { public double[] Position { get; set; } }
+    class F : ConvexFace<V, F> { }
+
+    [Fact]
+    public void TheHullOfACubeHasItsCornersAndTwelveOutwardFaces()
+    {
+        List<V> points = new List<V>();
+        for (int i = 0; i < 8; i++) points.Add(new V { Position = new double[] { i & 1, (i >> 1) & 1, (i >> 2) & 1 } });
+        points.Add(new V { Position = new double[] { 0.5, 0.5, 0.5 } });
+        ConvexHull<V, F> hull = ConvexHull.Create<V, F>(points, null);
+        Assert.Equal(8, hull.Points.Count());
+        Assert.Equal(12, hull.Faces.Count());
+        foreach (F f in hull.Faces)
+        {
+            double[] c = f.Vertices[0].Position;
+            double outwards = (c[0] - 0.5) * f.Normal[0] + (c[1] - 0.5) * f.Normal[1] + (c[2] - 0.5) * f.Normal[2];
+            Assert.True(outwards > 0);
+        }
+        Assert.Empty(ConvexHull.Create<V, F>(points.Take(4).ToList(), null).Faces);
+    }
+}
+
+public class ShadingTests
+{
+    [Fact]
+    public void TheHighestPriorityAssignmentShowsAndRemovalRestores()
+    {
+        GameObject core = Scene.Offline().gameObject;
+        Scene.Frames(1);
+        GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        tank.AddComponent<Identity>();
+        Renderer r = tank.GetComponent<Renderer>();
+        MonoBehaviour low = core.GetComponent<FaderSystem>(), high = core.GetComponent<DisplayModeBase>();
+        Material glow = new Material(Shader.Find("Glow")) { name = "Glow" };
+        ShaderHistory.AssignMaterial(tank, glow, high, true, 50);
+        ShaderHistory.AssignColour(tank, Color.red, low, 10);
+        Assert.StartsWith("Glow", r.sharedMaterial.name);
+        ShaderHistory.Hide(tank, low, true, 60);
+        Assert.False(r.enabled);
+        ShaderHistory.Show(tank, high, true, 70);
+        Assert.True(r.enabled);
+        ShaderHistory.Remove(tank, high);
+        Assert.False(r.enabled);
+        ShaderHistory.Remove(tank, low);
+        Assert.True(r.enabled);
+        Assert.Equal("Default-Material", r.sharedMaterial.name);
+    }
+
+    [Fact]
+    public void TheFaderFadesAllButTheExceptionsAndCancelBringsThemBack()
+    {
+        FaderSystem fader = Scene.Offline().GetComponent<FaderSystem>();
+        Time.timeScale = 5f;
+        Scene.Frames(1);
+        GameObject kept = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        GameObject faded = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        kept.AddComponent<Identity>();
+        faded.AddComponent<Identity>();
+        fader.AddException(kept);
+        fader.AllBut();
+        Assert.True(Scene.Until(() => !faded.GetComponent<Renderer>().enabled));
+        Assert.True(kept.GetComponent<Renderer>().enabled);
+        fader.Cancel();
+        Assert.True(faded.GetComponent<Renderer>().enabled);
+        Assert.True(Scene.Until(() => !fader.Cancelling));
+        Assert.Equal(1f, faded.GetComponent<Renderer>().materials[0].GetColor("_Color").a);
+    }
+}
