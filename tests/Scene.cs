@@ -54,7 +54,7 @@ public static class Scene
         SharedVariable v = new GameObject(obj).AddComponent<SharedVariable>();
         v.Name = name;
         v.Value = value;
-        InteractionSystem.ISys.UpdateListUnder(v.gameObject);
+        (InteractionSystem.ISys ? InteractionSystem.ISys : UnityEngine.Object.FindObjectOfType<InteractionSystem>()).UpdateListUnder(v.gameObject);
         return v;
     }
 

@@ -19,6 +19,7 @@ namespace ArdiServer
         public int WebPort = 80, DataPort = 8079, CollabPort = 8895, MumblePort = 6632, DiscoveryPort = 19250;
         public readonly Site Site;
         public readonly LiveData Live;
+        public readonly History History;
         readonly HttpListener http = new HttpListener(), data = new HttpListener();
         UdpClient discovery;
         readonly CancellationTokenSource stop = new CancellationTokenSource();
@@ -29,6 +30,7 @@ namespace ArdiServer
         {
             Site = new Site(siteFolder);
             Live = new LiveData(Path.Combine(siteFolder, "live.csv"));
+            History = new History(Path.Combine(siteFolder, "history.csv"));
         }
 
         public void Start()
@@ -106,7 +108,18 @@ namespace ArdiServer
             if (path == "/api/getconfiguration") return Configuration();
             if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
             if (path == "/api/ve/getadditional") return Additional(request.QueryString["prop"]);
+            if (path == "/api/gethistorybulk") return HistoryBulk(Form(request));
             return StaticFile(path);
+        }
+
+        Reply HistoryBulk(Dictionary<string, string> f)
+        {
+            DateTime Time(string key) { return DateTime.ParseExact(f[key], "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal); }
+            string value(string key, string otherwise) { return f.TryGetValue(key, out string v) && v != "" ? v : otherwise; }
+            if (!f.ContainsKey("points") || !f.ContainsKey("start") || !f.ContainsKey("end")) return new Reply(400, "<error>points, start and end are needed</error>");
+            Reply r = new Reply(200, History.Query(f["points"], Time("start"), Time("end"), value("context", "1"), value("function", "interp"), int.Parse(value("grain", "-1"))));
+            r.Type = "text/plain";
+            return r;
         }
 
         // Every asset's current value of one property (live codes are asset:property:node).

@@ -343,7 +343,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 }
 
                 this.CompareRequestStart = this.ComparisonBase;
-                this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestStart - this.RequestEnd).TotalSeconds);
+                this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
                 if (this.CompLoading != null)
                 {
                     base.StopCoroutine(this.CompLoading);
@@ -384,7 +384,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             if (this.Comparison)
             {
                 this.CompareRequestStart = this.ComparisonBase;
-                this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestStart - this.RequestEnd).TotalSeconds);
+                this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
                 if (this.CompLoading != null)
                 {
                     base.StopCoroutine(this.CompLoading);
@@ -441,7 +441,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         if (this.Comparison)
         {
             this.CompareRequestStart = this.ComparisonBase;
-            this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestStart - this.RequestEnd).TotalSeconds);
+            this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
             if (this.CompLoading != null)
             {
                 base.StopCoroutine(this.CompLoading);
