@@ -56,6 +56,7 @@ public static class CoreScene
         history.Recorder = recorder;
         core.AddComponent<RelationshipDetails>();
         core.AddComponent<SearchIndex>();
+        core.AddComponent<FilterSystem>();
         // The scene's material and texture assets, in their plainest form.
         DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
         modes.DefaultVariableMaterial = new Material(Shader.Find("ARDI/Variable")) { name = "Variable" };

@@ -65,6 +65,7 @@ public class FilterSystem : MonoBehaviour , EscapableAction
             }
         }
         TD._relationship = Relationship;
+        TD._dir = (FilterDef.FilterRelDir)Enum.Parse(typeof(FilterDef.FilterRelDir), Direction, true);
         Filters.Add(TD);
         Esc += ful;
         FaderSystem ms = DataCore.GetCore().GetComponent<FaderSystem>();
@@ -328,6 +329,10 @@ public class FilterSystem : MonoBehaviour , EscapableAction
                 if (FS == FilterDef.FilterStyle.tag)
                 {
                     Esc = "T";
+                }
+                if (FS == FilterDef.FilterStyle.relationship)
+                {
+                    Esc = "R";
                 }
                 Esc += Key;
                 for (int j = 0; j < Filters.Count; j++)
