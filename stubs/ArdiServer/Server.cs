@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
@@ -103,7 +104,17 @@ namespace ArdiServer
 
         Reply Route(string path, HttpListenerRequest request)
         {
-            if (path == "/api/connect") return Connect();
+            // A sub-site's address is /s/<site>/...: the same site data, under the sub-site's name.
+            string subsite = null;
+            if (path.StartsWith("/s/"))
+            {
+                int slash = path.IndexOf('/', 3);
+                subsite = slash < 0 ? path.Substring(3) : path.Substring(3, slash - 3);
+                path = slash < 0 ? "/" : path.Substring(slash);
+            }
+            if (path == "/api/connect") return Connect(subsite);
+            if (path == "/api/getenvironments") return new Reply(200, "<environments>" + string.Concat(Site.All("environments/asset").Cast<XmlElement>().Select(e => e.OuterXml)) + "</environments>");
+            if (path == "/clients") return Clients(request.QueryString["platform"], request.QueryString["client"]);
             if (path == "/api/auth") return Auth(Form(request));
             if (path == "/api/getconfiguration") return Configuration();
             if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
@@ -120,6 +131,15 @@ namespace ArdiServer
             Reply r = new Reply(200, History.Query(f["points"], Time("start"), Time("end"), value("context", "1"), value("function", "interp"), int.Parse(value("grain", "-1"))));
             r.Type = "text/plain";
             return r;
+        }
+
+        // The newest client build for a platform and client name.
+        Reply Clients(string platform, string client)
+        {
+            StringBuilder b = new StringBuilder("<clients>");
+            foreach (XmlElement c in Site.All("clients/client"))
+                if (c.GetAttribute("platform") == platform && c.GetAttribute("client") == client) b.Append(c.OuterXml);
+            return new Reply(200, b.Append("</clients>").ToString());
         }
 
         // Every asset's current value of one property (live codes are asset:property:node).
@@ -194,13 +214,15 @@ namespace ArdiServer
 
         static string Esc(string s) { return SecurityElement.Escape(s ?? ""); }
 
-        Reply Connect()
+        Reply Connect(string subsite)
         {
-            StringBuilder b = new StringBuilder("<ardi>");
-            b.Append("<name>").Append(Esc(Site.Text("name"))).Append("</name>");
-            b.Append("<authrequired>").Append(Esc(Site.Text("authrequired"))).Append("</authrequired>");
             XmlNodeList sites = Site.All("sites/site");
-            if (sites.Count > 0)
+            XmlElement sub = sites.Cast<XmlElement>().FirstOrDefault(e => e.GetAttribute("url") == subsite);
+            if (subsite != null && sub == null) return new Reply(404, "<error>No site " + Esc(subsite) + "</error>");
+            StringBuilder b = new StringBuilder("<ardi>");
+            b.Append("<name>").Append(Esc(sub == null ? Site.Text("name") : sub.InnerText)).Append("</name>");
+            b.Append("<authrequired>").Append(Esc(Site.Text("authrequired"))).Append("</authrequired>");
+            if (sub == null && sites.Count > 0)
             {
                 b.Append("<sites>");
                 foreach (XmlElement s in sites) b.Append("<site url=\"").Append(Esc(s.GetAttribute("url"))).Append("\">").Append(Esc(s.InnerText)).Append("</site>");
