@@ -113,6 +113,7 @@ namespace ArdiServer
                 path = slash < 0 ? "/" : path.Substring(slash);
             }
             if (path == "/api/connect") return Connect(subsite);
+            if (path == "/api/getardetails") return AssetDetails(request.QueryString["asset"]);
             if (path == "/api/getenvironments") return new Reply(200, "<environments>" + string.Concat(Site.All("environments/asset").Cast<XmlElement>().Select(e => e.OuterXml)) + "</environments>");
             if (path == "/clients") return Clients(request.QueryString["platform"], request.QueryString["client"]);
             if (path == "/api/auth") return Auth(Form(request));
@@ -131,6 +132,18 @@ namespace ArdiServer
             Reply r = new Reply(200, History.Query(f["points"], Time("start"), Time("end"), value("context", "1"), value("function", "interp"), int.Parse(value("grain", "-1"))));
             r.Type = "text/plain";
             return r;
+        }
+
+        // One asset's details from the site, each live value filled in from the live data.
+        Reply AssetDetails(string id)
+        {
+            XmlElement asset = Site.All("assets/asset").Cast<XmlElement>().FirstOrDefault(a => a.SelectSingleNode("id")?.InnerText == id);
+            if (asset == null) return new Reply(200, "<error><message>No asset with id " + Esc(id) + "</message></error>");
+            XmlElement copy = (XmlElement)asset.CloneNode(true);
+            foreach (XmlElement p in copy.SelectNodes("properties/property"))
+                foreach (XmlElement v in p.SelectNodes("*[@node]"))
+                    v.InnerText = Live.GetValue(p.GetAttribute("source") + ":" + p.GetAttribute("id") + ":" + v.GetAttribute("node")) ?? "^";
+            return new Reply(200, copy.OuterXml);
         }
 
         // The newest client build for a platform and client name.

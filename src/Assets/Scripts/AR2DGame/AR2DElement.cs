@@ -317,6 +317,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 		Srv = DataCore.GetCore ().GetComponent<ARDIServer> ();
 
 		string Query = "asset=" + ID;
+		ARDIID = ID;
 
 		WWW www = new WWW(Srv.Sign("http://" + Srv.WebURL + "/api/getardetails?" + Query));
 		Debug.Log ("Accessing http://" + Srv.WebURL + "/api/getardetails?" + Query);

@@ -1,0 +1,157 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The asset information overlay, with its prefab and row templates as the scene holds them.
+public class OverlayTests
+{
+    static GameObject Child(GameObject parent, string name, params System.Type[] types)
+    {
+        GameObject g = new GameObject(name, types.Concat(new[] { typeof(RectTransform) }).ToArray());
+        g.transform.SetParent(parent.transform);
+        return g;
+    }
+
+    static GameObject Row(GameObject templates, string type, params string[] children)
+    {
+        GameObject row = Child(templates, type);
+        foreach (string c in children)
+        {
+            GameObject g = Child(row, c);
+            if (c == "FieldName" || c == "Value" || c == "Text") g.AddComponent<Text>();
+            if (c == "InfoButton" || c == "BGImage") g.AddComponent<URLButton>();
+            if (c == "PinButton") g.AddComponent<Button>().gameObject.AddComponent<PinThis>();
+            if (c == "FGImage") g.AddComponent<Image>();
+        }
+        return row;
+    }
+
+    static AR2DElement Overlay()
+    {
+        AR2DElement e = new GameObject("Overlay", typeof(RectTransform)).AddComponent<AR2DElement>();
+        e.BaseObject = Child(e.gameObject, "Base");
+        e.Loading = Child(e.gameObject, "Loading");
+        e.Loading.SetActive(false);
+        e.Error = Child(e.gameObject, "Error");
+        Child(Child(e.Error, "Box"), "Title");
+        e.Error.transform.GetChild(0).gameObject.AddComponent<Image>();
+        Child(e.Error.transform.GetChild(0).gameObject, "Message").AddComponent<Text>();
+        e.Error.SetActive(false);
+
+        GameObject p = e.Prefab = Child(e.gameObject, "Panel");
+        foreach (string t in new[] { "Heading", "FullName", "Description" }) Child(p, t).AddComponent<Text>();
+        foreach (string t in new[] { "Details", "Lock", "Panel", "ScrollRegion" }) Child(p, t);
+        UIVerticalManager vm = p.AddComponent<UIVerticalManager>();
+        vm.ExpandScroller = Child(p, "Scroller");
+        vm.ExpandBackground = Child(p, "Background");
+        IconList icons = p.AddComponent<IconList>();
+        icons.AlertObject = Child(p, "Alert", typeof(URLButton));
+        icons.USAlertObject = Child(p, "UpstreamAlert", typeof(URLButton));
+        icons.IsolatedObject = Child(p, "Isolated", typeof(URLButton), typeof(Image));
+        Child(icons.IsolatedObject, "Icon").AddComponent<Image>();
+        icons.ZeroEnergyObject = Child(p, "ZeroEnergy", typeof(URLButton), typeof(Image));
+        p.SetActive(false);
+
+        e.Templates = Child(e.gameObject, "Templates");
+        Row(e.Templates, "MEASUREMENT", "FieldName", "Value", "InfoButton", "PinButton");
+        Row(e.Templates, "STATUS", "FieldName", "Value", "PinButton", "BGImage", "FGImage");
+        Row(e.Templates, "TAG", "FieldName");
+        Row(e.Templates, "TEXT", "Value");
+        Row(e.Templates, "SECTION", "Text");
+        Row(e.Templates, "REFERENCESECTION", "Text");
+        e.Templates.SetActive(false);
+        return e;
+    }
+
+    static Text Value(AR2DElement e, string row) { return e.BaseObject.GetComponentsInChildren<Transform>().First(t => t.name == row && t.Find("Value")).Find("Value").GetComponent<Text>(); }
+
+    [Fact]
+    public void AnAssetShowsItsLivePropertiesAndTheirChanges()
+    {
+        using (ArdiServer.Server s = Scene.Server())
+        {
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
+            Time.timeScale = 10f;
+            AR2DElement e = Overlay();
+            Assert.True(Scene.Until(() => c.Connected));
+            e.ActiveARDIID = 101;
+            e.Refresh();
+            Assert.True(Scene.Until(() => e.BaseObject.GetComponentsInChildren<Text>().Any(t => t.text == "Pump 101")));
+            Assert.Equal("18.5 C", Value(e, "Temperature").text);
+            Assert.Equal("Running", Value(e, "Status").text);
+            Assert.Equal("Notes: Inspected in November", Value(e, "Notes").text);
+            Assert.Contains(e.BaseObject.GetComponentsInChildren<Text>(), t => t.text == "PMP-101");
+            Assert.Contains(e.BaseObject.GetComponentsInChildren<Text>(), t => t.text == "Riverside Treatment Works / Raw Water /");
+            PinThis pin = e.BaseObject.GetComponentsInChildren<PinThis>().First(p => p.Code == "101:1:measurement");
+            Assert.Equal("Pump 101 Temperature", pin.PropertyName);
+            IconList icons = e.BaseObject.GetComponentInChildren<IconList>();
+            Assert.True(icons.USAlertObject.activeSelf);
+            Assert.EndsWith("/activealerts/101", icons.USAlertObject.GetComponent<URLButton>().URL);
+
+            s.Live.SetValue("101:1:measurement", "21.25");
+            s.Live.SetValue("101:4:state", "0");
+            Assert.True(Scene.Until(() => Value(e, "Temperature").text == "21.3 C" && Value(e, "Status").text == "Stopped"));
+
+            s.Live.Event("pchange", "101>7>Checked today");
+            Assert.True(Scene.Until(() => Value(e, "Notes").text == "Notes: Checked today"));
+        }
+    }
+
+    [Fact]
+    public void AnUnknownAssetShowsTheErrorPanel()
+    {
+        using (ArdiServer.Server s = Scene.Server())
+        {
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
+            AR2DElement e = Overlay();
+            Assert.True(Scene.Until(() => c.Connected));
+            e.ActiveARDIID = 999;
+            e.Refresh();
+            Assert.True(Scene.Until(() => Object.FindObjectsOfType<Text>().Any(t => t.text == "No asset with id 999 (Tag # 999)")));
+        }
+    }
+
+    [Fact]
+    public void OverlaysFollowTheirObjectsOnScreen()
+    {
+        Scene.Offline();
+        GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.AddComponent<AR2DCanvas>();
+        Child(canvas, "ReplicationCanvasWorking");
+        Scene.Frames(1);
+        GameObject pump = new GameObject("Pump");
+        pump.transform.position = new Vector3(0, 0, 10);
+        GameObject label = new GameObject("Label", typeof(RectTransform));
+        AR2DCanvas.Register(pump, label, Vector3.zero);
+        Scene.Frames(2);
+        Vector3 screen = Camera.main.WorldToScreenPoint(pump.transform.position);
+        Assert.Equal(screen.x, label.transform.position.x, 1);
+        Assert.Equal(screen.y, label.transform.position.y, 1);
+        AR2DCanvas.Unregister(pump);
+    }
+
+    [Fact]
+    public void APopupListMenuHandsTheClickedItemToItsHandler()
+    {
+        Scene.Offline();
+        GameObject menu = new GameObject("Menu", typeof(RectTransform));
+        PopupListMenu list = menu.AddComponent<PopupListMenu>();
+        list.Panel = Child(menu, "Panel");
+        Child(list.Panel, "Heading").AddComponent<Text>();
+        GameObject content = Child(list.Panel, "Content");
+        list.ListItem = Child(content, "StyleButton", typeof(Button), typeof(PopupMenuButton));
+        Child(list.ListItem, "Name").AddComponent<Text>();
+        list.ScrollBar = Child(menu, "Scroll", typeof(Scrollbar));
+        list.Items.AddRange(new[] { "Open#open", "Trend#trend" });
+        string got = null;
+        list.ClickHandler = (i, code) => got = i + ":" + code;
+        list.PopupAt(10, 10, PopupListMenu.AppearOnSide.left, new GameObject("Anchor", typeof(RectTransform)), "Pump 101");
+        Scene.Frames(1);
+        PopupMenuButton[] buttons = content.GetComponentsInChildren<PopupMenuButton>().Where(b => b.gameObject != list.ListItem).ToArray();
+        Assert.Equal(3, buttons.Length);
+        buttons[1].GetComponent<Button>().OnPointerClick(null);
+        Assert.Equal("1:trend", got);
+        Assert.False(menu.activeSelf);
+    }
+}
