@@ -21,6 +21,7 @@ namespace ArdiServer
         public readonly Site Site;
         public readonly LiveData Live;
         public readonly History History;
+        readonly Scenes360 scenes;
         readonly HttpListener http = new HttpListener(), data = new HttpListener();
         UdpClient discovery;
         readonly CancellationTokenSource stop = new CancellationTokenSource();
@@ -32,6 +33,7 @@ namespace ArdiServer
             Site = new Site(siteFolder);
             Live = new LiveData(Path.Combine(siteFolder, "live.csv"));
             History = new History(Path.Combine(siteFolder, "history.csv"));
+            scenes = new Scenes360(Site);
         }
 
         public void Start()
@@ -114,6 +116,20 @@ namespace ArdiServer
             }
             if (path == "/api/connect") return Connect(subsite);
             if (path == "/api/getardetails") return AssetDetails(request.QueryString["asset"]);
+            if (path.StartsWith("/api/360/") || path == "/api/getmaps")
+            {
+                Dictionary<string, string> f = Form(request);
+                string Arg(string key) { return f.TryGetValue(key, out string v) ? v : request.QueryString[key]; }
+                switch (path.ToLowerInvariant())
+                {
+                    case "/api/360/getscenes": return new Reply(200, scenes.GetScenes(Arg("environment")));
+                    case "/api/360/camerasearch": return new Reply(200, scenes.Search(Arg("query")));
+                    case "/api/360/assets": return new Reply(200, scenes.Assets(Arg("idlist")));
+                    case "/api/360/route": return new Reply(200, scenes.Route(Arg("from"), Arg("to")));
+                    case "/api/360/getalerts": return new Reply(200, scenes.Alerts(Arg("id")));
+                    case "/api/getmaps": return new Reply(200, scenes.Maps());
+                }
+            }
             if (path == "/api/getenvironments") return new Reply(200, "<environments>" + string.Concat(Site.All("environments/asset").Cast<XmlElement>().Select(e => e.OuterXml)) + "</environments>");
             if (path == "/clients") return Clients(request.QueryString["platform"], request.QueryString["client"]);
             if (path == "/api/auth") return Auth(Form(request));

@@ -95,12 +95,14 @@ namespace UnityEngine
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
-        IEnumerable<GameObject> SelfAndBelow(bool includeInactive)
+        // The object searched from counts whatever its own state (the scripts search templates they have just
+        // instantiated inactive); below it, inactive objects are left out unless asked for.
+        IEnumerable<GameObject> SelfAndBelow(bool includeInactive, bool root = true)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !root && !activeSelf) yield break;
             yield return this;
             foreach (Transform child in transform.children.ToArray())
-                foreach (GameObject go in child.gameObject.SelfAndBelow(includeInactive)) yield return go;
+                foreach (GameObject go in child.gameObject.SelfAndBelow(includeInactive, false)) yield return go;
         }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {

@@ -19,6 +19,21 @@ namespace UnityEngine
             }
         }
         public Bounds bounds { get { return Physics.WorldBounds(transform, LocalBounds); } }
+        // Where the ray meets the collider; a ray that starts inside meets its far side, as the inward faces of a
+        // scene sphere are met from its centre.
+        internal virtual bool Hit(Ray ray, out float distance)
+        {
+            Bounds b = bounds;
+            if (!b.Contains(ray.origin)) return b.IntersectRay(ray, out distance);
+            distance = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float d = ray.direction[i];
+                if (Mathf.Abs(d) < 1e-9f) continue;
+                distance = Mathf.Min(distance, ((d > 0 ? b.max[i] : b.min[i]) - ray.origin[i]) / d);
+            }
+            return true;
+        }
     }
 
     public class BoxCollider : Collider
@@ -33,6 +48,18 @@ namespace UnityEngine
         public Vector3 center;
         public float radius = 0.5f;
         internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            Vector3 s = transform.lossyScale;
+            float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+            Vector3 oc = ray.origin - transform.TransformPoint(center);
+            float b = Vector3.Dot(oc, ray.direction), c = oc.sqrMagnitude - r * r, disc = b * b - c;
+            distance = 0f;
+            if (disc < 0f) return false;
+            float near = -b - Mathf.Sqrt(disc), far = -b + Mathf.Sqrt(disc);
+            distance = near >= 0f ? near : far;
+            return distance >= 0f;
+        }
     }
 
     public class MeshCollider : Collider
@@ -83,7 +110,7 @@ namespace UnityEngine
         {
             hit = new RaycastHit { distance = float.PositiveInfinity };
             foreach (Collider c in Colliders(layerMask))
-                if (c.bounds.IntersectRay(ray, out float d) && d <= maxDistance && d < hit.distance)
+                if (c.Hit(ray, out float d) && d <= maxDistance && d < hit.distance)
                     hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
             return hit.collider != null;
         }

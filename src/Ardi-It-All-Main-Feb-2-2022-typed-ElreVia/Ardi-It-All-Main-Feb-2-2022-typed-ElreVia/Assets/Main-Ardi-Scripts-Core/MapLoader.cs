@@ -168,6 +168,7 @@ public class MapLoader : MonoBehaviour
                 MA.ID = int.Parse(Node.Attributes["id"].Value);
                 MA.Position = new Vector2(float.Parse(Node.Attributes["x"].Value), float.Parse(Node.Attributes["y"].Value));
                 MA.OnLevel = int.Parse(Node.Attributes["onlevel"].Value);
+                Assets.Add(MA);
             }
 
             if (CurrentMap == null)

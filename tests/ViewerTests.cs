@@ -1,0 +1,167 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The 360° viewer and the floor-plan map against the replacement server on port 80 (their scripts build
+// addresses from ARDIServer.WebServerURL, the host alone); each test passes by when port 80 is taken.
+public class ViewerTests
+{
+    static ArdiServer.Server OnPort80()
+    {
+        ArdiServer.Server s = new ArdiServer.Server(System.IO.Path.Combine(System.AppContext.BaseDirectory, "site")) { DataPort = Scene.FreePort(), DiscoveryPort = Scene.FreePort() };
+        try { s.Start(); }
+        catch (System.Net.HttpListenerException) { return null; }
+        return s;
+    }
+
+    static GameObject Child(GameObject parent, string name, params System.Type[] types)
+    {
+        GameObject g = new GameObject(name, types);
+        g.transform.SetParent(parent.transform);
+        return g;
+    }
+
+    // The viewer's objects as its scene holds them: a scene sphere, a hotspot indicator template, the blur and alerts.
+    static Scene360 Viewer(ARDIServer c)
+    {
+        Scene360 v = new GameObject("Viewer").AddComponent<Scene360>();
+        v.Scenes = new System.Collections.Generic.List<Scene360.Scene>();
+        v.SceneSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        v.SceneSphere.transform.localScale = Vector3.one * 10f;
+        GameObject ind = v.ObjectIndicator = new GameObject("Indicator");
+        ind.AddComponent<LineRenderer>();
+        Indicator i = ind.AddComponent<Indicator>();
+        GameObject spot = Child(ind, "Spot");
+        i.IDName = spot.AddComponent<TextMesh>();
+        i.Title = Child(spot, "Title");
+        i.Background = Child(spot, "Background");
+        ind.SetActive(false);
+        v.BlurManager = new GameObject("Blur").AddComponent<BlurControl>();
+        v.BlurManager.BlurMaterial = new Material(Shader.Find("Blur"));
+        v.BlurManager.BlurSpeed = 100f;
+        v.MouseMovementHandler = Object.FindObjectOfType<MouseMovement>();
+        AlertHandler alerts = c.gameObject.AddComponent<AlertHandler>();
+        alerts.Scene = v;
+        alerts.AlertIcon = new GameObject("AlertIcon");
+        alerts.AlertIcon.AddComponent<AlertPulse>();
+        alerts.AlertIcon.SetActive(false);
+        return v;
+    }
+
+    static SceneBuilder360 Builder(Scene360 v)
+    {
+        SceneBuilder360 b = new GameObject("Builder").AddComponent<SceneBuilder360>();
+        b.SceneSet = v;
+        b.Map = new GameObject("Map").AddComponent<MapLoader>();
+        b.Chooser = new GameObject("Cameras").AddComponent<CameraList>();
+        GameObject list = new GameObject("List", typeof(RectTransform));
+        b.Chooser.ButtonToCopy = Child(list, "Camera", typeof(RectTransform), typeof(Button), typeof(CameraSelectButton));
+        Child(b.Chooser.ButtonToCopy, "Background").AddComponent<Image>();
+        Child(b.Chooser.ButtonToCopy, "Label").AddComponent<Text>();
+        b.Chooser.gameObject.SetActive(false);
+        return b;
+    }
+
+    [Fact]
+    public void ScenesAreListedLoadedAndWalked()
+    {
+        ArdiServer.Server s = OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+            Assert.True(Scene.Until(() => c.Connected));
+            c.EnvironmentAsset = 1;
+            Scene360 v = Viewer(c);
+            SceneBuilder360 b = Builder(v);
+            Scene.Frames(1);
+            b.BuildScene();
+            Assert.True(Scene.Until(() => v.Scenes.Count == 3));
+            Assert.Equal(3, b.Map.Assets.Count);
+            Assert.Equal(new[] { "Filter Gallery", "Outfall", "Pump Hall" },
+                b.Chooser.ButtonToCopy.transform.parent.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => t != ""));
+
+            v.PreloadScene(v.Scenes.First(x => x.ARDIID == 201));
+            Assert.True(Scene.Until(() => v.currentScene != null && v.currentScene.hotspots.Count == 2 && v.currentScene.hotspots.All(h => h.Indicator.activeSelf)));
+            Scene360.HotSpot pump = v.currentScene.hotspots.First(h => h.IDName == "101");
+            Assert.Equal("Pump 101", pump.Indicator.GetComponent<Indicator>().IDName.text);
+            Assert.False(pump.IsLink);
+            Assert.True(v.currentScene.hotspots.First(h => h.IDName == "202").IsLink);
+            Assert.Equal(5f, pump.positions[0].magnitude, 2);
+            Assert.Same(pump.Indicator, v.FindAssetInScene(101));
+            c.GetComponent<AlertHandler>().GenerateAlerts();
+            Assert.True(Scene.Until(() => pump.Indicator.GetComponents<SharedProperty>().Any(p => p.Name == "High Temperature")));
+
+            v.LookAtAsset(101);
+            Assert.True(Scene.Until(() => !v.MouseMovementHandler.Rotating && Vector3.Angle(v.MouseMovementHandler.transform.forward, pump.Indicator.transform.GetChild(0).position) < 0.1f));
+            Assert.True(Vector3.Angle(v.MouseMovementHandler.transform.forward, Vector3.forward) < 3f);
+
+            v.MoveToScene(202);
+            Assert.True(Scene.Until(() => v.currentScene.ARDIID == 202 && v.BlurManager.State == BlurControl.BlurState.Clear));
+
+            v.GeneratePath(203, 201);
+            Assert.True(Scene.Until(() => v.ExploringPath));
+            Assert.Equal(new[] { "201>202", "202>203", "203>-1" }, v.Path.Select(p => p.Scene + ">" + p.LookAtAssetID));
+        }
+    }
+
+    [Fact]
+    public void TheCommandLineSceneOpensAndASearchMovesToItsMatch()
+    {
+        ArdiServer.Server s = OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1", "--scene", "202");
+            Assert.True(Scene.Until(() => c.Connected));
+            c.EnvironmentAsset = 1;
+            Scene360 v = Viewer(c);
+            SceneBuilder360 b = Builder(v);
+            b.BuildScene();
+            Assert.True(Scene.Until(() => v.currentScene != null && v.currentScene.ARDIID == 202));
+
+            b.Chooser.gameObject.SetActive(true);
+            b.Chooser.Search("outf");
+            Transform list = b.Chooser.ButtonToCopy.transform.parent;
+            Assert.True(Scene.Until(() => list.GetComponentsInChildren<Text>().Select(t => t.text).SequenceEqual(new[] { "Filter Gallery", "Outfall" })));
+            CameraSelectButton outfall = list.GetComponentsInChildren<CameraSelectButton>()[1];
+            outfall.Viewer = v;
+            outfall.ClickIt();
+            Assert.False(b.Chooser.gameObject.activeSelf);
+            Assert.True(Scene.Until(() => v.currentScene.ARDIID == 203 && v.BlurManager.State == BlurControl.BlurState.Clear));
+        }
+    }
+
+    [Fact]
+    public void TheMapPlacesItsAssetsOnTheCurrentLevel()
+    {
+        ArdiServer.Server s = OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+            MapLoader map = new GameObject("Map", typeof(RectTransform)).AddComponent<MapLoader>();
+            map.gameObject.AddComponent<Animator>();
+            map.LoadingPanel = Child(map.gameObject, "Loading");
+            Child(map.LoadingPanel, "Text").AddComponent<Text>();
+            map.MapPanel = Child(map.gameObject, "MapImage", typeof(RectTransform)).AddComponent<Image>();
+            map.Pointer = Child(map.MapPanel.gameObject, "Marker", typeof(RectTransform));
+            map.Pointer.SetActive(false);
+            map.LevelName = Child(map.gameObject, "Level").AddComponent<Text>();
+            map.ItemList = Child(map.gameObject, "Items");
+            map.ScrollRegion = Child(map.ItemList, "Region", typeof(RectTransform)).GetComponent<RectTransform>();
+            map.ItemButton = Child(map.ScrollRegion.gameObject, "Item", typeof(RectTransform)).AddComponent<Button>();
+            map.UpButton = Child(map.gameObject, "Up").AddComponent<Button>();
+            map.DownButton = Child(map.gameObject, "Down").AddComponent<Button>();
+            Assert.True(Scene.Until(() => c.Connected));
+            map.Load();
+            Assert.True(Scene.Until(() => map.LevelName.text == "Ground"));
+            Assert.Equal(new[] { "Filter 102", "Pump 101" }, map.Assets.Select(a => a.Ob.name).OrderBy(n => n));
+            Assert.True(map.DownButton.interactable);
+            Assert.False(map.UpButton.interactable);
+            map.MapDown();
+            Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine"));
+        }
+    }
+}
