@@ -130,6 +130,8 @@ public class ViewerTests
             outfall.ClickIt();
             Assert.False(b.Chooser.gameObject.activeSelf);
             Assert.True(Scene.Until(() => v.currentScene.ARDIID == 203 && v.BlurManager.State == BlurControl.BlurState.Clear));
+            // The outfall is a 3:2 partial panorama: the sphere's texture spans three quarters of its height.
+            Assert.Equal(0.75f, v.SceneSphere.GetComponent<MeshRenderer>().material.GetTextureScale("_MainTex").y);
         }
     }
 

@@ -41,6 +41,7 @@ namespace UnityEngine
         public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST.offset"] = value; }
         public Vector2 GetTextureOffset(string name) { return Get<Vector2>(name + "_ST.offset"); }
         public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST.scale"] = value; }
+        public Vector2 GetTextureScale(string name) { return Get<Vector2>(name + "_ST.scale"); }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
     }
 

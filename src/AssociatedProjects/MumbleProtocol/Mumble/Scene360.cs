@@ -207,7 +207,7 @@ public class Scene360 : MonoBehaviour
             MeshRenderer SceneRdr = SceneSphere.GetComponent<MeshRenderer>();
             SceneRdr.material.SetTexture("_MainTex", LoadingScene.Tex);
             SceneRdr.enabled = true;
-            float val = ((LoadingScene.Tex.width / LoadingScene.Tex.height) / 2);
+            float val = (((float)LoadingScene.Tex.width / LoadingScene.Tex.height) / 2);
             SceneRdr.material.SetTextureOffset("_MainTex", new Vector3(0, 1.0f / val));
             SceneRdr.material.SetTextureScale("_MainTex", new Vector3(-1.0f, val));
             if (LoadingScene.Content != string.Empty)
