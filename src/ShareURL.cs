@@ -58,7 +58,7 @@ public class ShareURL : MonoBehaviour, IShareHandler
 
     public string GetPayload()
     {
-        string Result = "http://www.google.com.au";
+        string Result = "URL^http://www.google.com.au";
 
         return Result;
     }

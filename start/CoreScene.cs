@@ -74,13 +74,100 @@ public static class CoreScene
         aoe.IncompleteSolidMaterial = new Material(Shader.Find("ARDI/AOESolid")) { name = "AOEIncomplete" };
         aoe.enabled = false;
 
+        CollabPanel(core, server);
+
+        core.SetActive(true);
+        return core;
+    }
+
+    static GameObject Node(string name, GameObject parent, bool active = true)
+    {
+        GameObject g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent.transform, false);
+        g.SetActive(active);
+        return g;
+    }
+
+    static Text Label(string name, GameObject parent)
+    {
+        return Node(name, parent).AddComponent<Text>();
+    }
+
+    // The collaboration menu ("Icons", beside which the username prompt opens) with its group, chat, voice and
+    // share tabs; each list's row template sits inactive in the list's first child, where its copies go.
+    // The share handlers sit on the connection's own object, where it looks for them.
+    static void CollabPanel(GameObject core, ARDIServer server)
+    {
         CollabConnection collab = server.CollabUI = core.AddComponent<CollabConnection>();
         collab.enabled = false;
         collab.CollabButton = new GameObject("CollabButton").AddComponent<Button>();
         collab.MessageButton = new GameObject("MessageButton").AddComponent<Button>();
         collab.ScreenShotButton = new GameObject("ScreenShotButton").AddComponent<Button>();
+        GameObject icons = collab.ButtonIcons = Node("Icons", core, false);
+        collab.UsernameIndicators.Add(Label("Username", icons));
 
-        core.SetActive(true);
-        return core;
+        collab.PopupText = Node("PopupText", core, false).AddComponent<PopupTextEntry>();
+        collab.PopupText.Panel = Node("Panel", collab.PopupText.gameObject);
+        collab.PopupText.Heading = Label("Heading", collab.PopupText.Panel);
+        collab.PopupText.Entry = Node("Entry", collab.PopupText.Panel).AddComponent<InputField>();
+        UsernameHandler rename = icons.GetComponentInChildren<Text>(true).gameObject.AddComponent<UsernameHandler>();
+        rename.CollabUI = collab;
+        rename.PopupText = collab.PopupText;
+
+        collab.GroupTab = Node("Groups", icons, false);
+        collab.ChannelList = Node("ChannelList", collab.GroupTab);
+        GameObject groups = Node("Content", collab.ChannelList);
+        collab.GroupPrefab = Node("Group", groups, false);
+        Label("Name", collab.GroupPrefab);
+        Node("JoinIcon", collab.GroupPrefab).AddComponent<UICollabJoinGroup>();
+        collab.ContactPrefab = Node("Contact", groups, false);
+        Label("Name", collab.ContactPrefab);
+        CollabContactUI contact = collab.ContactPrefab.AddComponent<CollabContactUI>();
+        contact.Collab = collab;
+        contact.MessageIcon = Node("Message", collab.ContactPrefab);
+        contact.ShareIcon = Node("Share", collab.ContactPrefab);
+        collab.RoomControls = Node("RoomControls", collab.GroupTab, false);
+        collab.RoomNameField = Node("RoomName", collab.RoomControls).AddComponent<InputField>();
+        GroupHandler addGroup = Node("AddGroup", collab.GroupTab).AddComponent<GroupHandler>();
+        addGroup.CollabUI = collab;
+        addGroup.PopupText = collab.PopupText;
+
+        collab.MessageTab = Node("Messages", icons, false);
+        TextChatSession chat = collab.ChatSession = collab.MessageTab.AddComponent<TextChatSession>();
+        chat.Connection = collab;
+        chat.LogList = Node("Log", collab.MessageTab);
+        chat.LogList.AddComponent<ScrollRect>();
+        GameObject log = Node("Content", chat.LogList);
+        chat.IncomingPrefab = Node("Incoming", log, false);
+        chat.OutgoingPrefab = Node("Outgoing", log, false);
+        chat.IncomingSharePrefab = Node("IncomingShare", log, false);
+        foreach (GameObject row in new[] { chat.IncomingPrefab, chat.OutgoingPrefab, chat.IncomingSharePrefab })
+            foreach (string part in new[] { "Name", "Time", row == chat.IncomingSharePrefab ? "Action" : "Content" })
+                Label(part, row);
+        MessageShareData share = chat.IncomingSharePrefab.AddComponent<MessageShareData>();
+        share.CollabUI = collab;
+        share.TextChatUI = chat;
+        chat.Field = Node("Field", collab.MessageTab).AddComponent<InputField>();
+        chat.UsernameText = Label("To", collab.MessageTab);
+        chat.MessagePlaceholder = Label("Placeholder", collab.MessageTab);
+
+        collab.VoiceTab = Node("Voice", icons, false);
+        collab.VoiceChatSpecial = Label("Notice", collab.VoiceTab);
+        collab.ShareTab = Node("Shares", icons, false);
+        collab.ShareList = Node("ShareList", collab.ShareTab);
+        collab.SharePrefab = Node("Share", Node("Content", collab.ShareList), false);
+        Label("Name", collab.SharePrefab);
+        collab.SharePrefab.AddComponent<UIShareAction>().Connection = collab;
+        collab.ShareNoticeTab = Node("ShareNotice", icons, false);
+        collab.ShareNoticeText = Label("Notice", collab.ShareNoticeTab);
+
+        core.AddComponent<ShareJoinGroup>();
+        core.AddComponent<ShareURL>();
+        core.AddComponent<ShareShowAsset>();
+        core.AddComponent<ShareSelectAsset>();
+        core.AddComponent<ShareAddPin>();
+        core.AddComponent<ShareSendPinList>();
+        core.AddComponent<ShareSendScreen>();
+        core.AddComponent<BroadcastHandler>();
     }
 }

@@ -97,7 +97,7 @@ public static class Scene
     {
         ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site"))
         {
-            WebPort = FreePort(), DataPort = dataPort == 0 ? FreePort() : dataPort, CollabPort = FreePort(), MumblePort = FreePort(),
+            WebPort = FreePort(), DataPort = dataPort == 0 ? FreePort() : dataPort, CollabPort = FreePort(), MumblePort = FreePort(), VoicePort = FreePort(),
             DiscoveryPort = discoveryPort == 0 ? FreePort() : discoveryPort
         };
         s.Start();

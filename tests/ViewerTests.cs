@@ -7,9 +7,9 @@ using Xunit;
 // addresses from ARDIServer.WebServerURL, the host alone); each test passes by when port 80 is taken.
 public class ViewerTests
 {
-    static ArdiServer.Server OnPort80()
+    internal static ArdiServer.Server OnPort80()
     {
-        ArdiServer.Server s = new ArdiServer.Server(System.IO.Path.Combine(System.AppContext.BaseDirectory, "site")) { DataPort = Scene.FreePort(), DiscoveryPort = Scene.FreePort() };
+        ArdiServer.Server s = new ArdiServer.Server(System.IO.Path.Combine(System.AppContext.BaseDirectory, "site")) { DataPort = Scene.FreePort(), DiscoveryPort = Scene.FreePort(), CollabPort = Scene.FreePort() };
         try { s.Start(); }
         catch (System.Net.HttpListenerException) { return null; }
         return s;

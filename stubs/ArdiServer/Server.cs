@@ -17,11 +17,12 @@ namespace ArdiServer
 {
     public class Server : IDisposable
     {
-        public int WebPort = 80, DataPort = 8079, CollabPort = 8895, MumblePort = 6632, DiscoveryPort = 19250;
+        public int WebPort = 80, DataPort = 8079, CollabPort = 8895, MumblePort = 6632, DiscoveryPort = 19250, VoicePort = 1229;
         public readonly Site Site;
         public readonly LiveData Live;
         public readonly History History;
         readonly Scenes360 scenes;
+        readonly Collab collab;
         readonly HttpListener http = new HttpListener(), data = new HttpListener();
         UdpClient discovery;
         readonly CancellationTokenSource stop = new CancellationTokenSource();
@@ -34,6 +35,7 @@ namespace ArdiServer
             Live = new LiveData(Path.Combine(siteFolder, "live.csv"));
             History = new History(Path.Combine(siteFolder, "history.csv"));
             scenes = new Scenes360(Site);
+            collab = new Collab(Site);
         }
 
         public void Start()
@@ -46,6 +48,7 @@ namespace ArdiServer
             Task.Run(() => Serve(data, DataRoute));
             discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
             Task.Run(Discover);
+            collab.Start(CollabPort, VoicePort);
         }
 
         public void Dispose()
@@ -54,6 +57,7 @@ namespace ArdiServer
             foreach (HttpListener l in new[] { http, data })
                 try { l.Stop(); l.Close(); } catch (ObjectDisposedException) { }
             discovery?.Close();
+            collab.Dispose();
         }
 
         async Task Serve(HttpListener listener, Func<string, HttpListenerRequest, Reply> route)
@@ -137,6 +141,8 @@ namespace ArdiServer
             if (path.StartsWith("/api/getuserpersistent")) return Persistent(request.QueryString["apicode"]);
             if (path == "/api/ve/getadditional") return Additional(request.QueryString["prop"]);
             if (path == "/api/gethistorybulk") return HistoryBulk(Form(request));
+            if (path == "/share/getusersettings") return new Reply(200, collab.GetSettings(request.QueryString["user"]));
+            if (path == "/share/setusersettings") { collab.SetSettings(Form(request)); return new Reply(200, "<ok />"); }
             return StaticFile(path);
         }
 

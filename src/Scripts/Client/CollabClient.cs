@@ -156,6 +156,8 @@ namespace ColabClient
         public virtual void Connected(int Sess)
         {
             SessionID = Sess;
+            if (VCC != null)
+                VCC.Connect();
         }
 
         public virtual void NewSpeexData(byte[] buffer, int offset, ulong Sequence) { }
@@ -264,8 +266,8 @@ namespace ColabClient
                 Cli.Client.Bind(new IPEndPoint(IPAddress.Any, 0));
                 Debug.Log("Connected To UDP Voice Server");
                 SendPing();
-                Monitor = new System.Threading.Thread(KeepPortAlive);
-                Listener = new System.Threading.Thread(KeepListening);
+                Monitor = new System.Threading.Thread(KeepPortAlive) { IsBackground = true };
+                Listener = new System.Threading.Thread(KeepListening) { IsBackground = true };
                 Monitor.Start();
                 Listener.Start();
 
@@ -277,8 +279,8 @@ namespace ColabClient
 
             public void Disconnect()
             {
-                if (Monitor != null) { Monitor.Abort(); Monitor = null; }
-                if (Listener != null) { Listener.Abort(); Listener = null; }
+                Monitor = null;
+                Listener = null;
                 try
                 {
                     Cli.Close();
@@ -360,6 +362,8 @@ namespace ColabClient
             void KeepPortAlive() {
                 while (true) {
                     System.Threading.Thread.Sleep(5000);
+                    if (Monitor == null)
+                        break;
                     SendPing();
                     CloseOldTalkers();
                 }

@@ -408,7 +408,7 @@ public class CollabConnection : MonoBehaviour {
 		Disconnecting = false;
 
 		if (ConnectionThread != null) {
-			ConnectionThread.Abort ();
+			StopConnectionThread ();
 			ConnectionThread = null;
 		}
 
@@ -502,7 +502,7 @@ public class CollabConnection : MonoBehaviour {
 			Collaber = new UnityCollabClient ();
 			Collaber.Con = this;
 			if (ConnectionThread != null) {
-				ConnectionThread.Abort ();
+				StopConnectionThread ();
 				ConnectionThread = null;
 			}
 			ConnectionThread = new Thread (ConnectToServer);
@@ -540,7 +540,7 @@ public class CollabConnection : MonoBehaviour {
 					Collaber = new UnityCollabClient ();
 					Collaber.Con = this;
 					if (ConnectionThread != null) {
-						ConnectionThread.Abort ();
+						StopConnectionThread ();
 					}
 					ConnectionThread = new Thread (ConnectToServer);
 					ConnectionThread.Start ();
@@ -551,7 +551,7 @@ public class CollabConnection : MonoBehaviour {
 				Collaber = new UnityCollabClient ();
 				Collaber.Con = this;
 				if (ConnectionThread != null) {
-					ConnectionThread.Abort ();
+					StopConnectionThread ();
 				}
 				ConnectionThread = new Thread (ConnectToServer);
 				ConnectionThread.Start ();
@@ -575,7 +575,23 @@ public class CollabConnection : MonoBehaviour {
 		return Instance.Username;
 	}
 
+	// Ends the connection thread where it waits, leaving the connection's state as it stands;
+	// the thread's own errors are logged, as the engine logs them, and end it.
+	void StopConnectionThread() {
+		ConnectionThread.Interrupt ();
+		ConnectionThread.Join ();
+	}
+
 	void ConnectToServer() {
+		try {
+			KeepConnected ();
+		} catch (ThreadInterruptedException) {
+		} catch (Exception e) {
+			Debug.LogWarning ("Connection thread ended: " + e.Message);
+		}
+	}
+
+	void KeepConnected() {
 		Debug.Log ("New Connection Thread Started!");
 		Running = true;
 		int Tries = Retries;
@@ -670,7 +686,7 @@ public class CollabConnection : MonoBehaviour {
 			if (Collaber.IsConnected) {
 				Collaber.Disconnect ();
 			}
-			ConnectionThread.Abort ();
+			StopConnectionThread ();
 			ConnectionThread = null;
 		}
 		if (IncomingThread != null) {
@@ -695,7 +711,7 @@ public class CollabConnection : MonoBehaviour {
 			if (Collaber.IsConnected) {
 				Collaber.Disconnect ();
 			}
-			ConnectionThread.Abort ();
+			StopConnectionThread ();
 			ConnectionThread = null;
 		}
 	}
@@ -706,7 +722,7 @@ public class CollabConnection : MonoBehaviour {
 			if (Collaber.IsConnected) {
 				Collaber.Disconnect ();
 			}
-			ConnectionThread.Abort ();
+			StopConnectionThread ();
 			ConnectionThread = null;
 		}
 		StopAllCoroutines ();
@@ -992,7 +1008,7 @@ public class CollabConnection : MonoBehaviour {
 	void Update() {
 		if (ServerChanged) {
 			if (ConnectionThread != null) {
-				ConnectionThread.Abort ();
+				StopConnectionThread ();
 				ConnectionThread = null;
 			}
 			Connecting = false;
@@ -1004,7 +1020,7 @@ public class CollabConnection : MonoBehaviour {
 				if (WasConnected) {
 					if (ReconnectDelay <= 0) {
 						if (ConnectionThread != null) {
-							ConnectionThread.Abort ();
+							StopConnectionThread ();
 							ConnectionThread = null;
 						}
 						Running = true;

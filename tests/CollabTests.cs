@@ -1,0 +1,184 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Collaboration between the client and another user of the replacement server's collaboration service (port 80,
+// where CollabConnection looks for /api/connect); the other user is the client library itself on its own connection.
+public class CollabTests
+{
+    class Peer : ColabClient.CollabClient
+    {
+        public readonly List<string> Heard = new List<string>();
+        public override void NewTextMessage(string Msg, uint From, bool IsPrivate)
+        {
+            Heard.Add((IsPrivate ? "private:" : "") + Msg);
+        }
+    }
+
+    static Peer Visitor(ArdiServer.Server s)
+    {
+        Peer p = new Peer();
+        Assert.True(p.Connect("127.0.0.1:" + s.CollabPort, "visitor", ""));
+        return p;
+    }
+
+    static bool Until(Peer p, System.Func<bool> condition)
+    {
+        return Scene.Until(() => { p.Update(); return condition(); });
+    }
+
+    static string[] Rows(GameObject list)
+    {
+        return list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+    }
+
+    static CollabConnection Connected(ArdiServer.Server s, out Peer visitor)
+    {
+        ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+        CollabConnection collab = c.CollabUI;
+        visitor = Visitor(s);
+        Peer v = visitor;
+        Assert.True(Until(v, () => collab.ChannelID == 1 && v.IsConnected && v.Users.Count == 2));
+        return collab;
+    }
+
+    [Fact]
+    public void TheClientJoinsItsGroupAndChatsWithAnotherUser()
+    {
+        ArdiServer.Server s = ViewerTests.OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            CollabConnection collab = Connected(s, out Peer visitor);
+            string me = System.Environment.MachineName;
+            Assert.Equal(me, collab.Username);
+            Assert.True(collab.PopupText.gameObject.activeSelf);
+            Assert.True(collab.CollabButton.gameObject.activeSelf);
+            Assert.True(Until(visitor, () => Rows(collab.ChannelList).SequenceEqual(new[] { "Operators", me, "Announcements", "General", "visitor" })));
+
+            visitor.MoveToChannel(1);
+            Assert.True(Until(visitor, () => Rows(collab.ChannelList).SequenceEqual(new[] { "Operators", "visitor", me, "Announcements", "General" })));
+            TextChatSession chat = collab.ChatSession;
+            chat.GroupID = 1;
+            chat.Field.text = "Pump 101 runs hot";
+            chat.SendTextMessage();
+            Assert.True(Until(visitor, () => visitor.Heard.Contains("Pump 101 runs hot") && Rows(chat.LogList).Contains("You")));
+
+            visitor.SendTextMessageToUser("On my way", CollabConnection.GetServerUserIDFromName(me));
+            Assert.True(Until(visitor, () => Rows(chat.LogList).Contains("visitor[Private]") && Rows(chat.LogList).Contains("On my way")));
+            Assert.True(collab.MessageReady);
+            collab.MessageSeen();
+            Assert.False(collab.MessageReady);
+
+            CollabContactUI row = collab.ChannelList.GetComponentsInChildren<CollabContactUI>().First(r => r.Name == "visitor");
+            row.MessageUser();
+            Assert.True(collab.MessageTab.activeSelf);
+            chat.UserID = collab.ConnectedTo;
+            chat.GroupID = -1;
+            chat.Field.text = "Thanks";
+            chat.SendTextMessage();
+            Assert.True(Until(visitor, () => visitor.Heard.Contains("private:Thanks")));
+
+            collab.AddGroupStart();
+            collab.RoomNameField.text = "Night Shift";
+            collab.AddGroupFinish();
+            Assert.True(Until(visitor, () => visitor.Channels.Any(g => g.Name == "Night Shift") && Rows(collab.ChannelList).Contains("Night Shift")));
+            collab.ChannelList.GetComponentsInChildren<UICollabJoinGroup>().First(j => j.GroupID == visitor.Channels.First(g => g.Name == "Night Shift").ID).JoinGroup();
+            Assert.True(Until(visitor, () => collab.ChannelName() == "Night Shift"));
+        }
+    }
+
+    [Fact]
+    public void SharesGoBothWaysAndAPresenterIsFollowed()
+    {
+        ArdiServer.Server s = ViewerTests.OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            CollabConnection collab = Connected(s, out Peer visitor);
+            visitor.MoveToChannel(1);
+            collab.Share();
+            GameObject shares = collab.ShareList;
+            Assert.Equal(new[] { "Ask To Join Group", "Send A URL" }, Rows(shares).Take(2));
+            UIShareAction url = shares.GetComponentsInChildren<UIShareAction>().First(a => a.Handle is ShareURL);
+            Assert.True(Until(visitor, () => visitor.Users.First(u => u.Name == "visitor").ChannelID == 1));
+            url.Share();
+            Assert.False(collab.ShareTab.activeSelf);
+            Assert.True(Until(visitor, () => visitor.Heard.Contains("SHARE^URL^http://www.google.com.au")));
+
+            visitor.SendTextMessage("SHARE^JOINGROUP^2|Announcements");
+            GameObject log = collab.ChatSession.LogList;
+            Assert.True(Until(visitor, () => Rows(log).Contains("visitor would like you to join the Announcements group")));
+            log.GetComponentInChildren<MessageShareData>().AcceptShare();
+            Assert.True(Until(visitor, () => collab.ChannelID == 2));
+
+            // The presenter: confirmed, it sends its camera pose until it stops.
+            visitor.MoveToChannel(2);
+            Assert.True(Until(visitor, () => visitor.Users.First(u => u.Name == "visitor").ChannelID == 2));
+            visitor.SendTextMessage("CONFIRMBROADCAST^" + CollabConnection.GetSessionID());
+            Assert.True(Until(visitor, () => collab.IsBroadcasting && visitor.Heard.Any(m => m.StartsWith("BROADCAST^UPDATECAMERA^0,0,0|"))));
+            new GameObject("Stop").AddComponent<StopBroadcasting>().CancelBroadcast();
+            Assert.True(Until(visitor, () => visitor.Heard.Contains("BROADCAST^CANCELBROADCAST^" + CollabConnection.GetSessionID())));
+
+            // Following one: once its confirmation arrives, its broadcasts are applied unasked.
+            collab.ConfirmWaiting.Add("BROADCAST");
+            visitor.SendTextMessage("CONFIRM^BROADCAST^" + visitor.SessionID);
+            Assert.True(Until(visitor, () => collab.BroadcasterID == visitor.SessionID));
+            visitor.SendTextMessage("BROADCAST^JOINGROUP^1|Operators");
+            Assert.True(Until(visitor, () => collab.ChannelID == 1));
+        }
+    }
+
+    [Fact]
+    public void ARenamedUserReconnectsAndKeepsItsSettings()
+    {
+        ArdiServer.Server s = ViewerTests.OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            CollabConnection collab = Connected(s, out Peer visitor);
+            UsernameHandler rename = collab.ButtonIcons.GetComponentInChildren<UsernameHandler>(true);
+            rename.ChangeUserNameClick();
+            collab.PopupText.Entry.text = "Shift Lead";
+            collab.PopupText.Submit();
+            Assert.Equal("Shift Lead", PlayerPrefs.GetString("ARDICollabUser"));
+            Assert.True(Until(visitor, () => visitor.Users.Select(u => u.Name).OrderBy(n => n).SequenceEqual(new[] { "Shift Lead", "visitor" })));
+
+            Assert.True(Until(visitor, () => collab.CollabButton.gameObject.activeSelf));
+            CollabConnection.SetConfigurationItem("Layout", "Wide");
+            System.Net.Http.HttpClient web = new System.Net.Http.HttpClient();
+            Assert.True(Until(visitor, () => web.GetStringAsync("http://127.0.0.1/share/getusersettings?user=Shift%20Lead").Result.Contains("<Layout>Wide</Layout>")));
+            collab.HandleUserName("Shift Lead");
+            Assert.True(Until(visitor, () => CollabConnection.GetConfigurationItem("Layout") == "Wide"));
+        }
+    }
+
+    [Fact]
+    public void PushToTalkIsHeardBackInEchoMode()
+    {
+        ArdiServer.Server s = ViewerTests.OnPort80();
+        if (s == null) return;
+        using (s)
+        {
+            CollabConnection collab = Connected(s, out Peer visitor);
+            collab.PTTDown();
+            Scene.Frames(1);
+            System.Threading.Thread.Sleep(300);
+            Assert.True(Until(visitor, () => Camera.main.GetComponents<AudioSource>().Any(a => a.clip != null && a.clip.name == "Voice Chat Circular Audio Buffer" && a.isPlaying)));
+            collab.PTTUp();
+        }
+    }
+
+    [Fact]
+    public void VoiceSequenceNumbersRoundTrip()
+    {
+        foreach (ulong n in new ulong[] { 5, 0x7f, 0x80, 0x3fff })
+        {
+            byte[] b = ColabClient.MumbleNum.getBytes(n, false);
+            Assert.Equal(b.Length, ColabClient.MumbleNum.getValue(b, 0, out ulong back));
+            Assert.Equal(n, back);
+        }
+    }
+}
