@@ -40,7 +40,7 @@ public class CollabTests
         CollabConnection collab = c.CollabUI;
         visitor = Visitor(s);
         Peer v = visitor;
-        Assert.True(Until(v, () => collab.ChannelID == 1 && v.IsConnected && v.Users.Count == 2));
+        Assert.True(Until(v, () => v.IsConnected && v.Users.Count == 2 && collab.ChannelID == 1));
         return collab;
     }
 
@@ -87,6 +87,17 @@ public class CollabTests
             Assert.True(Until(visitor, () => visitor.Channels.Any(g => g.Name == "Night Shift") && Rows(collab.ChannelList).Contains("Night Shift")));
             collab.ChannelList.GetComponentsInChildren<UICollabJoinGroup>().First(j => j.GroupID == visitor.Channels.First(g => g.Name == "Night Shift").ID).JoinGroup();
             Assert.True(Until(visitor, () => collab.ChannelName() == "Night Shift"));
+
+            // A full-screen panel hides the overlays while it is open.
+            GameObject overlay = new GameObject("Overlay");
+            collab.DisableObjects.Add(overlay);
+            GameObject panel = new GameObject("Panel");
+            panel.SetActive(false);
+            panel.AddComponent<OverlayDisabler>();
+            panel.SetActive(true);
+            Assert.False(overlay.activeSelf);
+            panel.SetActive(false);
+            Assert.True(overlay.activeSelf);
         }
     }
 
