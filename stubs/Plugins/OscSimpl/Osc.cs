@@ -1,6 +1,7 @@
 // Replacement for OscSimpl (Open Sound Control for Unity), written from its callers in src/:
 // OscIn, OscOut and OscMessage doing OSC 1.0 over UDP, with the encoding in namespace OscSimpl.
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -31,10 +32,11 @@ public class OscIn : MonoBehaviour
         try { socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, port)); }
         catch (SocketException e) { Debug.LogWarning("OscIn could not open port " + port + ": " + e.Message); return false; }
         this.port = ((IPEndPoint)socket.Client.LocalEndPoint).Port;
-        Receive(socket);
+        UdpClient listening = socket;
+        Task.Run(() => Receive(listening));
         return true;
     }
-    async void Receive(UdpClient s)
+    async Task Receive(UdpClient s)
     {
         while (true)
         {

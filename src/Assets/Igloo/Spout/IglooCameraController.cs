@@ -7,7 +7,7 @@ using OscSimpl;
 
 public class IglooCameraController : MonoBehaviour
 {
-	private IglooCamera iglooCamera;
+	private IglooCamera iglooCamera { get { return FindObjectOfType<IglooCamera>(); } }
 	private OscIn oscIn;
 	private OscOut oscOut;
 
