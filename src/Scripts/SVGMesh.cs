@@ -186,8 +186,8 @@ public class SVGMesh
 						int Rin = TXT.IndexOf("rotate(");
 						if (Rin != -1)
 						{
-							int start = TXT.IndexOf("(", Rin) + Rin;
-							int end = TXT.IndexOf(",");
+							int start = TXT.IndexOf("(", Rin);
+							int end = TXT.IndexOfAny(new char[] { ',', ' ', ')' }, start + 1);
 
 							start++;
 
@@ -444,7 +444,7 @@ public class SVGMesh
 						int Count = szVals.Length;
 
 						int ind = Verts.Count;
-						Vector2 LastV = Vector2.zero;
+						Vector2 LastV = new Vector2(float.NaN, float.NaN);
 
 						for (int j = 0; j < Count; j++)
 						{
@@ -525,8 +525,8 @@ public class SVGMesh
 						int Rin = TXT.IndexOf("rotate(");
 						if (Rin != -1)
 						{
-							int start = TXT.IndexOf("(", Rin) + Rin;
-							int end = TXT.IndexOf(",");
+							int start = TXT.IndexOf("(", Rin);
+							int end = TXT.IndexOfAny(new char[] { ',', ' ', ')' }, start + 1);
 
 							start++;
 
@@ -586,9 +586,9 @@ public class SVGMesh
 							case "tl": Txt.anchor = TextAnchor.LowerLeft; break;
 							case "tc": Txt.anchor = TextAnchor.LowerCenter; break;
 							case "tr": Txt.anchor = TextAnchor.LowerRight; break;
-							case "ml": Txt.anchor = TextAnchor.MiddleRight; break;
+							case "ml": Txt.anchor = TextAnchor.MiddleLeft; break;
 							case "mc": Txt.anchor = TextAnchor.MiddleCenter; break;
-							case "mr": Txt.anchor = TextAnchor.MiddleLeft; break;
+							case "mr": Txt.anchor = TextAnchor.MiddleRight; break;
 							case "bl": Txt.anchor = TextAnchor.UpperLeft; break;
 							case "bc": Txt.anchor = TextAnchor.UpperCenter; break;
 							case "br": Txt.anchor = TextAnchor.UpperRight; break;
