@@ -47,7 +47,7 @@ public class CollabTests
     [Fact]
     public void TheClientJoinsItsGroupAndChatsWithAnotherUser()
     {
-        ArdiServer.Server s = ViewerTests.OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
@@ -104,7 +104,7 @@ public class CollabTests
     [Fact]
     public void SharesGoBothWaysAndAPresenterIsFollowed()
     {
-        ArdiServer.Server s = ViewerTests.OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
@@ -145,7 +145,7 @@ public class CollabTests
     [Fact]
     public void ARenamedUserReconnectsAndKeepsItsSettings()
     {
-        ArdiServer.Server s = ViewerTests.OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
@@ -169,7 +169,7 @@ public class CollabTests
     [Fact]
     public void PushToTalkIsHeardBackInEchoMode()
     {
-        ArdiServer.Server s = ViewerTests.OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {

@@ -156,7 +156,7 @@ public class PanelTests
     [Fact]
     public void ASiteIsChosenFromTheSubSites()
     {
-        ArdiServer.Server s = OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
@@ -202,20 +202,10 @@ public class PanelTests
         }
     }
 
-    // The replacement server on the web port the client assumes (the scripts that build URLs from WebServerURL
-    // alone reach port 80); null when port 80 is taken on this machine.
-    static ArdiServer.Server OnPort80()
-    {
-        ArdiServer.Server s = new ArdiServer.Server(System.IO.Path.Combine(System.AppContext.BaseDirectory, "site")) { DataPort = Scene.FreePort(), DiscoveryPort = Scene.FreePort() };
-        try { s.Start(); }
-        catch (System.Net.HttpListenerException) { return null; }
-        return s;
-    }
-
     [Fact]
     public void ANewerClientBuildIsOffered()
     {
-        ArdiServer.Server s = OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {

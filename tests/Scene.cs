@@ -103,4 +103,14 @@ public static class Scene
         s.Start();
         return s;
     }
+
+    // The replacement server on the web port the client assumes (the scripts that build URLs from WebServerURL
+    // alone reach port 80) and the voice port the client names; null when port 80 is taken on this machine.
+    public static ArdiServer.Server OnPort80()
+    {
+        ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site")) { DataPort = FreePort(), DiscoveryPort = FreePort(), CollabPort = FreePort() };
+        try { s.Start(); }
+        catch (System.Net.HttpListenerException) { return null; }
+        return s;
+    }
 }

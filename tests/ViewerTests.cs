@@ -7,14 +7,6 @@ using Xunit;
 // addresses from ARDIServer.WebServerURL, the host alone); each test passes by when port 80 is taken.
 public class ViewerTests
 {
-    internal static ArdiServer.Server OnPort80()
-    {
-        ArdiServer.Server s = new ArdiServer.Server(System.IO.Path.Combine(System.AppContext.BaseDirectory, "site")) { DataPort = Scene.FreePort(), DiscoveryPort = Scene.FreePort(), CollabPort = Scene.FreePort() };
-        try { s.Start(); }
-        catch (System.Net.HttpListenerException) { return null; }
-        return s;
-    }
-
     static GameObject Child(GameObject parent, string name, params System.Type[] types)
     {
         GameObject g = new GameObject(name, types);
@@ -66,7 +58,7 @@ public class ViewerTests
     [Fact]
     public void ScenesAreListedLoadedAndWalked()
     {
-        ArdiServer.Server s = OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
@@ -109,7 +101,7 @@ public class ViewerTests
     [Fact]
     public void TheCommandLineSceneOpensAndASearchMovesToItsMatch()
     {
-        ArdiServer.Server s = OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
@@ -138,7 +130,7 @@ public class ViewerTests
     [Fact]
     public void TheMapPlacesItsAssetsOnTheCurrentLevel()
     {
-        ArdiServer.Server s = OnPort80();
+        ArdiServer.Server s = Scene.OnPort80();
         if (s == null) return;
         using (s)
         {
