@@ -104,13 +104,14 @@ public static class CoreScene
         collab.MessageButton = new GameObject("MessageButton").AddComponent<Button>();
         collab.ScreenShotButton = new GameObject("ScreenShotButton").AddComponent<Button>();
         GameObject icons = collab.ButtonIcons = Node("Icons", core, false);
-        collab.UsernameIndicators.Add(Label("Username", icons));
+        Text username = Label("Username", icons);
+        collab.UsernameIndicators.Add(username);
 
         collab.PopupText = Node("PopupText", core, false).AddComponent<PopupTextEntry>();
         collab.PopupText.Panel = Node("Panel", collab.PopupText.gameObject);
         collab.PopupText.Heading = Label("Heading", collab.PopupText.Panel);
         collab.PopupText.Entry = Node("Entry", collab.PopupText.Panel).AddComponent<InputField>();
-        UsernameHandler rename = icons.GetComponentInChildren<Text>(true).gameObject.AddComponent<UsernameHandler>();
+        UsernameHandler rename = username.gameObject.AddComponent<UsernameHandler>();
         rename.CollabUI = collab;
         rename.PopupText = collab.PopupText;
 

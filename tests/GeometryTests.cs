@@ -43,7 +43,7 @@ public class GeometryTests
         Assert.Equal(new Vector3(10, 0, -10), m.vertices[6]);
         Assert.Equal(new Color(0, 0, 1, 1), m.colors[6]);
         Assert.All(m.triangles.Skip(6).Take(6), i => Assert.InRange(i, 4, 7));
-        Assert.Equal(6, m.triangles.Skip(6).Take(6).Distinct().Count() + 2);
+        Assert.Equal(4, m.triangles.Skip(6).Take(6).Distinct().Count());
         // The ellipse (stroked: a ring of inner and outer points), turned a quarter: long across z, short across x.
         Vector3[] ellipse = m.vertices.Skip(8).ToArray();
         Assert.Equal(2f, ellipse.Max(v => v.x) - ellipse.Min(v => v.x), 1);
