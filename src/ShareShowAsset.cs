@@ -21,7 +21,7 @@ public class ShareShowAsset : MonoBehaviour, IShareHandler
         Debug.Log("SelectAsset Recieved: " + Remainder);
 
         // Search for that system...
-        string SearchUrl = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
+        string SearchUrl = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
 
         string search360api = "http://" + SearchUrl + "/api/360/camerasearch?query=%23" + Remainder + "&version=2";
 

@@ -8,5 +8,7 @@ public static class Program
     {
         CoreScene.Build();
         Player.Run();
+        // Unity's player ends every thread when it quits.
+        System.Environment.Exit(0);
     }
 }

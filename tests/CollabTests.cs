@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Collaboration between the client and another user of the replacement server's collaboration service (port 80,
-// where CollabConnection looks for /api/connect); the other user is the client library itself on its own connection.
+// Collaboration between the client and another user of the replacement server's collaboration service; the other
+// user is the client library itself on its own connection. The client's voice goes to port 1229.
 public class CollabTests
 {
     class Peer : ColabClient.CollabClient
@@ -36,7 +36,7 @@ public class CollabTests
 
     static CollabConnection Connected(ArdiServer.Server s, out Peer visitor)
     {
-        ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+        ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
         CollabConnection collab = c.CollabUI;
         visitor = Visitor(s);
         Peer v = visitor;
@@ -47,9 +47,7 @@ public class CollabTests
     [Fact]
     public void TheClientJoinsItsGroupAndChatsWithAnotherUser()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
             CollabConnection collab = Connected(s, out Peer visitor);
             string me = System.Environment.MachineName;
@@ -104,9 +102,7 @@ public class CollabTests
     [Fact]
     public void SharesGoBothWaysAndAPresenterIsFollowed()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
             CollabConnection collab = Connected(s, out Peer visitor);
             visitor.MoveToChannel(1);
@@ -145,9 +141,7 @@ public class CollabTests
     [Fact]
     public void ARenamedUserReconnectsAndKeepsItsSettings()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
             CollabConnection collab = Connected(s, out Peer visitor);
             UsernameHandler rename = collab.ButtonIcons.GetComponentInChildren<UsernameHandler>(true);
@@ -160,7 +154,7 @@ public class CollabTests
             Assert.True(Until(visitor, () => collab.CollabButton.gameObject.activeSelf));
             CollabConnection.SetConfigurationItem("Layout", "Wide");
             System.Net.Http.HttpClient web = new System.Net.Http.HttpClient();
-            Assert.True(Until(visitor, () => web.GetStringAsync("http://127.0.0.1/share/getusersettings?user=Shift%20Lead").Result.Contains("<Layout>Wide</Layout>")));
+            Assert.True(Until(visitor, () => web.GetStringAsync("http://127.0.0.1:" + s.WebPort + "/share/getusersettings?user=Shift%20Lead").Result.Contains("<Layout>Wide</Layout>")));
             collab.HandleUserName("Shift Lead");
             Assert.True(Until(visitor, () => CollabConnection.GetConfigurationItem("Layout") == "Wide"));
         }
@@ -169,9 +163,7 @@ public class CollabTests
     [Fact]
     public void PushToTalkIsHeardBackInEchoMode()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server(voicePort: 1229))
         {
             CollabConnection collab = Connected(s, out Peer visitor);
             collab.PTTDown();
@@ -179,6 +171,21 @@ public class CollabTests
             System.Threading.Thread.Sleep(300);
             Assert.True(Until(visitor, () => Camera.main.GetComponents<AudioSource>().Any(a => a.clip != null && a.clip.name == "Voice Chat Circular Audio Buffer" && a.isPlaying)));
             collab.PTTUp();
+        }
+    }
+
+    // Quitting closes the voice socket under its listener, which must end quietly: an error there ends the process.
+    [Fact]
+    public void QuittingLeavesTheServerAndEndsTheVoiceListener()
+    {
+        using (ArdiServer.Server s = Scene.Server(voicePort: 1229))
+        {
+            CollabConnection collab = Connected(s, out Peer visitor);
+            System.Threading.Thread.Sleep(500);
+            Application.Quit();
+            Player.Run();
+            System.Threading.Thread.Sleep(300);
+            Assert.True(Until(visitor, () => visitor.Users.Count == 1));
         }
     }
 

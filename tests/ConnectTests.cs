@@ -134,9 +134,8 @@ public class ConnectTests
         using (ArdiServer.Server s = Scene.Server(19250))
         {
             ARDIServer c = Scene.Client();
-            Assert.True(Scene.Until(() => c.WebServerURL != ""));
-            Assert.Equal("127.0.0.1", c.WebServerURL);
-            Assert.Equal(s.WebPort, c.WebPortNumber);
+            Assert.True(Scene.Until(() => c.Connection == ARDIServer.ConnectionStatus.connected));
+            Assert.Equal("127.0.0.1:" + s.WebPort, c.WebURL);
         }
     }
 

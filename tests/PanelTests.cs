@@ -45,39 +45,12 @@ public class PanelTests
         return b;
     }
 
+    // The replacement's licence always refuses: the status holds the connection for five seconds, then opens the list.
     [Fact]
-    public void TheStatusFollowsTheConnectionAndOpensTheServerList()
+    public void TheStatusWaitsOutTheLicenceAndOpensTheServerList()
     {
         using (ArdiServer.Server s = Scene.Server())
         {
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
-            ConnectionDetails status = Panel<ConnectionDetails>("Status");
-            status.Status = status.gameObject.AddComponent<Text>();
-            status.BlockoutObject = new GameObject("Blockout");
-            status.ServerList = Servers(c);
-            status.ServerButton = Panel<UITransition>("ServerButton");
-            Scene.Frames(1);
-            Assert.True(Scene.Until(() => status.Status.text == "Connected"));
-            Assert.True(status.ServerButton.IsOpen);
-            Assert.Equal("1", PlayerPrefs.GetString("ServerNameCount"));
-            Assert.Equal("127.0.0.1|Riverside Water Treatment", PlayerPrefs.GetString("AddressList0"));
-            Assert.Contains("Riverside Water Treatment ( 127.0.0.1 )", Labels(status.ServerList.GetComponent<ServerBrowser>().ServerList));
-
-            ConnectionDetails.SetMessage("Asset Required");
-            Assert.Equal("Asset Required", ConnectionDetails.GetMessage());
-            Assert.Equal("Asset Required", status.Status.text);
-
-            c.Connect("127.0.0.1:" + Scene.FreePort());
-            Assert.True(Scene.Until(() => status.Status.text.StartsWith("Failed To Connect To 127.0.0.1:")));
-        }
-    }
-
-    [Fact]
-    public void ALicenceErrorHoldsTheConnectionForFiveSeconds()
-    {
-        using (ArdiServer.Server s = Scene.Server())
-        {
-            XmlSetting(s, "license_error", "seats");
             ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             Time.timeScale = 5f;
             ConnectionDetails status = Panel<ConnectionDetails>("Status");
@@ -89,15 +62,17 @@ public class PanelTests
             Assert.False(status.ServerButton.IsOpen);
             Assert.True(Scene.Until(() => status.Status.text == "Connected"));
             Assert.True(status.ServerButton.IsOpen);
-        }
-    }
+            Assert.Equal("1", PlayerPrefs.GetString("ServerNameCount"));
+            Assert.Equal("127.0.0.1:" + s.WebPort + "|Riverside Water Treatment", PlayerPrefs.GetString("AddressList0"));
+            Assert.Contains("Riverside Water Treatment ( 127.0.0.1:" + s.WebPort + " )", Labels(status.ServerList.GetComponent<ServerBrowser>().ServerList));
 
-    static void XmlSetting(ArdiServer.Server s, string name, string value)
-    {
-        System.Xml.XmlElement e = s.Site.Doc.CreateElement("setting");
-        e.SetAttribute("name", name);
-        e.InnerText = value;
-        s.Site.Root.SelectSingleNode("settings").AppendChild(e);
+            ConnectionDetails.SetMessage("Asset Required");
+            Assert.Equal("Asset Required", ConnectionDetails.GetMessage());
+            Assert.Equal("Asset Required", status.Status.text);
+
+            c.Connect("127.0.0.1:" + Scene.FreePort());
+            Assert.True(Scene.Until(() => status.Status.text.StartsWith("Failed To Connect To 127.0.0.1:")));
+        }
     }
 
     [Fact]
@@ -156,14 +131,12 @@ public class PanelTests
     [Fact]
     public void ASiteIsChosenFromTheSubSites()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
             System.Xml.XmlElement sites = s.Site.Doc.CreateElement("sites");
             sites.InnerXml = "<site url=\"north\">North Works</site><site url=\"south\">South Works</site>";
             s.Site.Root.AppendChild(sites);
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             ConnectionDetails status = Panel<ConnectionDetails>("Status");
             status.Status = status.gameObject.AddComponent<Text>();
             status.BlockoutObject = new GameObject("Blockout");
@@ -179,6 +152,8 @@ public class PanelTests
             north.OpenServer();
             Assert.True(Scene.Until(() => c.FriendlyName == "North Works"));
             Assert.Equal(ARDIServer.ConnectionStatus.connected, c.Connection);
+            Assert.Equal("127.0.0.1:" + s.WebPort + "/s/north", c.WebURL);
+            Assert.True(Scene.Until(() => c.ARDIProperties.Count > 0));
         }
     }
 
@@ -205,11 +180,9 @@ public class PanelTests
     [Fact]
     public void ANewerClientBuildIsOffered()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             ServerStatus status = Panel<ServerStatus>("ServerStatus");
             status.VersionText = status.gameObject.AddComponent<Text>();
             status.NewVersion = new GameObject("NewVersion");

@@ -92,25 +92,15 @@ public static class Scene
         }
     }
 
-    // The replacement ARDI server with its example site, on free ports of this machine.
-    public static ArdiServer.Server Server(int discoveryPort = 0, int dataPort = 0)
+    // The replacement ARDI server with its example site, on free ports of this machine (or the ones given).
+    public static ArdiServer.Server Server(int discoveryPort = 0, int dataPort = 0, int voicePort = 0)
     {
         ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site"))
         {
-            WebPort = FreePort(), DataPort = dataPort == 0 ? FreePort() : dataPort, CollabPort = FreePort(), MumblePort = FreePort(), VoicePort = FreePort(),
+            WebPort = FreePort(), DataPort = dataPort == 0 ? FreePort() : dataPort, CollabPort = FreePort(), MumblePort = FreePort(), VoicePort = voicePort == 0 ? FreePort() : voicePort,
             DiscoveryPort = discoveryPort == 0 ? FreePort() : discoveryPort
         };
         s.Start();
-        return s;
-    }
-
-    // The replacement server on the web port the client assumes (the scripts that build URLs from WebServerURL
-    // alone reach port 80) and the voice port the client names; null when port 80 is taken on this machine.
-    public static ArdiServer.Server OnPort80()
-    {
-        ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site")) { DataPort = FreePort(), DiscoveryPort = FreePort(), CollabPort = FreePort() };
-        try { s.Start(); }
-        catch (System.Net.HttpListenerException) { return null; }
         return s;
     }
 }

@@ -58,11 +58,9 @@ public class ViewerTests
     [Fact]
     public void ScenesAreListedLoadedAndWalked()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             Assert.True(Scene.Until(() => c.Connected));
             c.EnvironmentAsset = 1;
             Scene360 v = Viewer(c);
@@ -101,11 +99,9 @@ public class ViewerTests
     [Fact]
     public void TheCommandLineSceneOpensAndASearchMovesToItsMatch()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1", "--scene", "202");
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort, "--scene", "202");
             Assert.True(Scene.Until(() => c.Connected));
             c.EnvironmentAsset = 1;
             Scene360 v = Viewer(c);
@@ -130,11 +126,9 @@ public class ViewerTests
     [Fact]
     public void TheMapPlacesItsAssetsOnTheCurrentLevel()
     {
-        ArdiServer.Server s = Scene.OnPort80();
-        if (s == null) return;
-        using (s)
+        using (ArdiServer.Server s = Scene.Server())
         {
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1");
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             MapLoader map = new GameObject("Map", typeof(RectTransform)).AddComponent<MapLoader>();
             map.gameObject.AddComponent<Animator>();
             map.LoadingPanel = Child(map.gameObject, "Loading");

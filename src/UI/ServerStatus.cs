@@ -44,8 +44,8 @@ public class ServerStatus : UITransition
 #elif UNITY_STANDALONE
         Platform = "win64";
 #endif
-        UnityEngine.Debug.Log("Checking For Client Updates: http://" + Srv.WebServerURL + "/clients?platform=" + Platform + "&client=" + ClientName);
-        WWW Query = new WWW("http://" + Srv.WebServerURL + "/clients?platform=" + Platform + "&client=" + ClientName);
+        UnityEngine.Debug.Log("Checking For Client Updates: http://" + Srv.WebURL + "/clients?platform=" + Platform + "&client=" + ClientName);
+        WWW Query = new WWW("http://" + Srv.WebURL + "/clients?platform=" + Platform + "&client=" + ClientName);
         yield return Query;
         if (string.IsNullOrEmpty(Query.error))
         {

@@ -50,7 +50,7 @@ public class SiteBrowser : UITransition
                 RectTransform NewRect = NewButton.GetComponent<RectTransform>();
                 NewRect.transform.GetChild(0).gameObject.GetComponent<Text>().text = Record.Name;
                 UISiteButton B = NewButton.GetComponent<UISiteButton>();
-                B.ServerURL = Srv.WebServerURL+"/s/"+Record.URL;
+                B.ServerURL = Srv.WebURL+"/s/"+Record.URL;
                 if(Srv.Username != string.Empty)
                 {
                     B.ServerURL = Srv.Username + ":" + Srv.Password + "@" + B.ServerURL;

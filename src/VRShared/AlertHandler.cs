@@ -33,7 +33,7 @@ public class AlertHandler : MonoBehaviour
         
         ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
         string sceneNum = Scene.currentScene.ARDIID.ToString();
-        string ServerConfirm = "http://" + Srv.WebServerURL + "/api/360/getalerts?id=" + sceneNum;
+        string ServerConfirm = "http://" + Srv.WebURL + "/api/360/getalerts?id=" + sceneNum;
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerConfirm);
         WebResponse response = request.GetResponse();
         Debug.Log(((HttpWebResponse)response).StatusDescription);

@@ -272,6 +272,8 @@ namespace ArdiServer
             b.Append("</services><settings>");
             foreach (XmlElement s in Site.All("settings/setting"))
                 b.Append("<setting name=\"").Append(Esc(s.GetAttribute("name"))).Append("\">").Append(Esc(s.InnerText)).Append("</setting>");
+            // No licence server stands behind the replacement: its licence always refuses.
+            b.Append("<setting name=\"license_error\">No licence server</setting>");
             b.Append("</settings></ardi>");
             return new Reply(200, b.ToString());
         }

@@ -53,7 +53,10 @@ namespace UnityEngine
     {
         public static Color color = Color.white;
         public static Matrix4x4 matrix = Matrix4x4.identity;
-        public static GUISkin skin = new GUISkin();
+        static readonly GUISkin defaultSkin = new GUISkin();
+        static GUISkin current = defaultSkin;
+        // Setting no skin gives back the default skin, as in Unity.
+        public static GUISkin skin { get { return current; } set { current = value ?? defaultSkin; } }
         static readonly List<Vector2> clicks = new List<Vector2>();
         // A click at a GUI point (top-left origin), taken by the first button drawn over it in the next OnGUI.
         public static void Click(Vector2 point) { clicks.Add(point); }

@@ -137,7 +137,8 @@ public class ARDIServer : MonoBehaviour {
                 return WebServerURL;
             }
 
-            return WebServerURL + ":" + WebPortNumber.ToString();
+            int ps = WebServerURL.IndexOf('/');
+            return ps == -1 ? WebServerURL + ":" + WebPortNumber.ToString() : WebServerURL.Insert(ps, ":" + WebPortNumber);
         }
     }
 
@@ -358,6 +359,18 @@ public class ARDIServer : MonoBehaviour {
                 {
 
                 }
+            }
+        }
+    }
+
+    void Update()
+    {
+        if (MonitorThread != null && !MonitorThread.IsAlive)
+        {
+            MonitorThread = null;
+            if (WebServerURL != string.Empty)
+            {
+                Connect(WebURL);
             }
         }
     }
@@ -705,7 +718,7 @@ public class ARDIServer : MonoBehaviour {
 
                         if (Browser != null)
                         {
-                            Browser.NameServer(WebServerURL, FriendlyName);
+                            Browser.NameServer(WebURL, FriendlyName);
                         }
                     }
                     catch
@@ -817,7 +830,7 @@ public class ARDIServer : MonoBehaviour {
             }
 			CollabUI.DefaultGroup = CollabGroup;
 			CollabUI.Username = Username;
-            CollabUI.ARDIServer = WebServerURL;
+            CollabUI.ARDIServer = WebURL;
             CollabUI.enabled = true;
 		}
     }

@@ -408,6 +408,8 @@ namespace ColabClient
                     {
                         break;
                     }
+                    if (Listener == null)
+                        break;
 
                     if (Result[0] == 0x20)
                     {

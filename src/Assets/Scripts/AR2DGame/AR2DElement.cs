@@ -625,8 +625,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						if (IKH != -1) {
 							URL = TestURL;
 						} else {
-							URL = "http://" + Srv.WebServerURL + TestURL;
-							if (URL.IndexOf (Srv.WebServerURL) > -1) {
+							URL = "http://" + Srv.WebURL + TestURL;
+							if (URL.IndexOf (Srv.WebURL) > -1) {
 								UseSSO = true;
 							}
 						}
@@ -2040,7 +2040,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 								RectTransform rtn=NewPropB.GetComponent<RectTransform>();
 								rtn.anchoredPosition = new Vector2(rtb.anchoredPosition.x + xj, rtb.anchoredPosition.y);
 
-								string Base = Srv.WebServerURL;
+								string Base = Srv.WebURL;
 								int ix = Base.IndexOf ("/s/");
 								if (ix != -1) {
 									Base = Base.Substring (0, ix);

@@ -521,7 +521,7 @@ public class Scene360 : MonoBehaviour
     IEnumerator CreatePath(int TargetAsset, int StartScene)
     {
         //Open search URL
-        string WebServer = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
+        string WebServer = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
         string RequestString = "http://" + WebServer + "/asset/route?from=" + StartScene + "&to=" + EndScene + "&format=xml";
         bool Failed = false;
 
@@ -637,7 +637,7 @@ public class Scene360 : MonoBehaviour
     {
         int TargetScene = -1;
         Debug.Log("SelectAsset Recieved: " + ID);
-        string WebServer = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
+        string WebServer = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
         WWWForm WebForm = new WWWForm();
         WebForm.AddField("query", "#" + ID.ToString());
         WebForm.AddField("version", "2");

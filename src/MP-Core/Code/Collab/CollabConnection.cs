@@ -473,6 +473,7 @@ public class CollabConnection : MonoBehaviour {
 					if (NoService != -1) {
 						Server = Server.Substring (0, NoService);
 					}
+					Server = Server.Split (':') [0];
 				}
 				try {
 					Port = int.Parse (n.Attributes ["port"].Value);

@@ -73,14 +73,10 @@ public class MapLoader : MonoBehaviour
     IEnumerator LoadMapSet()
     {
         ARDIServer Svr = DataCore.GetCore().GetComponent<ARDIServer> ();
-        TmpServer = Svr.WebServerURL;
+        TmpServer = Svr.WebURL;
         BaseServer = TmpServer;
 
-        int ps = BaseServer.IndexOf (':');
-        if (ps != -1) {
-            BaseServer = BaseServer.Substring (0, ps);
-        }
-        ps = BaseServer.IndexOf ('/');
+        int ps = BaseServer.IndexOf ('/');
         if (ps != -1) {
             BaseServer = BaseServer.Substring (0, ps);
         }
