@@ -806,7 +806,7 @@ public class AOEEngine : MonoBehaviour
             for (int i = 3; i < InputVectors.Count; i++)
             {
                 float dist = p.GetDistanceToPoint(InputVectors[i]);
-                if (dist > 0.01f)
+                if (Mathf.Abs(dist) > 0.01f)
                 {
                     LowDimension = false;
                     break;
@@ -897,7 +897,7 @@ public class AOEEngine : MonoBehaviour
             bool FlagIsValid = false;
             foreach (Vector3 V in InputVectors)
             {
-                double val = ((V.x - DoStep[0]) + (V.y - DoStep[1]) + (V.z - DoStep[2]));
+                double val = (V - new Vector3((float)DoStep[0], (float)DoStep[1], (float)DoStep[2])).magnitude;
                 if (System.Math.Abs(val) < 0.1)
                 {
                     FlagIsValid = true;

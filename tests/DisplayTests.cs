@@ -61,6 +61,36 @@ public class DisplayTests
     }
 
     [Fact]
+    public void WithoutReplacingOthersEachAssetKeepsItsOwnLevel()
+    {
+        Renderer[] tanks = Assets(20, 40);
+        modes.DisplayModes[0].ReplaceOthers = false;
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Active && Mathf.Abs(Level(tanks[1]) - 1f) < 0.005f));
+        Assert.Equal(0.5f, Level(tanks[0]), 2);
+    }
+
+    [Fact]
+    public void AnAreaOfEffectOnAVisualisedAssetFollowsItsLevel()
+    {
+        Renderer[] tanks = Assets(10, 40);
+        AreaOfEffect area = tanks[0].gameObject.AddComponent<AreaOfEffect>();
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Active && Mathf.Abs(area.Value - 0.25f) < 0.005f));
+    }
+
+    [Fact]
+    public void ShowingEverythingFinishesItsTransition()
+    {
+        Assets(10);
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Active));
+        modes.SetEverything("Everything");
+        Assert.True(modes.Transitioning);
+        Assert.True(Scene.Until(() => !modes.Transitioning));
+    }
+
+    [Fact]
     public void AHotkeySwitchesTheModeOnAndOff()
     {
         Renderer[] tanks = Assets(1, 2);
@@ -178,27 +208,34 @@ public class DisplayTests
         }
     }
 
-    [Fact]
-    public void AreasOfEffectBecomeSpheresAndHulls()
+    // A tetrahedron and its mirror image (the fourth corner on either side of the plane of the first three), each
+    // corner with its own value: the hull has the four corners, four faces, and each corner's colour is its value.
+    [Theory]
+    [InlineData(2f)]
+    [InlineData(-2f)]
+    public void AreasOfEffectBecomeSpheresAndHulls(float fourth)
     {
         Renderer[] tanks = Assets(10);
         AOEEngine engine = modes.AOERenderer;
         AreaOfEffect lone = new GameObject("Lone").AddComponent<AreaOfEffect>();
         lone.transform.position = new Vector3(50, 0, 0);
         lone.Size = 2f;
-        Vector3[] corners = { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1), new Vector3(1, 1, 1) };
-        foreach (Vector3 p in corners)
+        Vector3[] corners = { new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(0, 2, 0), new Vector3(0, 0, fourth) };
+        for (int i = 0; i < corners.Length; i++)
         {
             AreaOfEffect a = new GameObject("Probe").AddComponent<AreaOfEffect>();
-            a.transform.position = p;
+            a.transform.position = corners[i];
             a.Size = 3f;
-            a.Value = 0.5f;
+            a.Value = 0.1f * (i + 1);
         }
+        engine.ApplySizeOffsets = false;
         engine.enabled = true;
         Assert.True(GameObject.Find("AOE Radius Sphere #0") || GameObject.Find("AOE Radius Sphere #1"));
-        MeshFilter hull = Object.FindObjectsOfType<AOESlicer>().Single().GetComponent<MeshFilter>();
-        Assert.Equal(5, hull.sharedMesh.vertexCount);
-        Assert.Equal(6 * 3, hull.sharedMesh.triangles.Length);
+        Mesh hull = Object.FindObjectsOfType<AOESlicer>().Single().GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(4, hull.vertexCount);
+        Assert.Equal(4 * 3, hull.triangles.Length);
+        for (int v = 0; v < 4; v++)
+            Assert.Equal(0.1f * (System.Array.IndexOf(corners, hull.vertices[v]) + 1), hull.colors[v].r, 3);
         engine.enabled = false;
         Scene.Frames(1);
         Assert.Empty(Object.FindObjectsOfType<AOESlicer>());
@@ -241,6 +278,11 @@ public class ShadingTests
         ShaderHistory.AssignMaterial(tank, glow, high, true, 50);
         ShaderHistory.AssignColour(tank, Color.red, low, 10);
         Assert.StartsWith("Glow", r.sharedMaterial.name);
+        glow.color = Color.white;
+        MonoBehaviour top = core.GetComponent<ControlSystem>();
+        ShaderHistory.AssignColour(tank, Color.blue, top, 80);
+        Assert.Equal(Color.blue, r.materials[0].GetColor("_Color"));
+        ShaderHistory.Remove(tank, top);
         ShaderHistory.Hide(tank, low, true, 60);
         Assert.False(r.enabled);
         ShaderHistory.Show(tank, high, true, 70);

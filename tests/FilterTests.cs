@@ -109,6 +109,9 @@ public class FilterTests
         Assert.True(Scene.Until(() => !Shown(tank)));
         Assert.True(Shown(pump) && Shown(valve));
         Assert.Equal(new[] { "Items Near Pump" }, Rows());
+        filters.RemoveFilter(FilterSystem.FilterDef.FilterStyle.localrelationship, "LRPumpPipe");
+        Assert.False(Escapable.Contains(filters));
+        Assert.True(Scene.Until(() => Shown(tank)));
     }
 
     [Fact]

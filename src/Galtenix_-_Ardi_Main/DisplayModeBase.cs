@@ -661,6 +661,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 		this.ActiveMode = new DisplayModeInfo();
 		this.ActiveMode.Title = ViewName;
+		this.ActiveMode.Name = "Custom";
 		this.ModeName = "Custom";
 		this.OldModeName = "Custom";
 		this.InTransition = true;
@@ -2041,6 +2042,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 						}
                         this.ToUpdate.Add(new DisplayModeBase.UpdateInfo(Rc2.ToArray(), Rel));
 						this.ToUpdate[this.ToUpdate.Count - 1].HadShadows = true;
+						this.ToUpdate[this.ToUpdate.Count - 1].AoE = this.List[Pos3].GetComponent<AreaOfEffect>();
 						this.ToUpdate[this.ToUpdate.Count - 1].HadCollider = true;
 						if (this.CustomSampler != null && this.CustomSampler.intcomparison)
 						{

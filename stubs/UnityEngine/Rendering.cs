@@ -121,15 +121,16 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        // As in Unity: reading material(s) gives this renderer its own copies of shared materials, once.
+        // As in Unity: reading material(s) gives this renderer its own copy of each material that it did not copy itself,
+        // however the material was assigned.
         Material[] shared = new Material[] { new Material((Shader)null) { name = "Default-Material" } };
-        bool[] owned = new bool[1];
+        readonly List<Material> copies = new List<Material>();
         bool on = true;
         public bool enabled { get { return on; } set { on = value; } }
         public Material material
         {
             get { return materials.Length > 0 ? shared[0] : null; }
-            set { shared[0] = value; owned[0] = true; }
+            set { shared[0] = value; }
         }
         public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
         public Material[] materials
@@ -137,15 +138,15 @@ namespace UnityEngine
             get
             {
                 for (int i = 0; i < shared.Length; i++)
-                    if (!owned[i] && shared[i] != null) { shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" }; owned[i] = true; }
+                    if (shared[i] != null && !copies.Contains(shared[i])) { shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" }; copies.Add(shared[i]); }
                 return (Material[])shared.Clone();
             }
-            set { shared = (Material[])value.Clone(); owned = new bool[shared.Length]; for (int i = 0; i < owned.Length; i++) owned[i] = true; }
+            set { shared = (Material[])value.Clone(); }
         }
         public Material[] sharedMaterials
         {
             get { return (Material[])shared.Clone(); }
-            set { shared = (Material[])value.Clone(); owned = new bool[shared.Length]; }
+            set { shared = (Material[])value.Clone(); }
         }
         public Rendering.ShadowCastingMode shadowCastingMode;
         public bool castShadows { get { return shadowCastingMode != Rendering.ShadowCastingMode.Off; } set { shadowCastingMode = value ? Rendering.ShadowCastingMode.On : Rendering.ShadowCastingMode.Off; } }

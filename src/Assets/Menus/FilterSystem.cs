@@ -93,6 +93,7 @@ public class FilterSystem : MonoBehaviour , EscapableAction
         Filters.Add(TD2);
 
         AddLRExceptions(G, Relationship, Distance , 0 , TD);
+        Esc += ful;
 
         FaderSystem ms = DataCore.GetCore().GetComponent<FaderSystem>();
         ms.DefaultAlpha = 0;

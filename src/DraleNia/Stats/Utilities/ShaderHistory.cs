@@ -609,7 +609,8 @@ public class ShaderHistory : MonoBehaviour {
 		}
 
 		MR.enabled = ShowMe;
-	    TintVal = OSH.History[i].Tint;
+		if(!TintFound)
+			TintVal = OSH.History[i].Tint;
 
 
 	    ShaderHistoryItem NewSHI = OSH.History[i];
