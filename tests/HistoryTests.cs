@@ -15,7 +15,7 @@ public class HistoryTests
         dss = c.GetComponent<DynamicServerSource>();
         temp = Scene.Var("Pump", "Temperature", "");
         temp.Format = "{0:0.0}";
-        dss.AddData(temp, "101:1:measurement", false);
+        dss.AddData(temp, "101:1:measurement", true);
         SharedVariable local = temp;
         Assert.True(Scene.Until(() => local.Value == "18.5"));
         return c.GetComponent<ARDIHistoryPlayback>();
@@ -33,15 +33,33 @@ public class HistoryTests
             h.Escaped();
             Assert.False(dss.Paused);
             h.EnableHistorian();
+            Assert.True(dss.Paused);
             h.DisableHistorian();
             Assert.Equal(ARDIHistoryPlayback.HistorianStatus.live, h.Status);
             Assert.False(dss.Paused);
         }
     }
 
-    [Fact]
-    public void AnInstantIsInterpolatedAndPlaybackMovesOn()
+    // Runs a test with the machine's clock in India (UTC+5:30): the client's times are local, the history's UTC.
+    static void InIndia(Action test)
     {
+        string was = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+        TimeZoneInfo.ClearCachedData();
+        try { test(); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", was);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    [Fact]
+    public void AnInstantIsInterpolatedAndPlaybackMovesOn() { InIndia(InstantAndPlayback); }
+
+    static void InstantAndPlayback()
+    {
+        Assert.Equal(TimeSpan.FromHours(5.5), TimeZoneInfo.Local.BaseUtcOffset);
         using (ArdiServer.Server s = Scene.Server())
         {
             ARDIHistoryPlayback h = Historian(s, out SharedVariable temp, out _);
@@ -88,9 +106,41 @@ public class HistoryTests
             Assert.True(h.Comparing);
             Assert.True(h.GetComponent<DisplayModeBase>().Differential);
             Assert.True(Scene.Until(() => temp.Value == "-8"));
+
+            // Scrubbing moves both instants; another context is compared at the instant given.
+            h.SetCursor(Midnight.AddMinutes(45).ToLocalTime());
+            Assert.True(Scene.Until(() => temp.Value == "1"));
+            h.EnableComparison(2, Midnight.AddMinutes(25).ToLocalTime());
+            Assert.True(Scene.Until(() => temp.Value == "6"));
             h.DisableComparison();
             Assert.False(h.GetComponent<DisplayModeBase>().Differential);
             Assert.False(h.Comparing);
+        }
+    }
+
+    [Fact]
+    public void LiveValuesAreComparedWithAnEarlierInstantUntilTheComparisonEnds() { InIndia(LiveComparison); }
+
+    static void LiveComparison()
+    {
+        using (ArdiServer.Server s = Scene.Server())
+        {
+            ARDIHistoryPlayback h = Historian(s, out SharedVariable temp, out _);
+            h.EnableHistorian();
+            h.CurrentViewTime = Midnight.AddMinutes(10).ToLocalTime();
+            h.FetchInstant();
+            Assert.True(Scene.Until(() => temp.Value == "16"));
+            h.DisableHistorian();
+
+            h.SetComparisonTime(Midnight.AddMinutes(30).ToLocalTime());
+            h.SetComparisonContext(2);
+            Assert.True(Scene.Until(() => h.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison));
+            Assert.Equal("-10.5", temp.Value);
+            s.Live.SetValue("101:1:measurement", "30");
+            Assert.True(Scene.Until(() => temp.Value == "1"));
+            h.DisableComparison();
+            Assert.Equal(ARDIHistoryPlayback.HistorianStatus.live, h.Status);
+            Assert.True(Scene.Until(() => temp.Value == "30"));
         }
     }
 

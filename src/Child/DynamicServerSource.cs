@@ -384,7 +384,7 @@ public class DynamicServerSource : MonoBehaviour {
 
                 try {
                     if( Data.HPoint != null ) {
-                        Share.SetValue( float.Parse( Data.LastValue ) - ( float )Data.HPoint.GetValueAt( ComparisonTime ) );
+                        Share.SetValue( float.Parse( Data.LastValue ) - ( float )Data.HPoint.GetValueAt( ComparisonTime.ToUniversalTime() ) );
                     }
                 } catch {
                 }
@@ -520,7 +520,7 @@ public class DynamicServerSource : MonoBehaviour {
                         if( ( HStream != null ) && ( Find.HPoint != null ) ) {
                             // Operate in the presence of historical data stream
                             try {
-                                OriginalValue = ( float )Find.HPoint.GetValueAt( ComparisonTime );
+                                OriginalValue = ( float )Find.HPoint.GetValueAt( ComparisonTime.ToUniversalTime() );
                             } catch {
                             }
                         }

@@ -143,7 +143,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         if (this.Status != ARDIHistoryPlayback.HistorianStatus.live && this.Status != ARDIHistoryPlayback.HistorianStatus.nodata)
         {
-            this.Cooldown();
+            this.DisableHistorian();
         }
         Escapable.RemoveEscapable(this);
     }
@@ -217,7 +217,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         {
             try
             {
-                dictionary.Add(historyPoint.Prop.Source, historyPoint.GetValueAt(this.CurrentViewTime).ToString());
+                dictionary.Add(historyPoint.Prop.Source, historyPoint.GetValueAt(this.CurrentViewTime.ToUniversalTime()).ToString());
             }
             catch
             {
@@ -531,6 +531,12 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         Debug.Log("Sending Update Request...");
         base.StartCoroutine(this.RequestData());
+        if (this.Comparison)
+        {
+            this.CompareRequestStart = this.ComparisonBase;
+            this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
+            base.StartCoroutine(this.RequestComparisonData());
+        }
     }
 
     private IEnumerator RequestData()
@@ -1139,6 +1145,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             this.CompareAgainstLive = false;
         }
         this.Comparison = true;
+        this.ComparisonContext = Context;
         this.ComparisonBase = Spot;
         this.CompareRequestStart = Spot;
         this.CompareRequestEnd = Spot;
@@ -1154,6 +1161,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         this.Comparison = false;
         this.ComparisonStream = null;
         this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.waiting;
+        if (this.CompareAgainstLive)
+        {
+            this.Status = ARDIHistoryPlayback.HistorianStatus.live;
+            this.Src.ReleaseHistoryStream(true);
+        }
         if (this.Status != ARDIHistoryPlayback.HistorianStatus.live)
         {
             this.FetchInstant();
@@ -1929,7 +1941,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         this.Updating = false;
         this.Loading = false;
         this.Settled = true;
-        if (this.Loading == false && this.PlaybackSpeed == 0f)
+        if (this.Loading == false && this.PlaybackSpeed == 0f && !this.CompareAgainstLive)
         {
             this.SetCursor(this.CurrentViewTime, false);
         }
