@@ -132,7 +132,6 @@ public class lookat : ScriptStep {
     private GameObject Ob;
 
     public override void Begin() {
-        Start = Camera.main.transform.rotation;
         Debug.Log("Looking At " + Target);
         GameObject OB = Parent.GetObjectByName(Target);
         if (OB == null) {
@@ -141,6 +140,7 @@ public class lookat : ScriptStep {
         }
 
         Ob = Parent.GetObjectByName(Obj);
+        Start = Ob.transform.rotation;
 
         Ob.transform.LookAt(OB.transform);
         End = Ob.transform.rotation;
@@ -319,6 +319,7 @@ public class focus : ScriptStep {
     public override void Begin() {
         if (Target == string.Empty || Target == "none") {
             Parent.FocusedObject = null;
+            Finished();
             return;
         }
 

@@ -58,6 +58,7 @@ public static class CoreScene
         core.AddComponent<SearchIndex>();
         core.AddComponent<FilterSystem>();
         core.AddComponent<PropertyDisplay>();
+        core.AddComponent<AlertHandler>();
         // The scene's material and texture assets, in their plainest form.
         DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
         modes.DefaultVariableMaterial = new Material(Shader.Find("ARDI/Variable")) { name = "Variable" };

@@ -105,6 +105,10 @@ public class ControlTests
         Assert.True(Scene.Until(() => !m.enabled));
         Assert.True(Vector3.Distance(new Vector3(6, 0, 8), walker.transform.position) < 0.3f);
         Assert.False(ControlSystem.isLocked);
+        MoveTo nowhere = walker.AddComponent<MoveTo>();
+        Scene.Frames(2);
+        Assert.False(nowhere);
+        Assert.False(ControlSystem.isLocked);
 
         MoveToWithFocus f = walker.AddComponent<MoveToWithFocus>();
         f.Target = new GameObject("Door").transform;

@@ -60,6 +60,13 @@ public class IglooTests
     [Fact]
     public void TheRoomChoosesTheRigThatFollowsThePlayer()
     {
+        ReadCommandLineArgs.Args = new[] { "ArdiClient", "-iglooSenderName", "AtriumWall" };
+        try { RigFollowsThePlayer(); }
+        finally { ReadCommandLineArgs.Args = System.Environment.GetCommandLineArgs(); }
+    }
+
+    static void RigFollowsThePlayer()
+    {
         GameObject head = Head();
         List<OscMessage> warper = Warper(out int port);
         OscOut room = Room(port);
@@ -71,9 +78,9 @@ public class IglooTests
 
         IglooSpoutCamera rig = Object.FindObjectOfType<IglooSpoutCamera>();
         Assert.Equal(new Vector3(1, 2, 3), rig.transform.position);
-        Assert.Equal(new[] { "UnityCam1", "UnityCam2", "UnityCam3", "UnityCam4", "UnityCam5" }, rig.GetComponentsInChildren<Camera>().Select(c => c.name));
+        Assert.Equal(new[] { "AtriumWall1", "AtriumWall2", "AtriumWall3", "AtriumWall4", "AtriumWall5" }, rig.GetComponentsInChildren<Camera>().Select(c => c.name));
         Assert.Equal(new[] { 216f, 288f, 0f, 72f, 144f }, rig.GetComponentsInChildren<Camera>().Select(c => Mathf.Round(c.transform.localEulerAngles.y) % 360f));
-        Assert.True(Scene.Until(() => warper.Any(m => m.address == "/sourceCreated" && m.args.SequenceEqual(new object[] { "UnityCam", "multiCanvas" }))));
+        Assert.True(Scene.Until(() => warper.Any(m => m.address == "/sourceCreated" && m.args.SequenceEqual(new object[] { "AtriumWall", "multiCanvas" }))));
 
         room.Send("/gameEngine/setCameraType", 2f);
         Assert.True(Scene.Until(() => Object.FindObjectOfType<IglooUnwrapCamera>() != null && !rig));

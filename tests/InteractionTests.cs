@@ -127,6 +127,8 @@ public class InteractionTests
         SharedVariable v = Pump("Run", "0");
         RunScriptInteraction tour = v.gameObject.AddComponent<RunScriptInteraction>();
         tour.Name = "Tour";
+        tour.ScriptName = Path.Combine(Path.GetTempPath(), "ardi-tour-" + System.Guid.NewGuid().ToString("N") + ".xml");
+        File.WriteAllText(tour.ScriptName, "<script><option name=\"manualfade\"/><pause time=\"0.2\"/><setproperty target=\"Pump.Run\" amount=\"1\"/></script>");
         Switch sw = v.gameObject.AddComponent<Switch>();
         sw.VariableName = "Pump.Run";
         GameObject part = new GameObject("Impeller");
@@ -138,6 +140,10 @@ public class InteractionTests
         i.Interact("Tour");
         Assert.True(tour.isRunning());
         Assert.Empty(new Interactor(part).Interactions);
+        Assert.True(Scene.Until(() => !tour.isRunning()));
+        Assert.Equal("1", v.Value);
+        Assert.Equal(new[] { "Tour", "Turn On" }, new Interactor(part).Interactions);
+        File.Delete(tour.ScriptName);
     }
 
     [Theory]

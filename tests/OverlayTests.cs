@@ -74,7 +74,7 @@ public class OverlayTests
             ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             Time.timeScale = 10f;
             AR2DElement e = Overlay();
-            Assert.True(Scene.Until(() => c.Connected));
+            Assert.True(Scene.Until(() => c.Connected && c.ARDIProperties.Count > 0));
             e.ActiveARDIID = 101;
             e.Refresh();
             Assert.True(Scene.Until(() => e.BaseObject.GetComponentsInChildren<Text>().Any(t => t.text == "Pump 101")));
@@ -92,6 +92,9 @@ public class OverlayTests
             s.Live.SetValue("101:1:measurement", "21.25");
             s.Live.SetValue("101:4:state", "0");
             Assert.True(Scene.Until(() => Value(e, "Temperature").text == "21.3 C" && Value(e, "Status").text == "Stopped"));
+            // The site's display colours for Status (zero #CC3333).
+            Image state = e.BaseObject.GetComponentsInChildren<Transform>().First(t => t.name == "Status" && t.Find("FGImage")).Find("FGImage").GetComponent<Image>();
+            Assert.True(Scene.Until(() => state.color == new Color(0xCC / 255f, 0x33 / 255f, 0x33 / 255f, 1f)));
 
             s.Live.Event("pchange", "101>7>Checked today");
             Assert.True(Scene.Until(() => Value(e, "Notes").text == "Notes: Checked today"));

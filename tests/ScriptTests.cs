@@ -132,6 +132,22 @@ public class ScriptTests
     }
 
     [Fact]
+    public void ALookTurnsItsObjectFromWhereItFacedAndNoFocusFinishes()
+    {
+        Offline();
+        Plant();
+        GameObject marker = new GameObject("Marker");
+        marker.transform.position = new Vector3(0, 0, 5);
+        marker.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Camera.main.transform.rotation = Quaternion.Euler(30, 0, 0);
+        ScriptSystem2 s = Run("<focus target=\"none\"/><block/><lookat target=\"Pump\" obj=\"Marker\" timing=\"0.2\"/><block/><waitforclick/>");
+        Next();
+        Assert.True(Vector3.Angle(Vector3.forward, marker.transform.forward) < 0.5f);
+        ToEnd(s);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), marker.transform.rotation) < 0.5f);
+    }
+
+    [Fact]
     public void MotionStepsMoveTheCameraAndObjects()
     {
         Offline();
@@ -165,15 +181,17 @@ public class ScriptTests
         Offline();
         GameObject pump = Plant();
         ParticleSystem smoke = pump.AddComponent<ParticleSystem>();
+        smoke.duration = 0.3f;
         Animation anim = pump.AddComponent<Animation>();
         anim.AddClip(new AnimationClip { name = "Spin", length = 0.5f }, "Spin");
         Time.timeScale = 1f;
         Resources.Root = Directory.CreateTempSubdirectory("ardi-res").FullName;
         File.Copy(Path.Combine(AppContext.BaseDirectory, "site", "scripts", "welcome.ogg"), Path.Combine(Resources.Root, "chime.ogg"));
-        ScriptSystem2 s = Run("<pulseemitter target=\"Pump\"/><emit target=\"Pump\"/><playanimation target=\"Pump\" animationname=\"Spin\"/>" +
+        ScriptSystem2 s = Run("<pulseemitter target=\"Pump\"/><emit target=\"Pump\"/><block/><playanimation target=\"Pump\" animationname=\"Spin\"/>" +
                               "<playaudio filename=\"/chime\"/><playvideo filename=\"intro.ogv\"/><waitforclick/>");
-        Next();
         Assert.True(smoke.isPlaying);
+        Next();
+        Assert.False(smoke.isPlaying);
         Assert.True(anim["Spin"].enabled);
         Assert.Equal("chime", core.GetComponent<AudioSource>().clip.name);
         ToEnd(s);
@@ -226,11 +244,15 @@ public class ScriptTests
             SharedVariable t = Plant().GetComponent<SharedVariable>();
             DynamicServerSource dss = c.GetComponent<DynamicServerSource>();
             dss.AddData(t, "101:1:measurement");
-            Assert.True(Scene.Until(() => t.Value == "18.5" && c.ARDIProperties.Count > 0));
-            ScriptSystem2 s = Run("<setdata asset=\"Pump 101\" property=\"Temperature\" value=\"33\"/><waitforclick/>" +
+            SharedVariable status = t.gameObject.AddComponent<SharedVariable>();
+            status.Name = "Status";
+            dss.AddData(status, "101:4:state");
+            Assert.True(Scene.Until(() => t.Value == "18.5" && status.Value == "1" && c.ARDIProperties.Count > 0));
+            ScriptSystem2 s = Run("<setdata asset=\"Pump 101\" property=\"Temperature\" value=\"33\"/><setdata asset=\"Pump 101\" property=\"Status\" value=\"0\"/><waitforclick/>" +
                                   "<animatedata asset=\"pump 101\" property=\"Temperature\" value=\"43\" duration=\"0.3\"/><pauselivedata/><block/><waitforclick/><resumelivedata/>");
             Next();
             Assert.Equal("33", t.Value);
+            Assert.Equal("0", status.Value);
             Next();
             Assert.Equal("43", t.Value);
             Assert.True(dss.Paused);

@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The 360° viewer and the floor-plan map against the replacement server on port 80 (their scripts build
-// addresses from ARDIServer.WebServerURL, the host alone); each test passes by when port 80 is taken.
+// The 360° viewer and the floor-plan map against the replacement server.
 public class ViewerTests
 {
     static GameObject Child(GameObject parent, string name, params System.Type[] types)
@@ -33,7 +32,7 @@ public class ViewerTests
         v.BlurManager.BlurMaterial = new Material(Shader.Find("Blur"));
         v.BlurManager.BlurSpeed = 100f;
         v.MouseMovementHandler = Object.FindObjectOfType<MouseMovement>();
-        AlertHandler alerts = c.gameObject.AddComponent<AlertHandler>();
+        AlertHandler alerts = c.GetComponent<AlertHandler>();
         alerts.Scene = v;
         alerts.AlertIcon = new GameObject("AlertIcon");
         alerts.AlertIcon.AddComponent<AlertPulse>();
@@ -45,7 +44,7 @@ public class ViewerTests
     {
         SceneBuilder360 b = new GameObject("Builder").AddComponent<SceneBuilder360>();
         b.SceneSet = v;
-        b.Map = new GameObject("Map").AddComponent<MapLoader>();
+        b.Map = new GameObject("Map", typeof(Animator)).AddComponent<MapLoader>();
         b.Chooser = new GameObject("Cameras").AddComponent<CameraList>();
         GameObject list = new GameObject("List", typeof(RectTransform));
         b.Chooser.ButtonToCopy = Child(list, "Camera", typeof(RectTransform), typeof(Button), typeof(CameraSelectButton));
@@ -80,7 +79,7 @@ public class ViewerTests
             Assert.True(v.currentScene.hotspots.First(h => h.IDName == "202").IsLink);
             Assert.Equal(5f, pump.positions[0].magnitude, 2);
             Assert.Same(pump.Indicator, v.FindAssetInScene(101));
-            c.GetComponent<AlertHandler>().GenerateAlerts();
+            v.AlertManager.GenerateAlerts();
             Assert.True(Scene.Until(() => pump.Indicator.GetComponents<SharedProperty>().Any(p => p.Name == "High Temperature")));
 
             v.LookAtAsset(101);
@@ -120,6 +119,22 @@ public class ViewerTests
             Assert.True(Scene.Until(() => v.currentScene.ARDIID == 203 && v.BlurManager.State == BlurControl.BlurState.Clear));
             // The outfall is a 3:2 partial panorama: the sphere's texture spans three quarters of its height.
             Assert.Equal(0.75f, v.SceneSphere.GetComponent<MeshRenderer>().material.GetTextureScale("_MainTex").y);
+
+            // The cameras that show an asset come back as "From ..." rows; choosing one moves there.
+            b.Chooser.gameObject.SetActive(true);
+            b.Chooser.FindCamerasFor(202);
+            Assert.True(Scene.Until(() => list.GetComponentsInChildren<Text>().Select(t => t.text).SequenceEqual(new[] { "From Outfall", "From Pump Hall" })));
+            CameraSelectButton fromPumpHall = list.GetComponentsInChildren<CameraSelectButton>()[1];
+            fromPumpHall.Viewer = v;
+            fromPumpHall.ClickIt();
+            Assert.True(Scene.Until(() => v.currentScene.ARDIID == 201 && v.BlurManager.State == BlurControl.BlurState.Clear));
+
+            Open360Scene opener = new GameObject("Open").AddComponent<Open360Scene>();
+            opener.Scn = v;
+            opener.Mapper = b.Map;
+            opener.SceneName = "Filter Gallery";
+            opener.OpenScene();
+            Assert.True(Scene.Until(() => v.currentScene.ARDIID == 202));
         }
     }
 
@@ -143,12 +158,23 @@ public class ViewerTests
             map.UpButton = Child(map.gameObject, "Up").AddComponent<Button>();
             map.DownButton = Child(map.gameObject, "Down").AddComponent<Button>();
             Assert.True(Scene.Until(() => c.Connected));
+            map.AssetID = 1;
             map.Load();
             Assert.True(Scene.Until(() => map.LevelName.text == "Ground"));
-            Assert.Equal(new[] { "Filter 102", "Pump 101" }, map.Assets.Select(a => a.Ob.name).OrderBy(n => n));
+            Assert.Equal(new[] { "Clarifier 103", "Filter 102", "Pump 101" }, map.Assets.Select(a => a.Ob.name).OrderBy(n => n));
+            Assert.NotEqual(Vector2.zero, map.MapPanel.rectTransform.sizeDelta);
+            Assert.NotEqual(map.Assets[0].Ob.GetComponent<RectTransform>().anchoredPosition, map.Assets[1].Ob.GetComponent<RectTransform>().anchoredPosition);
             Assert.True(map.DownButton.interactable);
             Assert.False(map.UpButton.interactable);
             map.MapDown();
+            Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine"));
+
+            // An asset's map opens on the asset's own level.
+            map.AssetID = 102;
+            map.Load();
+            Assert.True(Scene.Until(() => map.LevelName.text == "Ground"));
+            map.AssetID = 103;
+            map.Load();
             Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine"));
         }
     }

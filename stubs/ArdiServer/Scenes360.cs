@@ -44,7 +44,8 @@ namespace ArdiServer
             return b.Append("</scenes>").ToString();
         }
 
-        // "#id": the scenes that show that asset; otherwise scenes whose name, or whose assets' names, hold the text.
+        // "#id": the scenes that show that asset, each named "From <scene>" (a camera looking at the asset); otherwise
+        // scenes whose name, or whose assets' names, hold the text.
         public string Search(string query)
         {
             query = query ?? "";
@@ -57,7 +58,7 @@ namespace ArdiServer
                 else if (s.GetAttribute("name").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0) lookat = "";
                 else lookat = shown.FirstOrDefault(h => (NameOf(h) ?? "").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0);
                 if (lookat == null) continue;
-                b.Append("<scene><id>").Append(s.GetAttribute("id")).Append("</id><name>").Append(Esc(s.GetAttribute("name"))).Append("</name>");
+                b.Append("<scene><id>").Append(s.GetAttribute("id")).Append("</id><name>").Append(query.StartsWith("#") ? "From " : "").Append(Esc(s.GetAttribute("name"))).Append("</name>");
                 if (lookat != "") b.Append("<lookatid>").Append(lookat).Append("</lookatid>");
                 b.Append("</scene>");
             }
@@ -103,6 +104,19 @@ namespace ArdiServer
             return "<alerts>" + string.Concat(site.All("alerts/alert").Cast<XmlElement>().Where(a => shown.Contains(a.GetAttribute("asset"))).Select(a => a.OuterXml)) + "</alerts>";
         }
 
-        public string Maps() { return site.Root.SelectSingleNode("maps")?.OuterXml ?? "<maps />"; }
+        // The floor plans of an environment, or of the environment that holds an asset: the asset's own level is
+        // the current one, so the map opens where the asset is.
+        public string Maps(string id)
+        {
+            XmlElement maps = (XmlElement)site.Root.SelectSingleNode("maps");
+            XmlElement asset = (XmlElement)maps?.SelectSingleNode("asset[@id='" + (id ?? "").Replace("'", "") + "']");
+            if (maps == null || (asset == null && maps.GetAttribute("environment") != id)) return "<maps />";
+            XmlElement answer = (XmlElement)maps.CloneNode(true);
+            XmlNodeList levels = answer.SelectNodes("map");
+            for (int i = 0; asset != null && i < levels.Count; i++)
+                if (i + 1 == int.Parse(asset.GetAttribute("onlevel"))) ((XmlElement)levels[i]).SetAttribute("current", "yes");
+                else ((XmlElement)levels[i]).RemoveAttribute("current");
+            return answer.OuterXml;
+        }
     }
 }

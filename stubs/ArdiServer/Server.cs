@@ -131,7 +131,7 @@ namespace ArdiServer
                     case "/api/360/assets": return new Reply(200, scenes.Assets(Arg("idlist")));
                     case "/api/360/route": return new Reply(200, scenes.Route(Arg("from"), Arg("to")));
                     case "/api/360/getalerts": return new Reply(200, scenes.Alerts(Arg("id")));
-                    case "/api/getmaps": return new Reply(200, scenes.Maps());
+                    case "/api/getmaps": return new Reply(200, scenes.Maps(Arg("id")));
                 }
             }
             if (path == "/api/getenvironments") return new Reply(200, "<environments>" + string.Concat(Site.All("environments/asset").Cast<XmlElement>().Select(e => e.OuterXml)) + "</environments>");

@@ -339,11 +339,14 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
     }
 
+    // As a non-looping system in Unity: once played, it plays for its duration (Unity's default, 5 s), then stops.
     public class ParticleSystem : Component
     {
         public bool enableEmission = true;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public float duration = 5f;
+        float stopAt = -1f;
+        public bool isPlaying { get { return Time.time < stopAt; } }
+        public void Play() { stopAt = Time.time + duration; }
+        public void Stop() { stopAt = -1f; }
     }
 }

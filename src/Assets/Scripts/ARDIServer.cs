@@ -1030,6 +1030,7 @@ public class ARDIServer : MonoBehaviour {
                 }
                 ARDIRelationships.Add(R);
             }
+            DataCore.GetCore().GetComponent<PropertyDisplay>().LoadFromXML(D.GetElementsByTagName("properties"));
 		}
 		catch (Exception e)
 		{

@@ -20,6 +20,7 @@ public class Open360Scene : MonoBehaviour {
 			}
 		}
 		Scn.enabled = true;
+		Scn.MoveToScene(Scn.Scenes[SceneIndex].ARDIID);
 		Mapper.Close();
 	}
 

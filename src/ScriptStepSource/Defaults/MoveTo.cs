@@ -35,6 +35,7 @@ public class MoveTo : MonoBehaviour
 		}
 		catch
 		{
+			ControlSystem.UnlockControl(gameObject);
 			Destroy(this); //we'll just call it a day on this one.
 			return;
 		}

@@ -56,6 +56,14 @@ public class IglooCamera : MonoBehaviour {
 			setSleep(isSleep);
 		}
 	} 
+	void Awake () {
+		string sender = ReadCommandLineArgs.GetValueFollowingArgument("-iglooSenderName");
+		if (!string.IsNullOrEmpty(sender))
+		{
+			cameraName = sender;
+		}
+	}
+
 	// Use this for initialization
 	public virtual void Start () {
 		DontDestroyOnLoad(this);
@@ -69,11 +77,6 @@ public class IglooCamera : MonoBehaviour {
 			}
 		}
 		
-		string sender =	getSenderName(System.Environment.GetCommandLineArgs());
-		if (!string.IsNullOrEmpty(sender))
-		{
-			cameraName = sender;
-		}
 		createCameras(cameraPrefab);
 		setInitValues();
 	}

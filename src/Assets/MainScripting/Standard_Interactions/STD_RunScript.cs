@@ -7,12 +7,13 @@ public class RunScriptInteraction : Interaction
 
     public override void Interact(Interactor I)
     {
+        Current = ScriptSystem2.RunFile(DataCore.GetCore(), ScriptName);
         Running = true;
     }
 
     public void Update()
     {
-        if (Running && Current != null && !Current.Playing)
+        if (Running && Current == null)
         {
             Running = false;
         }

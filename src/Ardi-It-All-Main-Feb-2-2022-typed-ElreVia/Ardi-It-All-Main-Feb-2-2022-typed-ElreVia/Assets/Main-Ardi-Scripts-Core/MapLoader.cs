@@ -381,7 +381,7 @@ public class MapLoader : MonoBehaviour
     void Start()
     {
         RectTransform RT = MapPanel.GetComponent<RectTransform>();
-        RT.sizeDelta = new Vector2(Screen.width, Screen.height);
+        RT.sizeDelta = OriginalSize = new Vector2(Screen.width, Screen.height);
     }
 
     bool First = false;
