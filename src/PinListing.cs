@@ -9,6 +9,7 @@ public class PinList : UITransition
         public GameObject Base;
         public string Name;
         public string Code;
+        public string Format;
     }
 
     public class ScanDetail
@@ -82,6 +83,7 @@ public class PinList : UITransition
         PinData data = new PinData();
         data.Name = Name;
         data.Code = Prop;
+        data.Format = Format;
         data.Base = (GameObject)Instantiate(Instance.ToDuplicate);
         GameObject obj = data.Base;
         obj.transform.SetParent(Instance.ToDuplicate.transform.parent);
@@ -139,6 +141,12 @@ public class PinList : UITransition
             RemovePin(Data.Source);
         else
             AddPin(Var.Name, Data.Source, Var.Format, string.Empty);
+    }
+
+    // The pins as a pin list share carries them: "name|code|format", joined by ';'.
+    public static string PinSet()
+    {
+        return string.Join(";", Pins.ConvertAll(P => P.Name + "|" + P.Code + "|" + P.Format));
     }
 
     public static void RemovePin(string Prop)

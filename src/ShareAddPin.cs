@@ -38,6 +38,8 @@ public class ShareAddPin : MonoBehaviour, IShareHandler
     public void HandleShare(string Payload)
     {
         SharedVariable TPin = InteractionSystem.GetProp(Payload) as SharedVariable;
+        if (TPin != null)
+            PinList.ToggleTag(TPin);
     }
 
     public string ShareName()

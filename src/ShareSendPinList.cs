@@ -28,7 +28,7 @@ public class ShareSendPinList : MonoBehaviour, IShareHandler
 
     public string GetPayload()
     {
-        string Result = "SENDPINLIST^";
+        string Result = "SENDPINLIST^" + PinList.PinSet();
 
         Debug.Log("Sending Share List: " + Result);
 
@@ -43,6 +43,12 @@ public class ShareSendPinList : MonoBehaviour, IShareHandler
     public void HandleShare(string Payload)
     {
         string[] Split = Payload.Split(';');
+        foreach (string Pin in Split)
+        {
+            string[] Parts = Pin.Split('|');
+            if (Parts.Length == 3)
+                PinList.AddPin(Parts[0], Parts[1], Parts[2], string.Empty);
+        }
     }
 
     public string ShareName()

@@ -172,7 +172,6 @@ class UnityCollabClient : CollabClient
         public UnityCollabClient Client;
         private int BufLen;
         private int LastWrite;
-        private int SpeakerID;
 
         public override void NewVoiceData()
         {

@@ -112,6 +112,8 @@ public static class CoreScene
         collab.PopupText.Panel = Node("Panel", collab.PopupText.gameObject);
         collab.PopupText.Heading = Label("Heading", collab.PopupText.Panel);
         collab.PopupText.Entry = Node("Entry", collab.PopupText.Panel).AddComponent<InputField>();
+        Node("OK", collab.PopupText.Panel).AddComponent<Button>().onClick.AddListener(collab.PopupText.Submit);
+        Node("Cancel", collab.PopupText.Panel).AddComponent<Button>().onClick.AddListener(collab.PopupText.Cancel);
         UsernameHandler rename = username.gameObject.AddComponent<UsernameHandler>();
         rename.CollabUI = collab;
         rename.PopupText = collab.PopupText;

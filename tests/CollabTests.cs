@@ -34,6 +34,12 @@ public class CollabTests
         return list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
     }
 
+    // A button of the start's text popup, clicked.
+    static void Click(PopupTextEntry popup, string button)
+    {
+        popup.Panel.transform.Find(button).GetComponent<Button>().OnPointerClick(null);
+    }
+
     static CollabConnection Connected(ArdiServer.Server s, out Peer visitor)
     {
         ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
@@ -52,7 +58,10 @@ public class CollabTests
             CollabConnection collab = Connected(s, out Peer visitor);
             string me = System.Environment.MachineName;
             Assert.Equal(me, collab.Username);
+            Assert.Equal(me, collab.UsernameIndicators[0].text);
             Assert.True(collab.PopupText.gameObject.activeSelf);
+            Click(collab.PopupText, "Cancel");
+            Assert.False(collab.PopupText.gameObject.activeSelf);
             Assert.True(collab.CollabButton.gameObject.activeSelf);
             Assert.True(Until(visitor, () => Rows(collab.ChannelList).SequenceEqual(new[] { "Operators", me, "Announcements", "General", "visitor" })));
 
@@ -133,8 +142,40 @@ public class CollabTests
             collab.ConfirmWaiting.Add("BROADCAST");
             visitor.SendTextMessage("CONFIRM^BROADCAST^" + visitor.SessionID);
             Assert.True(Until(visitor, () => collab.BroadcasterID == visitor.SessionID));
+            visitor.SendTextMessage("BROADCAST^UPDATECAMERA^1,2,3|0,0,0,1");
+            Transform rig = Camera.main.transform.parent;
+            Assert.True(Until(visitor, () => rig.position == new Vector3(1, 2, 3)));
             visitor.SendTextMessage("BROADCAST^JOINGROUP^1|Operators");
             Assert.True(Until(visitor, () => collab.ChannelID == 1));
+        }
+    }
+
+    [Fact]
+    public void PinListsAndPinsAreShared()
+    {
+        using (ArdiServer.Server s = Scene.Server())
+        {
+            CollabConnection collab = Connected(s, out Peer visitor);
+            visitor.MoveToChannel(1);
+            PinList pins = PinTests.Board();
+            Scene.Frames(1);
+            PinList.AddPin("Inlet Temperature", "101:1:measurement", "{0:0.0} C", "101");
+            collab.SendShare(collab.GetComponent<ShareSendPinList>());
+            Assert.True(Until(visitor, () => visitor.Heard.Any(m => m.StartsWith("SHARE^SENDPINLIST^") && m.Split('^')[2].Split(';').Contains("Inlet Temperature|101:1:measurement|{0:0.0} C"))));
+
+            visitor.SendTextMessage("SHARE^SENDPINLIST^Filter Flow|102:3:measurement|{0:0} l/s");
+            GameObject log = collab.ChatSession.LogList;
+            Assert.True(Until(visitor, () => Rows(log).Contains("visitor is asking to send you a list of pins")));
+            log.GetComponentInChildren<MessageShareData>().AcceptShare();
+            SharedVariable flow = PinTests.PinnedValue(pins, "Filter Flow");
+            Assert.True(Until(visitor, () => flow.AsString() == "57 l/s"));
+
+            SharedVariable state = Scene.Var("Pump101", "Run", "");
+            collab.GetComponent<DynamicServerSource>().AddData(state, "101:4:state");
+            visitor.SendTextMessage("SHARE^ADDPIN^Pump101.Run");
+            Assert.True(Until(visitor, () => log.GetComponentsInChildren<MessageShareData>().Length == 2));
+            log.GetComponentsInChildren<MessageShareData>()[1].AcceptShare();
+            Assert.NotNull(PinTests.PinnedValue(pins, "Run"));
         }
     }
 
@@ -147,9 +188,10 @@ public class CollabTests
             UsernameHandler rename = collab.ButtonIcons.GetComponentInChildren<UsernameHandler>(true);
             rename.ChangeUserNameClick();
             collab.PopupText.Entry.text = "Shift Lead";
-            collab.PopupText.Submit();
+            Click(collab.PopupText, "OK");
             Assert.Equal("Shift Lead", PlayerPrefs.GetString("ARDICollabUser"));
             Assert.True(Until(visitor, () => visitor.Users.Select(u => u.Name).OrderBy(n => n).SequenceEqual(new[] { "Shift Lead", "visitor" })));
+            Assert.True(Until(visitor, () => visitor.Users.First(u => u.Name == "Shift Lead").ChannelID == 1));
 
             Assert.True(Until(visitor, () => collab.CollabButton.gameObject.activeSelf));
             CollabConnection.SetConfigurationItem("Layout", "Wide");
@@ -160,17 +202,23 @@ public class CollabTests
         }
     }
 
+    static int Voices() { return Camera.main.GetComponents<AudioSource>().Count(a => a.clip != null && a.clip.name == "Voice Chat Circular Audio Buffer" && a.isPlaying); }
+
+    // The client hears itself back in echo mode and the visitor beside it, each on its own source, until both stop.
     [Fact]
-    public void PushToTalkIsHeardBackInEchoMode()
+    public void PushToTalkIsHeardBackInEchoModeBesideAnotherSpeaker()
     {
         using (ArdiServer.Server s = Scene.Server(voicePort: 1229))
         {
             CollabConnection collab = Connected(s, out Peer visitor);
+            visitor.MoveToChannel(1);
+            Assert.True(Until(visitor, () => visitor.Users.First(u => u.Name == "visitor").ChannelID == 1));
             collab.PTTDown();
             Scene.Frames(1);
             System.Threading.Thread.Sleep(300);
-            Assert.True(Until(visitor, () => Camera.main.GetComponents<AudioSource>().Any(a => a.clip != null && a.clip.name == "Voice Chat Circular Audio Buffer" && a.isPlaying)));
+            Assert.True(Until(visitor, () => { visitor.VCC.SendVoiceData(new float[1600]); return Voices() == 2; }));
             collab.PTTUp();
+            Assert.True(Until(visitor, () => Voices() == 0));
         }
     }
 

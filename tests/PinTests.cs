@@ -12,12 +12,19 @@ public class PinTests
         return g;
     }
 
-    // The pin panel as its prefab holds it: a template row with its field name, value and buttons.
     static PinList Panel(ArdiServer.Server s, out DynamicServerSource dss)
     {
         ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
         Time.timeScale = 20f;
         dss = c.GetComponent<DynamicServerSource>();
+        PinList pins = Board();
+        Assert.True(Scene.Until(() => c.Connected));
+        return pins;
+    }
+
+    // The pin panel as its prefab holds it: a template row with its field name, value and buttons.
+    internal static PinList Board()
+    {
         GameObject panel = new GameObject("PinPanel", typeof(RectTransform));
         panel.AddComponent<Animator>();
         PinList pins = panel.AddComponent<PinList>();
@@ -29,11 +36,10 @@ public class PinTests
         Child(row, "RescanButton");
         pins.Toggles = new GameObject("Tabs").AddComponent<ToggleSet>();
         pins.Toggles.Toggles = new[] { new ToggleSet.ToggleButton { UIElement = pins, Name = "Pins", Img = new GameObject("Tab").AddComponent<Image>() } };
-        Assert.True(Scene.Until(() => c.Connected));
         return pins;
     }
 
-    static SharedVariable PinnedValue(PinList pins, string name)
+    internal static SharedVariable PinnedValue(PinList pins, string name)
     {
         foreach (Transform row in pins.ToDuplicate.transform.parent)
             if (row.gameObject != pins.ToDuplicate && row.Find("FieldName").GetComponent<Text>().text == name)

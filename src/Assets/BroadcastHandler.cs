@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class BroadcastHandler : MonoBehaviour
+public class BroadcastHandler : MonoBehaviour, IShareHandler
 {
 	/// <summary>
 	/// The target position of the camera to move to
@@ -76,6 +76,51 @@ public class BroadcastHandler : MonoBehaviour
 	void Start ()
 	{
 		Instance = this;
+	}
+
+	/// <summary>
+	/// The presenter's camera pose, as Update broadcasts it: "x,y,z|x,y,z,w"
+	/// </summary>
+	public string ShareCommand {
+		get { return "UPDATECAMERA"; }
+	}
+
+	public void HandleShare (string Payload)
+	{
+		string[] Pos = Payload.Split ('|') [0].Split (',');
+		string[] Rot = Payload.Split ('|') [1].Split (',');
+		UpdateCameraTarget (new Vector3 (float.Parse (Pos [0]), float.Parse (Pos [1]), float.Parse (Pos [2])),
+			new Quaternion (float.Parse (Rot [0]), float.Parse (Rot [1]), float.Parse (Rot [2]), float.Parse (Rot [3])));
+	}
+
+	public string ActionName (string User, string Payload)
+	{
+		return User + " is presenting";
+	}
+
+	public bool CloseOnAccept ()
+	{
+		return false;
+	}
+
+	public bool RemoveOnAccept ()
+	{
+		return false;
+	}
+
+	public string GetPayload ()
+	{
+		return string.Empty;
+	}
+
+	public IShareType GetShareType ()
+	{
+		return IShareType.Broadcast;
+	}
+
+	public string ShareName ()
+	{
+		return string.Empty;
 	}
 
 	/// <summary>

@@ -110,6 +110,7 @@ namespace ColabClient
         public class IncomingVoice
         {
             public User UserSpeaking;
+            public int SpeakerID;
             public long LastNewData;
             public NSpeex.SpeexJitterBuffer Buffer;
             public NSpeex.SpeexDecoder Decoder;
@@ -434,6 +435,7 @@ namespace ColabClient
                     {
                         //This speaker doesn't exist, create a decoder for it
                         SourceVo = Collab.CreateIVoice();
+                        SourceVo.SpeakerID = SessionInt;
                         SourceVo.Decoder = new SpeexDecoder(Mode, true);
                         SourceVo.Buffer = new SpeexJitterBuffer(SourceVo.Decoder);
                         try

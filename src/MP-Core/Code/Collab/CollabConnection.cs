@@ -336,7 +336,8 @@ public class CollabConnection : MonoBehaviour {
 	Dictionary<int,PlayBuffer> AudioBuffers = new Dictionary<int, PlayBuffer>();
 
 	public void BufferAudioData(float[] Samples, int LastWrite, int SpeakerID) {
-		IncomingBuffers.Add(new InBuffer(Samples, SpeakerID, LastWrite));
+		lock (IncomingBuffers)
+			IncomingBuffers.Add(new InBuffer(Samples, SpeakerID, LastWrite));
 	}
 
 	#region Get Details
@@ -395,7 +396,8 @@ public class CollabConnection : MonoBehaviour {
 
 	public void StopSpeaking(int SpeakerID)
     {
-		IncomingBuffers.Add (new InBuffer (new float[0], SpeakerID, -1));
+		lock (IncomingBuffers)
+			IncomingBuffers.Add (new InBuffer (new float[0], SpeakerID, -1));
 	}
 
 	#region Connection
@@ -499,7 +501,7 @@ public class CollabConnection : MonoBehaviour {
 					PromptForUsername (User);
 				}
 			}
-			Username = User;
+			UpdateUsername (User);
 			Collaber = new UnityCollabClient ();
 			Collaber.Con = this;
 			if (ConnectionThread != null) {
@@ -911,7 +913,12 @@ public class CollabConnection : MonoBehaviour {
 
 		// Process Buffers...
 		List<int> Cleanup = new List<int>();
-		foreach(InBuffer B in IncomingBuffers) {
+		List<InBuffer> Arrived;
+		lock (IncomingBuffers) {
+			Arrived = new List<InBuffer> (IncomingBuffers);
+			IncomingBuffers.Clear ();
+		}
+		foreach(InBuffer B in Arrived) {
 			bool NewSource = false;
 			if (!AudioBuffers.ContainsKey (B.Speaker)) {
 				Debug.Log ("Spinning Up New Audio Source and Buffer - " + Collaber.VCC.SampleRate + " Hz, " + (Collaber.VCC.IdealBuffer * 128) + " buffer size");
@@ -963,8 +970,6 @@ public class CollabConnection : MonoBehaviour {
 			AudioBuffers.Remove (ID);
 			Debug.Log ("Destroying Buffer...");
 		}
-
-		IncomingBuffers.Clear ();
 	}
 
 
@@ -1622,6 +1627,8 @@ public class CollabConnection : MonoBehaviour {
 	#endregion
 
 	public void HasConnected() {
+		GroupLoaded = false;
+		JoinDefaultGroup = false;
 	}
 
 	public void DisableOverlays() {
