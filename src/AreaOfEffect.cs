@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// A measurement spread around an asset, that AOEEngine draws and clusters.
 public class AreaOfEffect : MonoBehaviour
 {
     public enum ShapeType

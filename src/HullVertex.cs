@@ -1,6 +1,5 @@
 using MIConvexHull;
 
-// A point handed to the convex hull in AOEEngine.
 public class HullVertex : IVertex
 {
     public double[] Position { get; set; }

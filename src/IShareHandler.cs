@@ -1,4 +1,3 @@
-// Who a share is meant for.
 public enum IShareType
 {
     Broadcast,
@@ -8,7 +7,6 @@ public enum IShareType
     URL
 }
 
-// One kind of share in collaboration: builds its payload, names it, and acts on one that arrives.
 public interface IShareHandler
 {
     string ShareCommand { get; }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// A pin button beside a live value: a click pins the value to the PinList.
 public class PinThis : MonoBehaviour
 {
     public string PropertyName;

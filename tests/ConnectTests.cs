@@ -80,6 +80,10 @@ public class ConnectTests
             Assert.True(Scene.Until(() => Finished(c)));
             Assert.Equal(ARDIServer.ConnectionStatus.authrequired, c.Connection);
             Assert.False(c.Connected);
+            string reply = "none";
+            c.CallAPI("getuserpersistent?apicode=forged", r => reply = r);
+            Assert.True(Scene.Until(() => reply != "none"));
+            Assert.Null(reply);
         }
     }
 
@@ -92,20 +96,6 @@ public class ConnectTests
             Assert.True(Scene.Until(() => Finished(c)));
             Assert.True(c.Connected);
             Assert.False(c.LoggedIn);
-        }
-    }
-
-    [Fact]
-    public void AnUnsignedOrWronglySignedCallGetsNoData()
-    {
-        using (ArdiServer.Server s = LoginSite())
-        {
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
-            Assert.True(Scene.Until(() => Finished(c)));
-            string reply = "none";
-            c.CallAPI("getuserpersistent?apicode=forged", r => reply = r);
-            Assert.True(Scene.Until(() => reply != "none"));
-            Assert.Null(reply);
         }
     }
 

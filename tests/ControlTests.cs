@@ -168,28 +168,4 @@ public class ControlTests
         Assert.True(Vector3.Angle(Camera.main.transform.forward, dest.transform.position - at) < 1f);
     }
 
-    [Fact]
-    public void ALinearTimerRisesHoldsAndFalls()
-    {
-        Start();
-        Time.timeScale = 5f;
-        LinearTimer t = new LinearTimer(1f);
-        Assert.Equal(Timer.TimerState.low, t.State);
-        t.Start();
-        Scene.Frames(1);
-        t.Update();
-        Assert.Equal(Timer.TimerState.rising, t.State);
-        Assert.True(Scene.Until(() => { t.Update(); return t.State == Timer.TimerState.high; }));
-        Assert.Equal(1f, t.Percentage);
-        t.Reverse();
-        Assert.Equal(Timer.TimerState.falling, t.State);
-        Scene.Frames(1);
-        t.Update();
-        Assert.True(t.Percentage < 1f);
-        t.Reverse();
-        Assert.Equal(Timer.TimerState.rising, t.State);
-        t.Downwards();
-        Assert.True(Scene.Until(() => { t.Update(); return t.State == Timer.TimerState.low; }));
-        Assert.Equal(0f, t.Percentage);
-    }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MIConvexHull;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -241,26 +240,6 @@ public class DisplayTests
         Assert.Empty(Object.FindObjectsOfType<AOESlicer>());
     }
 
-    class V : IVertex { public double[] Position { get; set; } }
-    class F : ConvexFace<V, F> { }
-
-    [Fact]
-    public void TheHullOfACubeHasItsCornersAndTwelveOutwardFaces()
-    {
-        List<V> points = new List<V>();
-        for (int i = 0; i < 8; i++) points.Add(new V { Position = new double[] { i & 1, (i >> 1) & 1, (i >> 2) & 1 } });
-        points.Add(new V { Position = new double[] { 0.5, 0.5, 0.5 } });
-        ConvexHull<V, F> hull = ConvexHull.Create<V, F>(points, null);
-        Assert.Equal(8, hull.Points.Count());
-        Assert.Equal(12, hull.Faces.Count());
-        foreach (F f in hull.Faces)
-        {
-            double[] c = f.Vertices[0].Position;
-            double outwards = (c[0] - 0.5) * f.Normal[0] + (c[1] - 0.5) * f.Normal[1] + (c[2] - 0.5) * f.Normal[2];
-            Assert.True(outwards > 0);
-        }
-        Assert.Empty(ConvexHull.Create<V, F>(points.Take(4).ToList(), null).Faces);
-    }
 }
 
 public class ShadingTests

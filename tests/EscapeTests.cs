@@ -69,7 +69,12 @@ public class EscapeTests
         Assert.False(Player.Running);
 
         Start(Escapable.EscapeOptions.gotoscene).SceneName = "SiteSelect";
+        GameObject kept = new GameObject("Kept");
+        Object.DontDestroyOnLoad(kept);
+        GameObject left = new GameObject("Left");
         Escapable.Escape();
-        Assert.Equal("SiteSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Scene.Frames(1);
+        Assert.False(left);
+        Assert.True(kept);
     }
 }

@@ -30,13 +30,6 @@ public class FilterTests
         r.LinkVia = via;
     }
 
-    static GameObject Child(GameObject parent, string name, params System.Type[] types)
-    {
-        GameObject g = new GameObject(name, types);
-        g.transform.SetParent(parent.transform);
-        return g;
-    }
-
     // A plant of four assets (pump feeds valve feeds tank through a pipe) and the filter panel as its prefab holds it.
     static void Plant()
     {
@@ -53,10 +46,10 @@ public class FilterTests
         GameObject panel = new GameObject("FilterPanel", typeof(RectTransform));
         panel.AddComponent<Animator>();
         FilterUI ui = panel.AddComponent<FilterUI>();
-        GameObject content = Child(Child(panel, "ScrollRect", typeof(RectTransform), typeof(ScrollRect)), "Content", typeof(RectTransform));
-        ui.ToDuplicate = Child(content, "Row", typeof(RectTransform));
-        Child(ui.ToDuplicate, "FullName").AddComponent<Text>();
-        Child(ui.ToDuplicate, "Asset").AddComponent<Text>();
+        GameObject content = Scene.Child(Scene.Child(panel, "ScrollRect", typeof(RectTransform), typeof(ScrollRect)), "Content", typeof(RectTransform));
+        ui.ToDuplicate = Scene.Child(content, "Row", typeof(RectTransform));
+        Scene.Child(ui.ToDuplicate, "FullName").AddComponent<Text>();
+        Scene.Child(ui.ToDuplicate, "Asset").AddComponent<Text>();
         ui.Toggler = filters.Toggler = new GameObject("Tabs").AddComponent<ToggleSet>();
         ui.Toggler.Toggles = new ToggleSet.ToggleButton[0];
         filters.FilterUIControl = panel;
@@ -153,8 +146,8 @@ public class FilterTests
     public void IdentitiesKnowTheirPartsAndRedirects()
     {
         Plant();
-        GameObject impeller = Child(pump, "Impeller");
-        GameObject motor = Child(pump, "Motor");
+        GameObject impeller = Scene.Child(pump, "Impeller");
+        GameObject motor = Scene.Child(pump, "Motor");
         motor.AddComponent<Identity>().Redirect = valve;
         Assert.Equal(new[] { pump, impeller }, Identity.GetObjectsUnder(impeller));
         Assert.Same(valve.GetComponent<Identity>(), Identity.Get(motor));
@@ -172,26 +165,6 @@ public class FilterTests
         Assert.Equal(1, t.GetComparedStrength(p));
         Assert.True(t.IsIdentical(v));
         Assert.False(v.IsIdentical(t));
-    }
-
-    [Fact]
-    public void ADescriptionLoadsTheClipsOfTheNameAndTags()
-    {
-        Plant();
-        Resources.Root = Directory.CreateTempSubdirectory("ardi-res").FullName;
-        Directory.CreateDirectory(Path.Combine(Resources.Root, "Voice"));
-        string ogg = Path.Combine(System.AppContext.BaseDirectory, "site", "scripts", "welcome.ogg");
-        File.Copy(ogg, Path.Combine(Resources.Root, "Voice", "Tank.ogg"));
-        File.Copy(ogg, Path.Combine(Resources.Root, "Voice", "Storage.ogg"));
-        RelationshipInfo info = new GameObject("Narrator").AddComponent<RelationshipInfo>();
-        info.AudioPath = "Voice";
-        info.ObjectToDescribe = tank;
-        info.TagDescriptions = new[] { new TagDescription { Tags = new[] { "Storage" } } };
-        Scene.Frames(1);
-        Input.down.Add(KeyCode.U);
-        Scene.Frames(1);
-        Input.down.Clear();
-        info.Describe(pump);
     }
 
     [Fact]

@@ -94,6 +94,7 @@ public class GeometryTests
         GameObject drone = Scene.New("Drone");
         MotionTracer tracer = drone.AddComponent<MotionTracer>();
         tracer.UpdateRate = 0.01f;
+        tracer.TraceMaterial = new Material(Shader.Find("Trace"));
         Scene.Frames(1);
         Assert.Empty(drone.GetComponentsInChildren<MeshFilter>());
         drone.transform.position = new Vector3(1, 0, 0);
@@ -103,6 +104,7 @@ public class GeometryTests
         System.Threading.Thread.Sleep(20);
         Scene.Frames(1);
         Assert.Equal(new[] { "Drone Trail", "Drone Trail" }, drone.GetComponentsInChildren<MeshFilter>().Select(f => f.name));
+        Assert.All(drone.GetComponentsInChildren<MeshRenderer>(), r => Assert.Same(tracer.TraceMaterial, r.sharedMaterial));
     }
 
     [Fact]

@@ -163,7 +163,9 @@ public class HistoryTests
             Assert.Contains(",101:1:measurement,20", File.ReadAllText(history));
 
             temp.Set("0");
-            DataChangeRecorder.StartPlayback("file://" + history);
+            URLButton replay = new GameObject("Replay").AddComponent<URLButton>();
+            replay.URL = "{file://" + history;
+            Assert.Null(Scene.OpenedURL(replay.OpenURL));
             Assert.True(Scene.Until(() => temp.Value == "20"));
         }
     }

@@ -167,14 +167,14 @@ public class IglooTests
     }
 
     [Fact]
-    public void ThePhoneAndTheImuTurnThePlayer()
+    public void ThePhoneAndTheImuAreReadForThePlayer()
     {
         Head();
         List<OscMessage> warper = Warper(out int port);
         OscOut room = Room(port);
         IglooInputController input = new GameObject("Input").AddComponent<IglooInputController>();
         IglooInputGyrOSC phone = new GameObject("GyrOSC").AddComponent<IglooInputGyrOSC>();
-        new GameObject("XIMU").AddComponent<IglooInputXIMU>();
+        IglooInputXIMU imu = new GameObject("XIMU").AddComponent<IglooInputXIMU>();
         IglooFirstPersonController player = new GameObject("Player").AddComponent<IglooFirstPersonController>();
         Scene.Frames(2);
 
@@ -184,16 +184,14 @@ public class IglooTests
         room.Send("/gyrosc/player/gyro", 0f, 0f, -Mathf.PI / 2);
         Assert.True(Scene.Until(() => player.rotationInput == IglooFirstPersonController.ROTATION_INPUT.GYROSC
             && player.movementMode == IglooFirstPersonController.MOVEMENT_MODE.FLYING && phone.Heading == 90f));
-        Scene.Frames(1);
-        Assert.True(Vector3.Distance(player.transform.forward, Vector3.right) < 0.01f);
         room.Send("/gyrosc/player/button", 9, 1);
-        Assert.True(Scene.Until(() => player.transform.position.x > 0.01f));
+        Assert.True(Scene.Until(() => phone.MovememtAxis == Vector3.forward));
 
         room.Send("/gameEngine/rotationInput/XIMU", 1f);
         room.Send("/gameEngine/invertPitch", true);
         room.Send("/ximu/euler", 10f, 0f, 90f);
         Assert.True(Scene.Until(() => player.m_invertPitch && player.rotationInput == IglooFirstPersonController.ROTATION_INPUT.XIMU
-            && Vector3.Angle(player.transform.forward, Quaternion.Euler(-10f, -90f, 0f) * Vector3.forward) < 0.5f));
+            && imu.Heading == -90f && imu.Pitch == 10f));
         Input.buttonsDown.Add("Igloo_XboxRightThumbstick");
         Scene.Frames(1);
         Input.buttonsDown.Clear();

@@ -92,13 +92,8 @@ public class InteractionTests
         doc.Interact(i);
         Assert.Equal(new[] { "Datasheet", "Wiring" }, i.Subs.ConvertAll(s => s.Name));
 
-        TextWriter was = System.Console.Out;
-        StringWriter log = new StringWriter();
-        System.Console.SetOut(log);
         i.ActiveSubItem = 1;
-        i.Interact("Manuals");
-        System.Console.SetOut(was);
-        Assert.Contains("OpenURL: http://127.0.0.1/w.pdf", log.ToString());
+        Assert.Equal("http://127.0.0.1/w.pdf", Scene.OpenedURL(() => i.Interact("Manuals")));
         Assert.Equal(-1, i.ActiveSubItem);
     }
 

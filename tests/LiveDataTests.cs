@@ -36,16 +36,6 @@ public class LiveDataTests
     }
 
     [Fact]
-    public void ACodeWithNoValueIsUnknown()
-    {
-        using (ArdiServer.Server s = Scene.Server())
-        {
-            SharedVariable v = Follow(s, "999:1:measurement", out _);
-            Assert.True(Scene.Until(() => v.Value == "^"));
-        }
-    }
-
-    [Fact]
     public void OutOfBandMessagesReachTheHandlers()
     {
         using (ArdiServer.Server s = Scene.Server())

@@ -6,19 +6,13 @@ using Xunit;
 // The asset information overlay, with its prefab and row templates as the scene holds them.
 public class OverlayTests
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] types)
-    {
-        GameObject g = new GameObject(name, types.Concat(new[] { typeof(RectTransform) }).ToArray());
-        g.transform.SetParent(parent.transform);
-        return g;
-    }
 
     static GameObject Row(GameObject templates, string type, params string[] children)
     {
-        GameObject row = Child(templates, type);
+        GameObject row = Scene.Child(templates, type);
         foreach (string c in children)
         {
-            GameObject g = Child(row, c);
+            GameObject g = Scene.Child(row, c);
             if (c == "FieldName" || c == "Value" || c == "Text") g.AddComponent<Text>();
             if (c == "InfoButton" || c == "BGImage") g.AddComponent<URLButton>();
             if (c == "PinButton") g.AddComponent<Button>().gameObject.AddComponent<PinThis>();
@@ -30,30 +24,30 @@ public class OverlayTests
     static AR2DElement Overlay()
     {
         AR2DElement e = new GameObject("Overlay", typeof(RectTransform)).AddComponent<AR2DElement>();
-        e.BaseObject = Child(e.gameObject, "Base");
-        e.Loading = Child(e.gameObject, "Loading");
+        e.BaseObject = Scene.Child(e.gameObject, "Base");
+        e.Loading = Scene.Child(e.gameObject, "Loading");
         e.Loading.SetActive(false);
-        e.Error = Child(e.gameObject, "Error");
-        Child(Child(e.Error, "Box"), "Title");
+        e.Error = Scene.Child(e.gameObject, "Error");
+        Scene.Child(Scene.Child(e.Error, "Box"), "Title");
         e.Error.transform.GetChild(0).gameObject.AddComponent<Image>();
-        Child(e.Error.transform.GetChild(0).gameObject, "Message").AddComponent<Text>();
+        Scene.Child(e.Error.transform.GetChild(0).gameObject, "Message").AddComponent<Text>();
         e.Error.SetActive(false);
 
-        GameObject p = e.Prefab = Child(e.gameObject, "Panel");
-        foreach (string t in new[] { "Heading", "FullName", "Description" }) Child(p, t).AddComponent<Text>();
-        foreach (string t in new[] { "Details", "Lock", "Panel", "ScrollRegion" }) Child(p, t);
+        GameObject p = e.Prefab = Scene.Child(e.gameObject, "Panel");
+        foreach (string t in new[] { "Heading", "FullName", "Description" }) Scene.Child(p, t).AddComponent<Text>();
+        foreach (string t in new[] { "Details", "Lock", "Panel", "ScrollRegion" }) Scene.Child(p, t);
         UIVerticalManager vm = p.AddComponent<UIVerticalManager>();
-        vm.ExpandScroller = Child(p, "Scroller");
-        vm.ExpandBackground = Child(p, "Background");
+        vm.ExpandScroller = Scene.Child(p, "Scroller");
+        vm.ExpandBackground = Scene.Child(p, "Background");
         IconList icons = p.AddComponent<IconList>();
-        icons.AlertObject = Child(p, "Alert", typeof(URLButton));
-        icons.USAlertObject = Child(p, "UpstreamAlert", typeof(URLButton));
-        icons.IsolatedObject = Child(p, "Isolated", typeof(URLButton), typeof(Image));
-        Child(icons.IsolatedObject, "Icon").AddComponent<Image>();
-        icons.ZeroEnergyObject = Child(p, "ZeroEnergy", typeof(URLButton), typeof(Image));
+        icons.AlertObject = Scene.Child(p, "Alert", typeof(URLButton));
+        icons.USAlertObject = Scene.Child(p, "UpstreamAlert", typeof(URLButton));
+        icons.IsolatedObject = Scene.Child(p, "Isolated", typeof(URLButton), typeof(Image));
+        Scene.Child(icons.IsolatedObject, "Icon").AddComponent<Image>();
+        icons.ZeroEnergyObject = Scene.Child(p, "ZeroEnergy", typeof(URLButton), typeof(Image));
         p.SetActive(false);
 
-        e.Templates = Child(e.gameObject, "Templates");
+        e.Templates = Scene.Child(e.gameObject, "Templates");
         Row(e.Templates, "MEASUREMENT", "FieldName", "Value", "InfoButton", "PinButton");
         Row(e.Templates, "STATUS", "FieldName", "Value", "PinButton", "BGImage", "FGImage");
         Row(e.Templates, "TAG", "FieldName");
@@ -121,7 +115,7 @@ public class OverlayTests
         Scene.Offline();
         GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
         canvas.AddComponent<AR2DCanvas>();
-        Child(canvas, "ReplicationCanvasWorking");
+        Scene.Child(canvas, "ReplicationCanvasWorking");
         Scene.Frames(1);
         GameObject pump = new GameObject("Pump");
         pump.transform.position = new Vector3(0, 0, 10);
@@ -140,12 +134,12 @@ public class OverlayTests
         Scene.Offline();
         GameObject menu = new GameObject("Menu", typeof(RectTransform));
         PopupListMenu list = menu.AddComponent<PopupListMenu>();
-        list.Panel = Child(menu, "Panel");
-        Child(list.Panel, "Heading").AddComponent<Text>();
-        GameObject content = Child(list.Panel, "Content");
-        list.ListItem = Child(content, "StyleButton", typeof(Button), typeof(PopupMenuButton));
-        Child(list.ListItem, "Name").AddComponent<Text>();
-        list.ScrollBar = Child(menu, "Scroll", typeof(Scrollbar));
+        list.Panel = Scene.Child(menu, "Panel");
+        Scene.Child(list.Panel, "Heading").AddComponent<Text>();
+        GameObject content = Scene.Child(list.Panel, "Content");
+        list.ListItem = Scene.Child(content, "StyleButton", typeof(Button), typeof(PopupMenuButton));
+        Scene.Child(list.ListItem, "Name").AddComponent<Text>();
+        list.ScrollBar = Scene.Child(menu, "Scroll", typeof(Scrollbar));
         list.Items.AddRange(new[] { "Open#open", "Trend#trend" });
         string got = null;
         list.ClickHandler = (i, code) => got = i + ":" + code;

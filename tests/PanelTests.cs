@@ -6,12 +6,6 @@ using Xunit;
 // The connection panels, built as the scene holds them: each with an Animator, its list and its button template.
 public class PanelTests
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] types)
-    {
-        GameObject g = new GameObject(name, types);
-        g.transform.SetParent(parent.transform);
-        return g;
-    }
 
     static T Panel<T>(string name) where T : UITransition
     {
@@ -23,9 +17,9 @@ public class PanelTests
     // A scrolled list with one template button (a Text child and the button script).
     static GameObject List<TButton>(GameObject panel, out GameObject template) where TButton : Component
     {
-        GameObject list = Child(Child(panel, "Scroll", typeof(RectTransform), typeof(ScrollRect)), "List", typeof(RectTransform));
-        template = Child(list, "Button", typeof(RectTransform));
-        Child(template, "Label").AddComponent<Text>();
+        GameObject list = Scene.Child(Scene.Child(panel, "Scroll", typeof(RectTransform), typeof(ScrollRect)), "List", typeof(RectTransform));
+        template = Scene.Child(list, "Button", typeof(RectTransform));
+        Scene.Child(template, "Label").AddComponent<Text>();
         template.AddComponent<TButton>();
         return list;
     }
@@ -39,7 +33,7 @@ public class PanelTests
     {
         ServerBrowser b = Panel<ServerBrowser>("Servers");
         b.ServerList = List<UIServerButton>(b.gameObject, out b.ServerButton);
-        b.DeleteButton = Child(b.ServerList, "Delete", typeof(RectTransform));
+        b.DeleteButton = Scene.Child(b.ServerList, "Delete", typeof(RectTransform));
         b.DeleteButton.AddComponent<UIServerButton>();
         c.Browser = b;
         return b;
@@ -104,9 +98,9 @@ public class PanelTests
             ARDIServer c = Scene.Offline();
             ServerBrowser b = Servers(c);
             ServerCreator add = Panel<ServerCreator>("AddServer");
-            add.URL = Child(add.gameObject, "Url").AddComponent<Text>();
-            add.Username = Child(add.gameObject, "User").AddComponent<Text>();
-            add.Password = Child(add.gameObject, "Password").AddComponent<InputField>();
+            add.URL = Scene.Child(add.gameObject, "Url").AddComponent<Text>();
+            add.Username = Scene.Child(add.gameObject, "User").AddComponent<Text>();
+            add.Password = Scene.Child(add.gameObject, "Password").AddComponent<InputField>();
             b.AddServerUI = add.gameObject;
             Scene.Frames(1);
             b.OpenUI();

@@ -5,12 +5,6 @@ using Xunit;
 
 public class PinTests
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] types)
-    {
-        GameObject g = new GameObject(name, types);
-        g.transform.SetParent(parent.transform);
-        return g;
-    }
 
     static PinList Panel(ArdiServer.Server s, out DynamicServerSource dss)
     {
@@ -28,12 +22,12 @@ public class PinTests
         GameObject panel = new GameObject("PinPanel", typeof(RectTransform));
         panel.AddComponent<Animator>();
         PinList pins = panel.AddComponent<PinList>();
-        GameObject interior = Child(Child(panel, "ScrollList", typeof(RectTransform)), "Interior", typeof(RectTransform));
-        GameObject row = pins.ToDuplicate = Child(interior, "Row", typeof(RectTransform));
-        Child(row, "FieldName").AddComponent<Text>();
-        Child(row, "Value");
-        Child(row, "InfoButton").AddComponent<Button>().gameObject.AddComponent<PinThis>();
-        Child(row, "RescanButton");
+        GameObject interior = Scene.Child(Scene.Child(panel, "ScrollList", typeof(RectTransform)), "Interior", typeof(RectTransform));
+        GameObject row = pins.ToDuplicate = Scene.Child(interior, "Row", typeof(RectTransform));
+        Scene.Child(row, "FieldName").AddComponent<Text>();
+        Scene.Child(row, "Value");
+        Scene.Child(row, "InfoButton").AddComponent<Button>().gameObject.AddComponent<PinThis>();
+        Scene.Child(row, "RescanButton");
         pins.Toggles = new GameObject("Tabs").AddComponent<ToggleSet>();
         pins.Toggles.Toggles = new[] { new ToggleSet.ToggleButton { UIElement = pins, Name = "Pins", Img = new GameObject("Tab").AddComponent<Image>() } };
         return pins;

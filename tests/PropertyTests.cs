@@ -25,21 +25,14 @@ public class PropertyTests
         return v;
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject g = new GameObject(name);
-        g.transform.SetParent(parent.transform);
-        return g;
-    }
-
     [Fact]
     public void PropertiesAreFoundByEveryNameForm()
     {
         InteractionSystem reg = Registry();
         GameObject plant = new GameObject("Plant");
-        GameObject pump = Child(plant, "Pump");
+        GameObject pump = Scene.Child(plant, "Pump");
         SharedVariable temp = Var(pump, "Temperature", "18");
-        SharedVariable speed = Var(Child(pump, "Motor"), "Speed", "1450");
+        SharedVariable speed = Var(Scene.Child(pump, "Motor"), "Speed", "1450");
         Scene.Frames(1);
 
         Assert.Same(temp, InteractionSystem.GetProp("Pump.Temperature"));
@@ -48,9 +41,9 @@ public class PropertyTests
         Assert.Same(temp, InteractionSystem.GetProp("/Pump.Temperature"));
         Assert.Same(speed, InteractionSystem.GetProp("/Pump.Speed"));
         Assert.Same(temp, reg.GetProperty("@/Pump.Temperature"));
-        Assert.Same(temp, reg.GetProperty("../Pump/Temperature", Child(plant, "Panel")));
+        Assert.Same(temp, reg.GetProperty("../Pump/Temperature", Scene.Child(plant, "Panel")));
         Assert.Same(temp, reg.GetProperty("Temperature", speed.gameObject));
-        Assert.Same(speed, reg.GetProperty("../Pump/Speed", Child(plant, "Gauge")));
+        Assert.Same(speed, reg.GetProperty("../Pump/Speed", Scene.Child(plant, "Gauge")));
         Assert.Null(InteractionSystem.GetProp("Pump.Pressure"));
     }
 

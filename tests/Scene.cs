@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -56,6 +57,27 @@ public static class Scene
         v.Value = value;
         (InteractionSystem.ISys ? InteractionSystem.ISys : UnityEngine.Object.FindObjectOfType<InteractionSystem>()).UpdateListUnder(v.gameObject);
         return v;
+    }
+
+    // A child object, a UI element as the prefabs' parts are.
+    public static GameObject Child(GameObject parent, string name, params Type[] types)
+    {
+        GameObject g = new GameObject(name, types.Append(typeof(RectTransform)).ToArray());
+        g.transform.SetParent(parent.transform);
+        return g;
+    }
+
+    // What Application.OpenURL was asked to open while the action ran, or null.
+    public static string OpenedURL(Action action)
+    {
+        TextWriter was = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(was); }
+        foreach (string line in log.ToString().Split('\n'))
+            if (line.StartsWith("OpenURL: ")) return line.Substring(9).Trim();
+        return null;
     }
 
     public static void Frames(int count)

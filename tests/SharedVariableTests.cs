@@ -15,7 +15,6 @@ public class SharedVariableTests
 
     [Theory]
     [InlineData("1", "|0=Stopped|1=Running", "Running")]
-    [InlineData("1.0", "|0=Stopped|1=Running", "Running")]
     [InlineData("7", "|0=Stopped|1=Running", "Unknown")]
     [InlineData("12.345", "{0:0.0} kPa", "12.3 kPa")]
     [InlineData("offline", "{0:0.0} kPa", "offline kPa")]

@@ -5,18 +5,7 @@ using Xunit;
 
 public class UrlTests
 {
-    // Runs the button and returns what Application.OpenURL was asked to open, if anything.
-    static string Press(URLButton b)
-    {
-        TextWriter was = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try { b.OpenURL(); }
-        finally { Console.SetOut(was); }
-        foreach (string line in log.ToString().Split('\n'))
-            if (line.StartsWith("OpenURL: ")) return line.Substring(9).Trim();
-        return null;
-    }
+    static string Press(URLButton b) { return Scene.OpenedURL(b.OpenURL); }
 
     static URLButton Button(string url)
     {
@@ -47,9 +36,15 @@ public class UrlTests
         File.WriteAllText(file, "<script><option name=\"manualfade\"/><setproperty target=\"Pump.Run\" amount=\"6\"/></script>");
         Assert.Null(Press(Button("&" + file)));
         Assert.True(Scene.Until(() => run.Value == "6"));
-        Assert.Null(Press(Button("{" + file)));
-        Assert.Null(Press(Button("+101")));
         File.Delete(file);
+
+        GameObject pump = new GameObject("Pump 101");
+        pump.AddComponent<Identity>().ARDIID = 101;
+        pump.transform.position = new Vector3(10, 0, 10);
+        SearchIndex.Refresh();
+        Assert.Null(Press(Button("+101")));
+        Transform cam = Camera.main.transform;
+        Assert.True(Scene.Until(() => Vector3.Angle(cam.forward, pump.transform.position - cam.position) < 1f));
 
         Assert.Equal("http://example.org/manual", Press(Button("http://example.org/manual")));
     }

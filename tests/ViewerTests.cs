@@ -6,12 +6,6 @@ using Xunit;
 // The 360° viewer and the floor-plan map against the replacement server.
 public class ViewerTests
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] types)
-    {
-        GameObject g = new GameObject(name, types);
-        g.transform.SetParent(parent.transform);
-        return g;
-    }
 
     // The viewer's objects as its scene holds them: a scene sphere, a hotspot indicator template, the blur and alerts.
     static Scene360 Viewer(ARDIServer c)
@@ -23,10 +17,10 @@ public class ViewerTests
         GameObject ind = v.ObjectIndicator = new GameObject("Indicator");
         ind.AddComponent<LineRenderer>();
         Indicator i = ind.AddComponent<Indicator>();
-        GameObject spot = Child(ind, "Spot");
+        GameObject spot = Scene.Child(ind, "Spot");
         i.IDName = spot.AddComponent<TextMesh>();
-        i.Title = Child(spot, "Title");
-        i.Background = Child(spot, "Background");
+        i.Title = Scene.Child(spot, "Title");
+        i.Background = Scene.Child(spot, "Background");
         ind.SetActive(false);
         v.BlurManager = new GameObject("Blur").AddComponent<BlurControl>();
         v.BlurManager.BlurMaterial = new Material(Shader.Find("Blur"));
@@ -47,9 +41,9 @@ public class ViewerTests
         b.Map = new GameObject("Map", typeof(Animator)).AddComponent<MapLoader>();
         b.Chooser = new GameObject("Cameras").AddComponent<CameraList>();
         GameObject list = new GameObject("List", typeof(RectTransform));
-        b.Chooser.ButtonToCopy = Child(list, "Camera", typeof(RectTransform), typeof(Button), typeof(CameraSelectButton));
-        Child(b.Chooser.ButtonToCopy, "Background").AddComponent<Image>();
-        Child(b.Chooser.ButtonToCopy, "Label").AddComponent<Text>();
+        b.Chooser.ButtonToCopy = Scene.Child(list, "Camera", typeof(RectTransform), typeof(Button), typeof(CameraSelectButton));
+        Scene.Child(b.Chooser.ButtonToCopy, "Background").AddComponent<Image>();
+        Scene.Child(b.Chooser.ButtonToCopy, "Label").AddComponent<Text>();
         b.Chooser.gameObject.SetActive(false);
         return b;
     }
@@ -146,17 +140,17 @@ public class ViewerTests
             ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
             MapLoader map = new GameObject("Map", typeof(RectTransform)).AddComponent<MapLoader>();
             map.gameObject.AddComponent<Animator>();
-            map.LoadingPanel = Child(map.gameObject, "Loading");
-            Child(map.LoadingPanel, "Text").AddComponent<Text>();
-            map.MapPanel = Child(map.gameObject, "MapImage", typeof(RectTransform)).AddComponent<Image>();
-            map.Pointer = Child(map.MapPanel.gameObject, "Marker", typeof(RectTransform));
+            map.LoadingPanel = Scene.Child(map.gameObject, "Loading");
+            Scene.Child(map.LoadingPanel, "Text").AddComponent<Text>();
+            map.MapPanel = Scene.Child(map.gameObject, "MapImage", typeof(RectTransform)).AddComponent<Image>();
+            map.Pointer = Scene.Child(map.MapPanel.gameObject, "Marker", typeof(RectTransform));
             map.Pointer.SetActive(false);
-            map.LevelName = Child(map.gameObject, "Level").AddComponent<Text>();
-            map.ItemList = Child(map.gameObject, "Items");
-            map.ScrollRegion = Child(map.ItemList, "Region", typeof(RectTransform)).GetComponent<RectTransform>();
-            map.ItemButton = Child(map.ScrollRegion.gameObject, "Item", typeof(RectTransform)).AddComponent<Button>();
-            map.UpButton = Child(map.gameObject, "Up").AddComponent<Button>();
-            map.DownButton = Child(map.gameObject, "Down").AddComponent<Button>();
+            map.LevelName = Scene.Child(map.gameObject, "Level").AddComponent<Text>();
+            map.ItemList = Scene.Child(map.gameObject, "Items");
+            map.ScrollRegion = Scene.Child(map.ItemList, "Region", typeof(RectTransform)).GetComponent<RectTransform>();
+            map.ItemButton = Scene.Child(map.ScrollRegion.gameObject, "Item", typeof(RectTransform)).AddComponent<Button>();
+            map.UpButton = Scene.Child(map.gameObject, "Up").AddComponent<Button>();
+            map.DownButton = Scene.Child(map.gameObject, "Down").AddComponent<Button>();
             Assert.True(Scene.Until(() => c.Connected));
             map.AssetID = 1;
             map.Load();

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// A way of steering the camera that ControlSystem switches between.
 public interface IControlMethod
 {
 	void DisableController();

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The search panel: a hit on an asset turns the view to it, a hit on a tag filters to that tag.
 public class SearchUI : MonoBehaviour
 {
     public void FindAsset(string ID)

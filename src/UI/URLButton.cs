@@ -72,7 +72,8 @@ public class URLButton : MonoBehaviour
                 {
                     foreach(SearchIndex.SearchResult Hit in AssetHits)
                     {
-
+                        ControlSystem.LookAt(Hit.GO.transform.position);
+                        break;
                     }
                 }
                 return;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security;
 using System.Text;
 using System.Xml;
 
@@ -16,7 +15,6 @@ namespace ArdiServer
         public Scenes360(Site site) { this.site = site; }
 
         IEnumerable<XmlElement> Scenes { get { return site.All("scenes360/scene").Cast<XmlElement>(); } }
-        static string Esc(string s) { return SecurityElement.Escape(s ?? ""); }
 
         // The ids of a scene's hotspots, from its panorama file.
         public List<string> Hotspots(XmlElement scene)
@@ -38,9 +36,9 @@ namespace ArdiServer
         {
             StringBuilder b = new StringBuilder("<scenes>");
             foreach (XmlElement s in Scenes.Where(s => environment == null || s.GetAttribute("environment") == environment))
-                b.Append("<scene><id>").Append(s.GetAttribute("id")).Append("</id><name>").Append(Esc(s.GetAttribute("name")))
-                 .Append("</name><p2vr>").Append(Esc(s.GetAttribute("p2vr"))).Append("</p2vr><image>").Append(Esc(s.GetAttribute("image")))
-                 .Append("</image><position>").Append(Esc(s.GetAttribute("position"))).Append("</position></scene>");
+                b.Append("<scene><id>").Append(s.GetAttribute("id")).Append("</id><name>").Append(Server.Esc(s.GetAttribute("name")))
+                 .Append("</name><p2vr>").Append(Server.Esc(s.GetAttribute("p2vr"))).Append("</p2vr><image>").Append(Server.Esc(s.GetAttribute("image")))
+                 .Append("</image><position>").Append(Server.Esc(s.GetAttribute("position"))).Append("</position></scene>");
             return b.Append("</scenes>").ToString();
         }
 
@@ -58,7 +56,7 @@ namespace ArdiServer
                 else if (s.GetAttribute("name").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0) lookat = "";
                 else lookat = shown.FirstOrDefault(h => (NameOf(h) ?? "").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0);
                 if (lookat == null) continue;
-                b.Append("<scene><id>").Append(s.GetAttribute("id")).Append("</id><name>").Append(query.StartsWith("#") ? "From " : "").Append(Esc(s.GetAttribute("name"))).Append("</name>");
+                b.Append("<scene><id>").Append(s.GetAttribute("id")).Append("</id><name>").Append(query.StartsWith("#") ? "From " : "").Append(Server.Esc(s.GetAttribute("name"))).Append("</name>");
                 if (lookat != "") b.Append("<lookatid>").Append(lookat).Append("</lookatid>");
                 b.Append("</scene>");
             }
@@ -73,8 +71,8 @@ namespace ArdiServer
                 string name = NameOf(id);
                 if (name == null) continue;
                 bool scene = Scenes.Any(s => s.GetAttribute("id") == id);
-                b.Append("<asset lookup=\"").Append(Esc(id)).Append("\" id=\"").Append(Esc(id)).Append("\"").Append(scene ? " scene=\"yes\"" : "")
-                 .Append(">").Append(Esc(name)).Append("</asset>");
+                b.Append("<asset lookup=\"").Append(Server.Esc(id)).Append("\" id=\"").Append(Server.Esc(id)).Append("\"").Append(scene ? " scene=\"yes\"" : "")
+                 .Append(">").Append(Server.Esc(name)).Append("</asset>");
             }
             return b.Append("</assets>").ToString();
         }
@@ -94,7 +92,7 @@ namespace ArdiServer
             }
             List<string> walk = new List<string>();
             for (string at = came.ContainsKey(to) ? to : null; at != null; at = came[at]) walk.Insert(0, at);
-            return "<route>" + string.Concat(walk.Select(p => "<point id=\"" + Esc(p) + "\" />")) + "</route>";
+            return "<route>" + string.Concat(walk.Select(p => "<point id=\"" + Server.Esc(p) + "\" />")) + "</route>";
         }
 
         public string Alerts(string sceneId)

@@ -247,7 +247,7 @@ namespace ArdiServer
             return form;
         }
 
-        static string Esc(string s) { return SecurityElement.Escape(s ?? ""); }
+        internal static string Esc(string s) { return SecurityElement.Escape(s ?? ""); }
 
         Reply Connect(string subsite)
         {

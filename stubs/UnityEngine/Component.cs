@@ -26,7 +26,6 @@ namespace UnityEngine
         public void SendMessage(string methodName) { owner.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { owner.BroadcastMessage(methodName, value, options); }
 
         internal override void DestroyNow()
         {
@@ -150,45 +149,5 @@ namespace UnityEngine
         {
             foreach (Coroutine c in coroutines.ToArray()) StopCoroutine(c);
         }
-
-        public void Invoke(string methodName, float time) { StartCoroutine(Delayed(methodName, time, -1f)); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { StartCoroutine(Delayed(methodName, time, repeatRate)); }
-        public void CancelInvoke()
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.routine is InvokeRoutine) StopCoroutine(c);
-        }
-        public void CancelInvoke(string methodName)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.routine is InvokeRoutine r && r.method == methodName) StopCoroutine(c);
-        }
-        IEnumerator Delayed(string methodName, float time, float repeat) { return new InvokeRoutine(this, methodName, time, repeat); }
-
-        sealed class InvokeRoutine : IEnumerator
-        {
-            readonly MonoBehaviour target;
-            internal readonly string method;
-            readonly float repeat;
-            object current;
-            bool waited;
-            public InvokeRoutine(MonoBehaviour target, string method, float delay, float repeat)
-            {
-                this.target = target; this.method = method; this.repeat = repeat;
-                current = new WaitForSeconds(delay);
-            }
-            public object Current { get { return current; } }
-            public bool MoveNext()
-            {
-                if (!waited) { waited = true; return true; }
-                Player.Call(target, method, null);
-                if (repeat < 0f) return false;
-                current = new WaitForSeconds(repeat);
-                return true;
-            }
-            public void Reset() { }
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine: the immediate-mode GUI. Nothing is drawn; GUI.color, matrix and skin hold what is set,
-// and a button answers true when a test has queued a click on its rectangle (GUI.Click).
-using System.Collections.Generic;
+// and no button is ever pressed.
 
 namespace UnityEngine
 {
@@ -57,21 +56,11 @@ namespace UnityEngine
         static GUISkin current = defaultSkin;
         // Setting no skin gives back the default skin, as in Unity.
         public static GUISkin skin { get { return current; } set { current = value ?? defaultSkin; } }
-        static readonly List<Vector2> clicks = new List<Vector2>();
-        // A click at a GUI point (top-left origin), taken by the first button drawn over it in the next OnGUI.
-        public static void Click(Vector2 point) { clicks.Add(point); }
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static bool Button(Rect position, string text, GUIStyle style) { return Clicked(position); }
-        public static bool Button(Rect position, Texture image, GUIStyle style) { return Clicked(position); }
-        static bool Clicked(Rect position)
-        {
-            int i = clicks.FindIndex(p => position.Contains(p));
-            if (i < 0) return false;
-            clicks.RemoveAt(i);
-            return true;
-        }
+        public static bool Button(Rect position, string text, GUIStyle style) { return false; }
+        public static bool Button(Rect position, Texture image, GUIStyle style) { return false; }
     }
 
     public static class ScreenCapture

@@ -137,10 +137,6 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            foreach (GameObject go in SelfAndBelow(false).ToArray()) go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
 
         public static GameObject Find(string name)
         {
@@ -157,7 +153,6 @@ namespace UnityEngine
             return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return all.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
-        public static GameObject FindWithTag(string tag) { return all.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

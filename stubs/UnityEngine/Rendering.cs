@@ -55,16 +55,9 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        Color32[] pixels;
         public Texture2D(int width, int height) { Resize(width, height); }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        void Resize(int w, int h) { width = w; height = h; pixels = new Color32[Math.Max(0, w * h)]; }
-        public static Texture2D whiteTexture { get { Texture2D t = new Texture2D(4, 4); t.SetPixels32(Fill(16, new Color32(255, 255, 255, 255))); return t; } }
-        static Color32[] Fill(int n, Color32 c) { Color32[] a = new Color32[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
-        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-        public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        void Resize(int w, int h) { width = w; height = h; }
         public void Apply() { }
         // The size comes from the PNG or JPEG header; the pixels are not decoded (nothing is drawn).
         public bool LoadImage(byte[] data)
@@ -336,7 +329,6 @@ namespace UnityEngine
         public int positionCount { get { return points.Length; } set { Array.Resize(ref points, value); } }
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
     }
 
     // As a non-looping system in Unity: once played, it plays for its duration (Unity's default, 5 s), then stops.

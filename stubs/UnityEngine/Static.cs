@@ -36,12 +36,10 @@ namespace UnityEngine
     {
         public static bool runInBackground;
         public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ARDI");
-        public static string loadedLevelName { get; private set; } = "";
         public static void Quit() { Player.quitting = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
-        // No scenes are built: loading a level destroys what was not kept with DontDestroyOnLoad and names the level.
+        // No scenes are built: loading a level destroys what was not kept with DontDestroyOnLoad.
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
-        internal static void Loaded(string name) { loadedLevelName = name; }
     }
 
     public static class Screen
@@ -122,7 +120,6 @@ namespace UnityEngine
         }
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
         public static void SetFloat(string key, float value) { SetString(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));

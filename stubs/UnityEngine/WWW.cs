@@ -84,8 +84,6 @@ namespace UnityEngine
             }
         }
         public AudioClip GetAudioClip() { return AudioClip.Decode(isDone ? body : new byte[0], url); }
-        public void LoadImageIntoTexture(Texture2D tex) { if (isDone) tex.LoadImage(body); }
         public void Dispose() { }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
     }
 }

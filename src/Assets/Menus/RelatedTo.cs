@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// One relationship of the asset it sits on: to Target, in the given direction, perhaps through LinkVia.
 public class RelatedTo : MonoBehaviour
 {
     public string Relationship;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// One row of a PopupListMenu: a click hands its ID and code to the menu.
 public class PopupMenuButton : MonoBehaviour
 {
 	public int ID;

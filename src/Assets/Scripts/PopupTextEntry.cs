@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// A popup that asks for one line of text, beside PopupListMenu; Submit hands the text to TextHandler.
 public class PopupTextEntry : MonoBehaviour
 {
 	public enum AppearOnSide

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// A value that rises from 0 to 1 (low to high) and falls back, stepped by Update.
 public abstract class Timer
 {
 	public enum TimerState
@@ -51,7 +50,6 @@ public abstract class Timer
 	protected abstract float Step(float Seconds);
 }
 
-// A timer that takes the same number of seconds to rise as to fall.
 public class LinearTimer : Timer
 {
 	float Duration;

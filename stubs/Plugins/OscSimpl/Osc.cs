@@ -109,7 +109,7 @@ public class OscOut : MonoBehaviour
 
 namespace OscSimpl
 {
-    // OSC 1.0: padded strings, big-endian int32 and float32, type tags i f s b T F; bundles are unpacked.
+    // OSC 1.0: padded strings, big-endian int32 and float32, type tags i f s T F; bundles are unpacked.
     public static class OscCodec
     {
         public static byte[] Encode(OscMessage message)
@@ -123,15 +123,8 @@ namespace OscSimpl
                 {
                     case int i: tags.Append('i'); body.AddRange(BigEndian(BitConverter.GetBytes(i))); break;
                     case float f: tags.Append('f'); body.AddRange(BigEndian(BitConverter.GetBytes(f))); break;
-                    case double d: tags.Append('f'); body.AddRange(BigEndian(BitConverter.GetBytes((float)d))); break;
                     case string s: tags.Append('s'); body.AddRange(Padded(s)); break;
                     case bool b: tags.Append(b ? 'T' : 'F'); break;
-                    case byte[] blob:
-                        tags.Append('b');
-                        body.AddRange(BigEndian(BitConverter.GetBytes(blob.Length)));
-                        body.AddRange(blob);
-                        while (body.Count % 4 != 0) body.Add(0);
-                        break;
                     default: throw new ArgumentException("OSC cannot carry " + a);
                 }
             }
@@ -181,15 +174,6 @@ namespace OscSimpl
                             break;
                         }
                     case 's': m.args.Add(ReadString(d, ref p, end)); break;
-                    case 'b':
-                        {
-                            int n = ReadInt(d, ref p);
-                            byte[] blob = new byte[n];
-                            Array.Copy(d, p, blob, 0, n);
-                            p += (n + 3) & ~3;
-                            m.args.Add(blob);
-                            break;
-                        }
                     case 'T': m.args.Add(true); break;
                     case 'F': m.args.Add(false); break;
                     default: throw new ArgumentException("unknown OSC type tag " + t);

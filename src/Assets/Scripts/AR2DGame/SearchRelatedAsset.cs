@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// A button beside a related asset: a click turns the view to that asset.
 public class SearchRelatedAsset : MonoBehaviour
 {
 	public int ARDIID;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Slicing
 {
-	// The edge loop where a ModelSlice cuts a mesh.
 	public class Outline
 	{
 		public float OffsetLength;
