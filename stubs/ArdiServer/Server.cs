@@ -55,7 +55,7 @@ namespace ArdiServer
         {
             stop.Cancel();
             foreach (HttpListener l in new[] { http, data })
-                try { l.Stop(); l.Close(); } catch (ObjectDisposedException) { }
+                try { l.Stop(); l.Close(); } catch (Exception) { }
             discovery?.Close();
             collab.Dispose();
         }
