@@ -227,7 +227,7 @@ public class CollabTests
     {
         using (ArdiServer.Server s = Scene.Server(voicePort: 1229))
         {
-            CollabConnection collab = Connected(s, out Peer visitor);
+            Connected(s, out Peer visitor);
             System.Threading.Thread.Sleep(500);
             Application.Quit();
             Player.Run();

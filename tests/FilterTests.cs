@@ -46,8 +46,8 @@ public class FilterTests
         GameObject panel = new GameObject("FilterPanel", typeof(RectTransform));
         panel.AddComponent<Animator>();
         FilterUI ui = panel.AddComponent<FilterUI>();
-        GameObject content = Scene.Child(Scene.Child(panel, "ScrollRect", typeof(RectTransform), typeof(ScrollRect)), "Content", typeof(RectTransform));
-        ui.ToDuplicate = Scene.Child(content, "Row", typeof(RectTransform));
+        GameObject content = Scene.Child(Scene.Child(panel, "ScrollRect", typeof(ScrollRect)), "Content");
+        ui.ToDuplicate = Scene.Child(content, "Row");
         Scene.Child(ui.ToDuplicate, "FullName").AddComponent<Text>();
         Scene.Child(ui.ToDuplicate, "Asset").AddComponent<Text>();
         ui.Toggler = filters.Toggler = new GameObject("Tabs").AddComponent<ToggleSet>();

@@ -17,8 +17,8 @@ public class PanelTests
     // A scrolled list with one template button (a Text child and the button script).
     static GameObject List<TButton>(GameObject panel, out GameObject template) where TButton : Component
     {
-        GameObject list = Scene.Child(Scene.Child(panel, "Scroll", typeof(RectTransform), typeof(ScrollRect)), "List", typeof(RectTransform));
-        template = Scene.Child(list, "Button", typeof(RectTransform));
+        GameObject list = Scene.Child(Scene.Child(panel, "Scroll", typeof(ScrollRect)), "List");
+        template = Scene.Child(list, "Button");
         Scene.Child(template, "Label").AddComponent<Text>();
         template.AddComponent<TButton>();
         return list;
@@ -33,7 +33,7 @@ public class PanelTests
     {
         ServerBrowser b = Panel<ServerBrowser>("Servers");
         b.ServerList = List<UIServerButton>(b.gameObject, out b.ServerButton);
-        b.DeleteButton = Scene.Child(b.ServerList, "Delete", typeof(RectTransform));
+        b.DeleteButton = Scene.Child(b.ServerList, "Delete");
         b.DeleteButton.AddComponent<UIServerButton>();
         c.Browser = b;
         return b;

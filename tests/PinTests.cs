@@ -22,8 +22,8 @@ public class PinTests
         GameObject panel = new GameObject("PinPanel", typeof(RectTransform));
         panel.AddComponent<Animator>();
         PinList pins = panel.AddComponent<PinList>();
-        GameObject interior = Scene.Child(Scene.Child(panel, "ScrollList", typeof(RectTransform)), "Interior", typeof(RectTransform));
-        GameObject row = pins.ToDuplicate = Scene.Child(interior, "Row", typeof(RectTransform));
+        GameObject interior = Scene.Child(Scene.Child(panel, "ScrollList"), "Interior");
+        GameObject row = pins.ToDuplicate = Scene.Child(interior, "Row");
         Scene.Child(row, "FieldName").AddComponent<Text>();
         Scene.Child(row, "Value");
         Scene.Child(row, "InfoButton").AddComponent<Button>().gameObject.AddComponent<PinThis>();

@@ -41,7 +41,7 @@ public class ViewerTests
         b.Map = new GameObject("Map", typeof(Animator)).AddComponent<MapLoader>();
         b.Chooser = new GameObject("Cameras").AddComponent<CameraList>();
         GameObject list = new GameObject("List", typeof(RectTransform));
-        b.Chooser.ButtonToCopy = Scene.Child(list, "Camera", typeof(RectTransform), typeof(Button), typeof(CameraSelectButton));
+        b.Chooser.ButtonToCopy = Scene.Child(list, "Camera", typeof(Button), typeof(CameraSelectButton));
         Scene.Child(b.Chooser.ButtonToCopy, "Background").AddComponent<Image>();
         Scene.Child(b.Chooser.ButtonToCopy, "Label").AddComponent<Text>();
         b.Chooser.gameObject.SetActive(false);
@@ -142,13 +142,13 @@ public class ViewerTests
             map.gameObject.AddComponent<Animator>();
             map.LoadingPanel = Scene.Child(map.gameObject, "Loading");
             Scene.Child(map.LoadingPanel, "Text").AddComponent<Text>();
-            map.MapPanel = Scene.Child(map.gameObject, "MapImage", typeof(RectTransform)).AddComponent<Image>();
-            map.Pointer = Scene.Child(map.MapPanel.gameObject, "Marker", typeof(RectTransform));
+            map.MapPanel = Scene.Child(map.gameObject, "MapImage").AddComponent<Image>();
+            map.Pointer = Scene.Child(map.MapPanel.gameObject, "Marker");
             map.Pointer.SetActive(false);
             map.LevelName = Scene.Child(map.gameObject, "Level").AddComponent<Text>();
             map.ItemList = Scene.Child(map.gameObject, "Items");
-            map.ScrollRegion = Scene.Child(map.ItemList, "Region", typeof(RectTransform)).GetComponent<RectTransform>();
-            map.ItemButton = Scene.Child(map.ScrollRegion.gameObject, "Item", typeof(RectTransform)).AddComponent<Button>();
+            map.ScrollRegion = Scene.Child(map.ItemList, "Region").GetComponent<RectTransform>();
+            map.ItemButton = Scene.Child(map.ScrollRegion.gameObject, "Item").AddComponent<Button>();
             map.UpButton = Scene.Child(map.gameObject, "Up").AddComponent<Button>();
             map.DownButton = Scene.Child(map.gameObject, "Down").AddComponent<Button>();
             Assert.True(Scene.Until(() => c.Connected));

@@ -87,8 +87,9 @@ public class BroadcastHandler : MonoBehaviour, IShareHandler
 
 	public void HandleShare (string Payload)
 	{
-		string[] Pos = Payload.Split ('|') [0].Split (',');
-		string[] Rot = Payload.Split ('|') [1].Split (',');
+		string[] Pose = Payload.Split ('|');
+		string[] Pos = Pose [0].Split (',');
+		string[] Rot = Pose [1].Split (',');
 		UpdateCameraTarget (new Vector3 (float.Parse (Pos [0]), float.Parse (Pos [1]), float.Parse (Pos [2])),
 			new Quaternion (float.Parse (Rot [0]), float.Parse (Rot [1]), float.Parse (Rot [2]), float.Parse (Rot [3])));
 	}

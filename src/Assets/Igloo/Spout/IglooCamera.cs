@@ -354,21 +354,6 @@ public class IglooCamera : MonoBehaviour {
 	    }    
 	}
 	
-	string getSenderName(string[] args)
-	{
-		string name = string.Empty;
-		
-		for (int i = 0; i < args.Length; i++)
-		{
-			if (args[i] == "-iglooSenderName")
-			{
-				name = args[i+1];
-			}
-		}
-		
-		return name;
-	}
-	
 	public virtual void OnDestroy()
 	{
 		
