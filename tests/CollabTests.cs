@@ -157,6 +157,7 @@ public class CollabTests
         {
             CollabConnection collab = Connected(s, out Peer visitor);
             visitor.MoveToChannel(1);
+            Assert.True(Until(visitor, () => visitor.Users.First(u => u.Name == "visitor").ChannelID == 1));
             PinList pins = PinTests.Board();
             Scene.Frames(1);
             PinList.AddPin("Inlet Temperature", "101:1:measurement", "{0:0.0} C", "101");

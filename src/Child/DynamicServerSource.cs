@@ -173,6 +173,7 @@ public class DynamicServerSource : MonoBehaviour {
     /// </summary>
     public void Pause() {
         if( Subscription != string.Empty ) {
+            StopAllCoroutines();
             StartCoroutine( Unsubscribe( Subscription ) );
             Debug.Log( "Pausing Live Data Feed" );
             Working = false;
