@@ -100,12 +100,12 @@ public static class Scene
 
     static int lowPort = 20000 + Environment.ProcessId % 5000;
 
-    // A free port; below a limit when the caller keeps ports in a short.
-    public static int FreePort(int below = 0)
+    // A free port, never given twice in a run, below the system's ephemeral ports (the client keeps some ports in a short).
+    public static int FreePort()
     {
         while (true)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, below == 0 ? 0 : lowPort++ % below);
+            TcpListener l = new TcpListener(IPAddress.Loopback, lowPort++ % short.MaxValue);
             try { l.Start(); }
             catch (SocketException) { continue; }
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
