@@ -77,7 +77,7 @@ public class LiveDataTests
     public void ChangingContextMovesTheSubscription()
     {
         using (ArdiServer.Server s = Scene.Server())
-        using (ArdiServer.Server other = Scene.Server(dataPort: Scene.FreePort()))
+        using (ArdiServer.Server other = Scene.Server())
         {
             SharedVariable v = Follow(s, "101:1:measurement", out DynamicServerSource dss);
             Assert.True(Scene.Until(() => v.Value == "18.5"));

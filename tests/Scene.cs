@@ -115,11 +115,11 @@ public static class Scene
     }
 
     // The replacement ARDI server with its example site, on free ports of this machine (or the ones given).
-    public static ArdiServer.Server Server(int discoveryPort = 0, int dataPort = 0, int voicePort = 0)
+    public static ArdiServer.Server Server(int discoveryPort = 0, int voicePort = 0)
     {
         ArdiServer.Server s = new ArdiServer.Server(Path.Combine(AppContext.BaseDirectory, "site"))
         {
-            WebPort = FreePort(), DataPort = dataPort == 0 ? FreePort() : dataPort, CollabPort = FreePort(), MumblePort = FreePort(), VoicePort = voicePort == 0 ? FreePort() : voicePort,
+            WebPort = FreePort(), DataPort = FreePort(), CollabPort = FreePort(), MumblePort = FreePort(), VoicePort = voicePort == 0 ? FreePort() : voicePort,
             DiscoveryPort = discoveryPort == 0 ? FreePort() : discoveryPort
         };
         s.Start();
