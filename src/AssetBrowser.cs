@@ -40,6 +40,7 @@ public class AssetBrowser : UITransition
             {
                 WasConnected = true;
                 LoadComplete = false;
+                WasLoaded = false;
                 StartCoroutine(FetchEnvironmentAssets());
             }
             if (!WasLoaded && LoadComplete)

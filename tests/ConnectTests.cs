@@ -33,6 +33,13 @@ public class ConnectTests
             Assert.Equal("Feeds", pipe.Downstream);
             Assert.Equal(new Color(0x33 / 255f, 0x66 / 255f, 1f, 1f), pipe.Colour);
             Assert.Equal("127.0.0.1:" + s.WebPort, PlayerPrefs.GetString("ServerName"));
+
+            // Connecting again reads the configuration afresh.
+            ((System.Xml.XmlElement)s.Site.Root.SelectSingleNode("properties/property[@name='Status']")).SetAttribute("name", "State");
+            c.Connect("127.0.0.1:" + s.WebPort);
+            Assert.True(Scene.Until(() => c.GetPropertyFromName("State") != null));
+            Assert.Equal(new[] { "Temperature", "Pressure", "Flow", "State" }, c.ARDIProperties.Select(p => p.Name));
+            Assert.Equal(3, c.ARDIRelationships.Count);
         }
     }
 
@@ -49,7 +56,9 @@ public class ConnectTests
         using (ArdiServer.Server s = LoginSite())
         {
             ARDIServer c = Scene.Client("ArdiClient", "--server", "operator:pumps4ever@127.0.0.1:" + s.WebPort);
-            Assert.True(Scene.Until(() => c.UserPersistent != ""));
+            string log = Scene.Log(() => Assert.True(Scene.Until(() => c.UserPersistent != "")));
+            Assert.DoesNotContain("pumps4ever", log);
+            Assert.Equal("127.0.0.1:" + s.WebPort, PlayerPrefs.GetString("ServerName"));
 
             Assert.True(c.LoggedIn);
             Assert.True(c.IsEditor);

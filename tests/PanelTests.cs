@@ -109,8 +109,7 @@ public class PanelTests
             add.URL.text = "127.0.0.1:" + s.WebPort;
             add.Username.text = "operator";
             add.Password.text = "pumps4ever";
-            add.Connect();
-            Assert.True(Scene.Until(() => c.LoggedIn));
+            Assert.DoesNotContain("pumps4ever", Scene.Log(() => { add.Connect(); Assert.True(Scene.Until(() => c.LoggedIn)); }));
             Assert.False(add.IsOpen);
 
             UIServerButton open = b.ServerButton.GetComponent<UIServerButton>();
@@ -130,7 +129,7 @@ public class PanelTests
             System.Xml.XmlElement sites = s.Site.Doc.CreateElement("sites");
             sites.InnerXml = "<site url=\"north\">North Works</site><site url=\"south\">South Works</site>";
             s.Site.Root.AppendChild(sites);
-            ARDIServer c = Scene.Client("ArdiClient", "--server", "127.0.0.1:" + s.WebPort);
+            ARDIServer c = Scene.Client("ArdiClient", "--server", "operator:pumps4ever@127.0.0.1:" + s.WebPort);
             ConnectionDetails status = Panel<ConnectionDetails>("Status");
             status.Status = status.gameObject.AddComponent<Text>();
             status.BlockoutObject = new GameObject("Blockout");
@@ -143,7 +142,7 @@ public class PanelTests
 
             UISiteButton north = browser.ServerList.GetComponentsInChildren<UISiteButton>().First(u => u.ServerURL.EndsWith("/s/north"));
             north.Brw = browser;
-            north.OpenServer();
+            Assert.DoesNotContain("pumps4ever", Scene.Log(north.OpenServer));
             Assert.True(Scene.Until(() => c.FriendlyName == "North Works"));
             Assert.Equal(ARDIServer.ConnectionStatus.connected, c.Connection);
             Assert.Equal("127.0.0.1:" + s.WebPort + "/s/north", c.WebURL);
@@ -166,6 +165,9 @@ public class PanelTests
             envs.AssetList.GetComponentsInChildren<UIAssetButton>().Single(b => b.ARDIID == 2).SelectAsset();
             Assert.Equal(2, c.EnvironmentAsset);
             Assert.Equal(2, connected);
+            envs.gameObject.SetActive(true);
+            c.Connect("127.0.0.1:" + s.WebPort);
+            Assert.True(Scene.Until(() => connected == 3));
             envs.Cancel();
             Assert.False(c.Connected);
         }

@@ -67,15 +67,21 @@ public static class Scene
         return g;
     }
 
-    // What Application.OpenURL was asked to open while the action ran, or null.
-    public static string OpenedURL(Action action)
+    // What the program printed while the action ran.
+    public static string Log(Action action)
     {
         TextWriter was = Console.Out;
         StringWriter log = new StringWriter();
         Console.SetOut(log);
         try { action(); }
         finally { Console.SetOut(was); }
-        foreach (string line in log.ToString().Split('\n'))
+        return log.ToString();
+    }
+
+    // What Application.OpenURL was asked to open while the action ran, or null.
+    public static string OpenedURL(Action action)
+    {
+        foreach (string line in Log(action).Split('\n'))
             if (line.StartsWith("OpenURL: ")) return line.Substring(9).Trim();
         return null;
     }

@@ -21,7 +21,7 @@ public class ServerCreator : UITransition
         {
             CreateURL = Username.text + ":" + Password.text + "@" + CreateURL;
         }
-        Debug.Log("Connecting To " + CreateURL);
+        Debug.Log("Connecting To " + URL.text);
         Srv.Connect(CreateURL);
         CloseUI();
     }

@@ -8,7 +8,7 @@ public class UISiteButton : MonoBehaviour
 
     public void OpenServer()
     {   
-        Debug.Log("Opening Site: "+ServerURL);
+        Debug.Log("Opening Site: "+ServerURL.Substring(ServerURL.LastIndexOf('@') + 1));
         ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
         Srv.ConnectSite(ServerURL);
         Brw.CloseBrowser();

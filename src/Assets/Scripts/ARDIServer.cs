@@ -299,7 +299,7 @@ public class ARDIServer : MonoBehaviour {
 
         if (SN != null && SN != string.Empty)
         {
-            Debug.LogWarning("Connecting to ARDI Server: " + SN);
+            Debug.LogWarning("Connecting to ARDI Server: " + SN.Substring(SN.LastIndexOf('@') + 1));
             ConnectNamedServer(SN);
             Connect();
             return;
@@ -681,7 +681,7 @@ public class ARDIServer : MonoBehaviour {
                     SiteNeeded = true;
                 }
                 if (!Quiet) {
-                    PlayerPrefs.SetString("ServerName", FullServerName);
+                    PlayerPrefs.SetString("ServerName", CompleteURL);
                 }
 
                 if (SiteNeeded == false)
@@ -991,6 +991,8 @@ public class ARDIServer : MonoBehaviour {
     {
 		Debug.Log(S);
 		XmlDocument D = new XmlDocument();
+        ARDIProperties.Clear();
+        ARDIRelationships.Clear();
 		try
 		{
             D.LoadXml(S);
