@@ -70,6 +70,15 @@ public class LiveDataTests
             dss.Clear();
             Assert.True(Scene.Until(() => s.Live.Subscribers == 0));
             Assert.Empty(dss.DataList);
+
+            // Paused while its first subscription is on its way, a feed still resumes.
+            v = Follow(s, "101:1:measurement", out dss);
+            Scene.Frames(1);
+            DynamicServerSource.Suspend();
+            System.Threading.Thread.Sleep(300);
+            Scene.Frames(2);
+            DynamicServerSource.Resume();
+            Assert.True(Scene.Until(() => v.Value == "30"));
         }
     }
 
@@ -85,6 +94,10 @@ public class LiveDataTests
             dss.ChangeContext("127.0.0.1", (short)other.DataPort);
             Assert.True(Scene.Until(() => v.Value == "-4"));
             Assert.True(Scene.Until(() => s.Live.Subscribers == 0));
+
+            // A context with no live-data service is reported as an error.
+            dss.ChangeContext("127.0.0.1", (short)Scene.FreePort());
+            Assert.True(Scene.Until(() => dss.Stat == DynamicServerSource.Status.Error));
         }
     }
 

@@ -456,6 +456,7 @@ public class DynamicServerSource : MonoBehaviour {
         yield return Query;
 
         if( Paused ) {
+            Working = false;
             yield break;
         }
 
@@ -464,10 +465,11 @@ public class DynamicServerSource : MonoBehaviour {
             if( !string.IsNullOrEmpty( Query.error ) ) {
                 Debug.Log( "Error Response: " + Query.error );
                 Stat = Status.Error;
+            } else {
+                Stat = Status.Processing;
+                Doc = new XmlDocument();
+                Doc.LoadXml( Query.text );
             }
-            Stat = Status.Processing;
-            Doc = new XmlDocument();
-            Doc.LoadXml( Query.text );
         } catch {
         }
 
