@@ -86,6 +86,16 @@ public class ViewerTests
             v.GeneratePath(203, 201);
             Assert.True(Scene.Until(() => v.ExploringPath));
             Assert.Equal(new[] { "201>202", "202>203", "203>-1" }, v.Path.Select(p => p.Scene + ">" + p.LookAtAssetID));
+
+            // A server slow to answer holds up no frame while alerts are asked for.
+            System.Net.Sockets.TcpListener slow = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            slow.Start();
+            c.WebPortNumber = ((System.Net.IPEndPoint)slow.LocalEndpoint).Port;
+            System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
+            v.AlertManager.GenerateAlerts();
+            Scene.Frames(2);
+            Assert.True(w.Elapsed.TotalSeconds < 1);
+            slow.Stop();
         }
     }
 

@@ -2,7 +2,6 @@ using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using System.Net;
 
 public class AlertHandler : MonoBehaviour
 {
@@ -34,14 +33,10 @@ public class AlertHandler : MonoBehaviour
         ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
         string sceneNum = Scene.currentScene.ARDIID.ToString();
         string ServerConfirm = "http://" + Srv.WebURL + "/api/360/getalerts?id=" + sceneNum;
-        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerConfirm);
-        WebResponse response = request.GetResponse();
-        Debug.Log(((HttpWebResponse)response).StatusDescription);
-        System.IO.Stream dataStream = response.GetResponseStream();
-        System.IO.StreamReader reader = new System.IO.StreamReader(dataStream);
-        responseFromServer = reader.ReadToEnd();
+        WWW request = new WWW(ServerConfirm);
+        yield return request;
+        responseFromServer = string.IsNullOrEmpty(request.error) ? request.text : string.Empty;
         Debug.Log(responseFromServer);
-        yield return responseFromServer;
         AlertsRecieved = true;
     }
 
