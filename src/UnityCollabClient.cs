@@ -57,7 +57,6 @@ class UnityCollabClient : CollabClient
     {
         // Decode the Speex, and write into an audio buffer...
         Debug.LogError("NEWSPEEXDATA");
-        System.Random R = new System.Random();
         if (this.Decoder == null)
         {
             // bandMode = 2 here
@@ -82,8 +81,7 @@ class UnityCollabClient : CollabClient
         for (int i = 0; i < Count; i++)
         {
             // Convert From signed short to -1 to 1 float32
-            TBuffer[i] = (short)((float)DecodeBuffer[i] / 32767f);
-            TBuffer[i] = (((float)R.NextDouble() * 2f) -1f );
+            TBuffer[i] = (float)DecodeBuffer[i] / 32767f;
         }
 
         // Write to audio...

@@ -105,6 +105,22 @@ public class CollabTests
             Assert.False(overlay.activeSelf);
             panel.SetActive(false);
             Assert.True(overlay.activeSelf);
+
+            // A group's message is shown as one that came in.
+            chat.NewMessageFromGroup("Valve 3 is open", "visitor", 2);
+            Assert.Equal("Incoming(Clone)", chat.LogList.GetComponentsInChildren<Text>().Last(t => t.text == "Valve 3 is open").transform.parent.name);
+
+            // A login in the server's address names the user, with or without a password.
+            Peer guest = new Peer(), inspector = new Peer();
+            Assert.True(guest.Connect("guest:secret@127.0.0.1:" + s.CollabPort, "", ""));
+            Assert.True(inspector.Connect("inspector@127.0.0.1:" + s.CollabPort, "", ""));
+            Assert.True(Until(visitor, () => { guest.Update(); inspector.Update(); return visitor.Users.Any(u => u.Name == "guest") && visitor.Users.Any(u => u.Name == "inspector"); }));
+
+            // Connecting afresh while a user is chosen for messages.
+            int was = visitor.Users.First(u => u.Name == me).ID;
+            collab.enabled = false;
+            collab.enabled = true;
+            Assert.True(Until(visitor, () => visitor.Users.Any(u => u.Name == me && u.ID != was)));
         }
     }
 
@@ -133,8 +149,15 @@ public class CollabTests
             // The presenter: confirmed, it sends its camera pose until it stops.
             visitor.MoveToChannel(2);
             Assert.True(Until(visitor, () => visitor.Users.First(u => u.Name == "visitor").ChannelID == 2));
+            // Where a comma is the decimal separator too, the pose goes and comes in the same form.
+            System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = comma;
+            Transform rig = Camera.main.transform.parent;
+            rig.position = new Vector3(1.5f, 0, 0);
             visitor.SendTextMessage("CONFIRMBROADCAST^" + CollabConnection.GetSessionID());
-            Assert.True(Until(visitor, () => collab.IsBroadcasting && visitor.Heard.Any(m => m.StartsWith("BROADCAST^UPDATECAMERA^0,0,0|"))));
+            Assert.True(Until(visitor, () => collab.IsBroadcasting && visitor.Heard.Any(m => m.StartsWith("BROADCAST^UPDATECAMERA^1.5,0,0|"))));
             new GameObject("Stop").AddComponent<StopBroadcasting>().CancelBroadcast();
             Assert.True(Until(visitor, () => visitor.Heard.Contains("BROADCAST^CANCELBROADCAST^" + CollabConnection.GetSessionID())));
 
@@ -142,9 +165,9 @@ public class CollabTests
             collab.ConfirmWaiting.Add("BROADCAST");
             visitor.SendTextMessage("CONFIRM^BROADCAST^" + visitor.SessionID);
             Assert.True(Until(visitor, () => collab.BroadcasterID == visitor.SessionID));
-            visitor.SendTextMessage("BROADCAST^UPDATECAMERA^1,2,3|0,0,0,1");
-            Transform rig = Camera.main.transform.parent;
-            Assert.True(Until(visitor, () => rig.position == new Vector3(1, 2, 3)));
+            visitor.SendTextMessage("BROADCAST^UPDATECAMERA^1.5,2,3|0,0,0,1");
+            Assert.True(Until(visitor, () => rig.position == new Vector3(1.5f, 2, 3)));
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             visitor.SendTextMessage("BROADCAST^JOINGROUP^1|Operators");
             Assert.True(Until(visitor, () => collab.ChannelID == 1));
         }
@@ -219,6 +242,24 @@ public class CollabTests
             Assert.True(Until(visitor, () => { visitor.VCC.SendVoiceData(new float[1600]); return Voices() == 2; }));
             collab.PTTUp();
             Assert.True(Until(visitor, () => Voices() == 0));
+
+            // Held past the microphone's ten-second clip, the voice goes on.
+            Time.timeScale = 20f;
+            collab.PTTDown();
+            float end = Time.time + 60f;
+            Assert.True(Until(visitor, () => { visitor.VCC.SendVoiceData(new float[1600]); return Time.time > end; }));
+            Assert.Equal(2, Voices());
+
+            // Voice tunnelled through the collaboration connection plays as it was spoken.
+            NSpeex.SpeexEncoder encoder = new NSpeex.SpeexEncoder(NSpeex.BandMode.UltraWide);
+            short[] tone = Enumerable.Range(0, 6400).Select(i => (short)(16000 * System.Math.Sin(i * 0.1))).ToArray();
+            byte[] coded = new byte[8000];
+            coded = coded.Take(encoder.Encode(tone, 0, tone.Length, coded, 0, coded.Length)).ToArray();
+            new UnityCollabClient().NewSpeexData(coded, 0, 0);
+            AudioClip heard = Camera.main.GetComponents<AudioSource>().First(a => a.clip != null && a.clip.name == "Incoming Audio").clip;
+            float[] samples = new float[heard.samples];
+            heard.GetData(samples, 0);
+            Assert.InRange(samples.Max(System.Math.Abs), 0.3f, 0.7f);
         }
     }
 

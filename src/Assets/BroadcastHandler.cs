@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class BroadcastHandler : MonoBehaviour, IShareHandler
@@ -90,8 +91,9 @@ public class BroadcastHandler : MonoBehaviour, IShareHandler
 		string[] Pose = Payload.Split ('|');
 		string[] Pos = Pose [0].Split (',');
 		string[] Rot = Pose [1].Split (',');
-		UpdateCameraTarget (new Vector3 (float.Parse (Pos [0]), float.Parse (Pos [1]), float.Parse (Pos [2])),
-			new Quaternion (float.Parse (Rot [0]), float.Parse (Rot [1]), float.Parse (Rot [2]), float.Parse (Rot [3])));
+		CultureInfo C = CultureInfo.InvariantCulture;
+		UpdateCameraTarget (new Vector3 (float.Parse (Pos [0], C), float.Parse (Pos [1], C), float.Parse (Pos [2], C)),
+			new Quaternion (float.Parse (Rot [0], C), float.Parse (Rot [1], C), float.Parse (Rot [2], C), float.Parse (Rot [3], C)));
 	}
 
 	public string ActionName (string User, string Payload)
@@ -160,7 +162,7 @@ public class BroadcastHandler : MonoBehaviour, IShareHandler
 			if (BroadcastDelay <= 0) {
 				Vector3 Pos = Camera.main.transform.parent.position;
 				Quaternion Rot = Camera.main.transform.parent.rotation;
-				CollabConnection.Instance.BroadcastToGroup ("UPDATECAMERA^" + Pos.x + "," + Pos.y + "," + Pos.z + "|" + Rot.x + "," + Rot.y + "," + Rot.z + "," + Rot.w);
+				CollabConnection.Instance.BroadcastToGroup (string.Format (CultureInfo.InvariantCulture, "UPDATECAMERA^{0},{1},{2}|{3},{4},{5},{6}", Pos.x, Pos.y, Pos.z, Rot.x, Rot.y, Rot.z, Rot.w));
 				BroadcastDelay = MaxBroadcastDelay;
 			}
 

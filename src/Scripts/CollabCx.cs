@@ -402,7 +402,7 @@ namespace ColabClient
                 }
             }
 
-            if (U.actorSpecified)
+            if (U.actorSpecified || U.user_id != 0)
             {
                 foreach (CollabClient.User CliUser in m_Client.Users)
                 {
@@ -577,6 +577,11 @@ namespace ColabClient
             }
 
             Server = ServerName;
+            if (Username != String.Empty)
+            {
+                this.Username = Username;
+                this.Password = Password;
+            }
 
             if (Server == String.Empty)
             {
@@ -590,7 +595,7 @@ namespace ColabClient
             String N_ServerName = Server;
 
 
-            UnityEngine.Debug.Log("Connecting to Server: " + N_ServerName);
+            UnityEngine.Debug.Log("Connecting to Server: " + N_ServerName.Substring(N_ServerName.LastIndexOf('@') + 1));
 
             //First Parse User Information
             String[] SplitN_Server = N_ServerName.Split('@');
@@ -602,8 +607,8 @@ namespace ColabClient
 
                 //Also Get Login
                 SplitN_Server = SplitN_Server[0].Split(':');
-                Username = SplitN_Server[0];
-                Password = SplitN_Server[1];
+                this.Username = SplitN_Server[0];
+                this.Password = SplitN_Server.Length > 1 ? SplitN_Server[1] : String.Empty;
             }
 
             //Now ParsePort

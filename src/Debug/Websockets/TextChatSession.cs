@@ -71,7 +71,7 @@ public class TextChatSession : MonoBehaviour
 	public void NewMessageFromGroup(string S, string Name, int ID)
 	{
 		LoggedMessage LM = new LoggedMessage();
-		LM.SourceID = -ID;
+		LM.SourceID = ID;
 		LM.SourceName = Name;
 		LM.Content = S;
 		LM.Stamp = System.DateTime.Now;

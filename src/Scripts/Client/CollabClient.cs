@@ -372,24 +372,27 @@ namespace ColabClient
 
             void CloseOldTalkers()
             {
-                List<int> ToRemove = new List<int>();
-
-                long Curr = DateTime.Now.Ticks - BaseTime;
-
-                foreach (KeyValuePair<int, IncomingVoice> Vc in Speakers)
+                lock (Speakers)
                 {
-                    long diff = Curr - Vc.Value.LastNewData;
-                    if (diff > 10000000)
+                    List<int> ToRemove = new List<int>();
+
+                    long Curr = DateTime.Now.Ticks - BaseTime;
+
+                    foreach (KeyValuePair<int, IncomingVoice> Vc in Speakers)
                     {
-                        //Reset that one
-                        Vc.Value.StopSpeaking();
-                        ToRemove.Add(Vc.Key);
+                        long diff = Curr - Vc.Value.LastNewData;
+                        if (diff > 10000000)
+                        {
+                            //Reset that one
+                            Vc.Value.StopSpeaking();
+                            ToRemove.Add(Vc.Key);
+                        }
                     }
-                }
 
-                foreach (int Re in ToRemove)
-                {
-                    Speakers.Remove(Re);
+                    foreach (int Re in ToRemove)
+                    {
+                        Speakers.Remove(Re);
+                    }
                 }
             }
 
@@ -426,6 +429,7 @@ namespace ColabClient
                     
                     IncomingVoice SourceVo = null;
 
+                    lock (Speakers)
                     if (Speakers.ContainsKey(SessionInt))
                     {
                         //Known speaker, retrieve its decoder

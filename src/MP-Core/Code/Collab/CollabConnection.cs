@@ -501,9 +501,9 @@ public class CollabConnection : MonoBehaviour {
 					PromptForUsername (User);
 				}
 			}
-			UpdateUsername (User);
 			Collaber = new UnityCollabClient ();
 			Collaber.Con = this;
+			UpdateUsername (User);
 			if (ConnectionThread != null) {
 				StopConnectionThread ();
 				ConnectionThread = null;
@@ -1160,7 +1160,7 @@ public class CollabConnection : MonoBehaviour {
 				BandMode Mode = BandMode.Wide;
 				Encoder = new SpeexEncoder (Mode);
 				Encoder.Quality = 6;
-				AudioRate = Encoder.SampleRate;
+				AudioRate = Collaber.VCC.SampleRate;
 			}
 			// Setup audio device for recording...
 			if (AudioDevice == string.Empty) {
@@ -1173,7 +1173,7 @@ public class CollabConnection : MonoBehaviour {
 					Encoder.Quality = 7;
 					Decoder = new SpeexDecoder (Mode, true);
 				}
-				AudioRate = Encoder.SampleRate;
+				AudioRate = Collaber.VCC.SampleRate;
 
 				Debug.Log ("Microphone Recording Started on '" + AudioDevice + "' @ " + AudioRate + "Hz");
 
@@ -1193,7 +1193,7 @@ public class CollabConnection : MonoBehaviour {
 			if (Diff < 0) {
 				Diff = SampMax - LastSamples;
 			}
-			if (Diff > SampleThreshold) {
+			if (Diff > SampleThreshold || SampPos < LastSamples) {
 				TransmitAudio (Diff);
 			}
 		}
@@ -1221,7 +1221,7 @@ public class CollabConnection : MonoBehaviour {
 		}
 		float[] samples = new float[TLen];
 		AudioBuffer.GetData (samples, LastSamples);
-		LastSamples += TLen;
+		LastSamples = (LastSamples + TLen) % SampMax;
 		Collaber.VCC.SendVoiceData (samples);
 	}
 
