@@ -131,6 +131,7 @@ public class AOEEngine : MonoBehaviour
         {
             foreach (KeyValuePair<int, ClusterDetail> KVP in Clusters)
             {
+                if (KVP.Value.MR == null) continue;
                 KVP.Value.MR.material.SetTexture("_Response", Tex);
             }
         }
@@ -149,6 +150,7 @@ public class AOEEngine : MonoBehaviour
                     v.Surf.Apply(v.MF);
                     continue;
                 }
+                if (v.MF == null) continue;
                 Color defaultColor = new Color(1, 1, 1, 0);
                 // First Create An Array of Colours & Init to Null
                 Color[] ColorArr = new Color[v.MF.sharedMesh.vertexCount];
@@ -510,14 +512,14 @@ public class AOEEngine : MonoBehaviour
             float Sum = 0;
             for (int b = 0; b < EC; b++)
             {
-                Sum += Grid[i, b];
-                EfArray[b] = Grid[i, b];
+                EfArray[b] = Mathf.Max(Grid[i, b], 0);
+                Sum += EfArray[b];
             }
 
             // Then Divide Out By The Sum
             for (int c = 0; c < EC; c++)
             {
-                EfArray[c] /= Sum;
+                EfArray[c] = Sum > 0 ? EfArray[c] / Sum : 0;
                 if (EfArray[c] < 0.05f)
                 {
                     Sum -= EfArray[c];
@@ -974,7 +976,7 @@ public class AOEEngine : MonoBehaviour
         }
 
         // Step Six - Apply Colours By Finding Nearest Vect
-        List<Color> Colors = new List<Color>();
+        List<Color> Colors = new List<Color>(Enumerable.Repeat(new Color(1, 1, 1, 0), posList.Count));
 
         foreach (KeyValuePair<int, AreaOfEffect> kvp in Mapping)
         {
@@ -986,7 +988,7 @@ public class AOEEngine : MonoBehaviour
                 posList[kvp.Key] += V;
             }
 
-            Colors.Add(new Color(kvp.Value.Value, 0, 0));
+            Colors[kvp.Key] = new Color(kvp.Value.Value, 0, 0);
         }
 
         // Apply To Mesh!

@@ -76,6 +76,24 @@ public class DisplayTests
         AreaOfEffect area = tanks[0].gameObject.AddComponent<AreaOfEffect>();
         modes.ModeName = "Temperature";
         Assert.True(Scene.Until(() => modes.Active && Mathf.Abs(area.Value - 0.25f) < 0.005f));
+        // The area is the asset's own: leaving the mode keeps it.
+        modes.ModeName = "None";
+        Assert.True(Scene.Until(() => !modes.Active));
+        Scene.Frames(1);
+        Assert.True(area);
+    }
+
+    // Without a history playback beside it, a differential scale goes back to the normal one.
+    [Fact]
+    public void WithoutPlaybackADifferentialScaleReturnsToNormal()
+    {
+        Assets(10, 20);
+        Object.DestroyImmediate(modes.GetComponent<ARDIHistoryPlayback>());
+        modes.DisplayModes[0].Overlay = DisplayModeInfo.OverlayMode.scale;
+        modes.ModeName = "Temperature";
+        Assert.True(Scene.Until(() => modes.Active));
+        modes.Differential = true;
+        Assert.True(Scene.Until(() => !modes.Differential));
     }
 
     [Fact]
@@ -240,6 +258,32 @@ public class DisplayTests
         Assert.Empty(Object.FindObjectsOfType<AOESlicer>());
     }
 
+    // Two areas close together are too few for a hull and update without error; four in a plane get a hull with a
+    // layer above them, each corner coloured by its value and the added layer left clear.
+    [Fact]
+    public void AreasOfEffectInAPairOrInAPlaneKeepTheirColours()
+    {
+        Assets(10);
+        AOEEngine engine = modes.AOERenderer;
+        Vector3[] at = { new Vector3(100, 0, 0), new Vector3(101, 0, 0), new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(0, 2, 0), new Vector3(2, 2, 0) };
+        for (int i = 0; i < at.Length; i++)
+        {
+            AreaOfEffect a = new GameObject("Probe").AddComponent<AreaOfEffect>();
+            a.transform.position = at[i];
+            a.Size = i < 2 ? 2f : 3f;
+            a.Value = 0.1f * (i + 1);
+        }
+        engine.ApplySizeOffsets = false;
+        engine.enabled = true;
+        Mesh hull = Object.FindObjectsOfType<AOESlicer>().Single().GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(8, hull.vertexCount);
+        Assert.Equal(8, hull.colors.Length);
+        for (int v = 0; v < 8; v++)
+            Assert.Equal(hull.vertices[v].z == 0 ? new Color(0.1f * (System.Array.IndexOf(at, hull.vertices[v]) + 1), 0, 0) : new Color(1, 1, 1, 0), hull.colors[v]);
+        float end = Time.time + 1f;
+        Assert.DoesNotContain("Exception", Scene.Log(() => Scene.Until(() => Time.time > end)));
+    }
+
 }
 
 public class ShadingTests
@@ -271,6 +315,43 @@ public class ShadingTests
         ShaderHistory.Remove(tank, low);
         Assert.True(r.enabled);
         Assert.Equal("Default-Material", r.sharedMaterial.name);
+    }
+
+    // The highest of the other hides outranks a show; unassigning reaches the children; the base comes back as the
+    // shared material with its own tint, whichever colour property it has.
+    [Fact]
+    public void HidesChildrenAndTheSharedBaseFollowTheirRules()
+    {
+        GameObject core = Scene.Offline().gameObject;
+        Scene.Frames(1);
+        MonoBehaviour a = core.GetComponent<FaderSystem>(), b = core.GetComponent<DisplayModeBase>(), c = core.GetComponent<ControlSystem>();
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pump.AddComponent<Identity>();
+        Renderer r = pump.GetComponent<Renderer>();
+        ShaderHistory.Hide(pump, a, true, 5);
+        ShaderHistory.Hide(pump, b, true, 1);
+        ShaderHistory.Show(pump, c, true, 3);
+        Assert.False(r.enabled);
+
+        GameObject motor = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        motor.transform.SetParent(pump.transform);
+        Material shared = motor.GetComponent<Renderer>().sharedMaterial;
+        Color own = shared.color;
+        Material glow = new Material(Shader.Find("Glow")) { name = "Glow" };
+        ShaderHistory.AssignMaterial(pump, glow, a, true, 50);
+        Assert.StartsWith("Glow", motor.GetComponent<Renderer>().sharedMaterial.name);
+        shared.color = Color.green;
+        ShaderHistory.UnassignShader(pump, a);
+        Assert.Same(shared, motor.GetComponent<Renderer>().sharedMaterial);
+        Assert.Equal(own, shared.color);
+
+        GameObject flare = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        Material tinted = new Material(Shader.Find("Particles/Additive"));
+        tinted.SetColor("_TintColor", Color.red);
+        flare.GetComponent<Renderer>().sharedMaterial = tinted;
+        ShaderHistory.AssignMaterial(flare, glow, a, true, 50, false);
+        ShaderHistory.Remove(flare, a, false);
+        Assert.Equal(Color.red, flare.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
     }
 
     [Fact]

@@ -67,14 +67,16 @@ public static class Scene
         return g;
     }
 
-    // What the program printed while the action ran.
+    // What the program printed, its errors too, while the action ran.
     public static string Log(Action action)
     {
-        TextWriter was = Console.Out;
+        TextWriter was = Console.Out, wasError = Console.Error;
         StringWriter log = new StringWriter();
-        Console.SetOut(log);
+        TextWriter both = TextWriter.Synchronized(log);
+        Console.SetOut(both);
+        Console.SetError(both);
         try { action(); }
-        finally { Console.SetOut(was); }
+        finally { Console.SetOut(was); Console.SetError(wasError); }
         return log.ToString();
     }
 

@@ -493,7 +493,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				UseTex = this.ActiveMode.DifferentialScaleImage;
 				this.Differential = true;
 			}
-			if (this.Differential && !this.Playback.Comparing && this.RawLowValue >= -0.01f)
+			if (this.Differential && (this.Playback == null || !this.Playback.Comparing) && this.RawLowValue >= -0.01f)
 			{
 				UseTex = this.ActiveMode.ScaleImage;
 				this.SwitchToNormalShaders();
@@ -1692,7 +1692,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			if (DMU.AoE != null)
 			{
-				UnityEngine.Object.Destroy(DMU.AoE);
 				DMU.AoE = null;
 			}
 		}
@@ -2392,6 +2391,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			int Total = this.ToUpdate.Count;
 			int Num = Total;
+			if (this.LastUIUpdate >= Total)
+			{
+				this.LastUIUpdate = 0;
+			}
 			if (Total > this.PerFrame)
 			{
 				Num = this.LastUIUpdate + this.PerFrame;
