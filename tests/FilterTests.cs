@@ -163,8 +163,9 @@ public class FilterTests
         Assert.True(t.IsTagged("Storage"));
         Assert.False(v.IsTagged("Storage"));
         Assert.Equal(1, t.GetComparedStrength(p));
-        Assert.True(t.IsIdentical(v));
+        Assert.False(t.IsIdentical(v));
         Assert.False(v.IsIdentical(t));
+        Assert.True(v.IsIdentical(v));
     }
 
     [Fact]

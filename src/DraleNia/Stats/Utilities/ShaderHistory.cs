@@ -163,9 +163,9 @@ public class ShaderHistory : MonoBehaviour {
 		}
 		if(Items == null) return null;
 		foreach(GameObject Item in Items) {
-			ShaderHistory SH = Item.GetComponent<ShaderHistory>();
+			ShaderHistory SH = Instance;
 			if(SH != null) {
-				SH.RemoveItem(G, Origin);
+				SH.RemoveItem(Item, Origin);
 			}
 		}
 		return Items;
@@ -392,7 +392,7 @@ public class ShaderHistory : MonoBehaviour {
 			if(SHIs.Class == ShaderHistoryItem.ShaderHistoryType.hide) {
 				if(SHIs.Origin != Origin) {
 					HideActive = true;
-					if(FoundLevel > -1000) {
+					if(FoundLevel > -1000 && SHIs.Priority > FoundLevel) {
 						FoundLevel = SHIs.Priority;
 					}
 				}
@@ -669,7 +669,7 @@ public class ShaderHistory : MonoBehaviour {
 			if(NewSHI.Shaders != null) {
 				if(MR.sharedMaterial.shader != NewSHI.Shaders[0]) {
 					int j = -1;
-					foreach(Material M in MR.materials) {
+					foreach(Material M in MR.sharedMaterials) {
 						j++;
 						if(M.shader != NewSHI.Shaders[j]) {
 							M.shader = NewSHI.Shaders[j];
@@ -696,7 +696,7 @@ public class ShaderHistory : MonoBehaviour {
 			if(HasAlpha) {
 				C = MR.sharedMaterials[0].GetColor(Xlpha);
 				if(C != TintVal) {
-					foreach(Material Mt in MR.materials) {
+					foreach(Material Mt in MR.sharedMaterials) {
 						Mt.SetColor(Xlpha, TintVal);
 					}
 				}
@@ -756,7 +756,11 @@ public class ShaderHistory : MonoBehaviour {
 			Origin = O;
 
 			Materials = MR.sharedMaterials;
-			Tint = Materials[0].color;
+			if(Materials[0].HasProperty("_Color")) {
+				Tint = Materials[0].color;
+			} else if(Materials[0].HasProperty("_TintColor")) {
+				Tint = Materials[0].GetColor("_TintColor");
+			}
 
 			Shaders = new Shader[MR.sharedMaterials.Length];
 			Shared = true;

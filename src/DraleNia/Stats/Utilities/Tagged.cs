@@ -36,7 +36,7 @@ public class Tagged : MonoBehaviour {
 
 	public bool IsIdentical (Tagged T) {
 		int Strength = GetComparedStrength(T);
-		if(Strength == T.Tags.Length) {
+		if(Strength == T.Tags.Length && Strength == Tags.Length) {
 			return true;
 		}
 		return false;
