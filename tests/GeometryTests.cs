@@ -55,6 +55,25 @@ public class GeometryTests
         Assert.Equal(TextAnchor.MiddleRight, label.anchor);
         Assert.Equal(30f, label.transform.rotation.eulerAngles.y, 2);
         Assert.Same(svg.Mat, plan.GetComponent<MeshRenderer>().sharedMaterial);
+
+        // A stroke given in the style, a mitred bend, and a path whose last coordinate is cut short.
+        GameObject bend = new GameObject("Bend");
+        File.WriteAllText(file, "<svg><polyline points=\"0,0 10,0 10,10\" style=\"fill: none; stroke: rgba(255,0,0,1)\" />"
+            + "<path d=\"M0 0 L10 0 L10 10 L5\" fill=\"rgba(0,0,255,1)\" /></svg>");
+        svg = bend.AddComponent<SVGToMesh>();
+        svg.FileName = file;
+        svg.Mat = plan.GetComponent<MeshRenderer>().sharedMaterial;
+        Scene.Frames(1);
+        File.Delete(file);
+        m = bend.GetComponent<MeshFilter>().sharedMesh;
+        Vector3[] stroke = { new Vector3(0, 0, -1), new Vector3(0, 0, 1), new Vector3(9, 0, -1), new Vector3(11, 0, 1), new Vector3(9, 0, -10), new Vector3(11, 0, -10) };
+        for (int i = 0; i < stroke.Length; i++)
+        {
+            Assert.True(m.vertices[i] == stroke[i], m.vertices[i] + " at " + i);
+            Assert.Equal(new Color(1, 0, 0, 1), m.colors[i]);
+        }
+        Assert.Equal(9, m.vertexCount);
+        Assert.Equal(new Vector3(10, 0, -10), m.vertices[8]);
     }
 
     [Fact]
@@ -103,8 +122,13 @@ public class GeometryTests
         drone.transform.position = new Vector3(2, 0, 0);
         System.Threading.Thread.Sleep(20);
         Scene.Frames(1);
-        Assert.Equal(new[] { "Drone Trail", "Drone Trail" }, drone.GetComponentsInChildren<MeshFilter>().Select(f => f.name));
-        Assert.All(drone.GetComponentsInChildren<MeshRenderer>(), r => Assert.Same(tracer.TraceMaterial, r.sharedMaterial));
+        GameObject trail = drone.GetComponentsInChildren<MeshFilter>().Single().gameObject;
+        Assert.Equal("Drone Trail", trail.name);
+        Assert.Same(tracer.TraceMaterial, trail.GetComponent<MeshRenderer>().sharedMaterial);
+        // Standing still, it adds nothing.
+        System.Threading.Thread.Sleep(20);
+        Scene.Frames(1);
+        Assert.Same(trail, drone.GetComponentsInChildren<MeshFilter>().Single().gameObject);
     }
 
     [Fact]
@@ -117,5 +141,12 @@ public class GeometryTests
         Scene.Frames(2);
         Assert.False(panel);
         Assert.False(child);
+
+        Application.isMobilePlatform = true;
+        GameObject phone = new GameObject("MobilePanel");
+        phone.AddComponent<OnlyOnMobile>();
+        Scene.Frames(2);
+        Application.isMobilePlatform = false;
+        Assert.True(phone);
     }
 }

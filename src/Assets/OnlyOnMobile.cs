@@ -13,6 +13,7 @@ public class OnlyOnMobile : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		DestroyAllChildren(gameObject);
+		if (!Application.isMobilePlatform)
+			DestroyAllChildren(gameObject);
 	}
 }

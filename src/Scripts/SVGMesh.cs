@@ -96,11 +96,11 @@ public class SVGMesh
 
 						foreach (string s in Split_A)
 						{
-							string[] Split_B = s.Trim().Split(new char[] { '=' });
+							string[] Split_B = s.Trim().Split(new char[] { ':' });
 
 							if (Split_B.Length > 1)
 							{
-								NodeAttribs.Add(Split_B[0], Split_B[1]);
+								NodeAttribs[Split_B[0].Trim()] = Split_B[1].Trim();
 							}
 						}
 					}
@@ -347,6 +347,7 @@ public class SVGMesh
 								if (dot == 0) dot = 1.0f;
 
 								float l = Thickness / dot;
+								vn *= l * Thickness;
 
 								Vector2 v = new Vector2();
 
@@ -467,7 +468,7 @@ public class SVGMesh
 							{
 								j++;
 
-								Debug.Log("Error Parsing " + S.Substring(1) + " and " + szVals[j + 1]);
+								Debug.Log("Error Parsing " + S.Substring(1) + " and " + (j < Count ? szVals[j] : string.Empty));
 
 								continue;
 							}

@@ -35,6 +35,7 @@ namespace UnityEngine
     public static class Application
     {
         public static bool runInBackground;
+        public static bool isMobilePlatform;
         public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ARDI");
         public static void Quit() { Player.quitting = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }

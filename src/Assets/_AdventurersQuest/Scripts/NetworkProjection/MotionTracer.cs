@@ -13,6 +13,7 @@ public class MotionTracer : MonoBehaviour
 	float m_LastUpdate = -1f;
 	Vector3 m_LastPosition = Vector3.zero;
 	Vector3 m_OriginalUp = Vector3.zero;
+	GameObject m_Trail;
 
 	void Start()
 	{
@@ -37,8 +38,9 @@ public class MotionTracer : MonoBehaviour
 
 	void Redraw()
 	{
-
-		GameObject go = new GameObject();
+		if (m_Trail != null)
+			Destroy(m_Trail);
+		GameObject go = m_Trail = new GameObject();
 		go.name = gameObject.name + " Trail";
 		go.transform.SetParent(transform);
 		go.transform.position = Vector3.zero;
@@ -63,6 +65,7 @@ public class MotionTracer : MonoBehaviour
 			{
 				m_Path.Add(new TravelLog(transform));
 				m_LastUpdate = Time.time;
+				m_LastPosition = transform.position;
 				Redraw();
 			}	
 		}
