@@ -75,6 +75,26 @@ public class PropertyTests
         Assert.Equal(active.Seen, always.Seen);
     }
 
+    // The number follows the text however either was last set.
+    [Fact]
+    public void TheNumberFollowsTheTextHoweverItWasSet()
+    {
+        Registry();
+        SharedVariable v = Var(new GameObject("Pump"), "Temperature", "10");
+        Scene.Frames(1);
+        Assert.Equal(10f, v.AsFloat);
+        v.Set("20");
+        Assert.Equal(20f, v.GetNumeric());
+        v.SetValue(10f);
+        Assert.Equal("10", v.Value);
+        v.Set("30");
+        v.SetNumeric(10f, true);
+        Assert.Equal("10", v.Value);
+        Assert.Equal(10f, v.AsFloat);
+        v.SetFromCache("40");
+        Assert.Equal(40f, v.AsFloat);
+    }
+
     [Fact]
     public void ALateBindingResolvesWhenItsPropertyAppears()
     {

@@ -100,7 +100,7 @@ public class SharedProperty : MonoBehaviour
             }
             else
             {
-                if (float.IsNaN(FloatValue))
+                if (Changed || float.IsNaN(FloatValue))
                 {
                     try
                     {
@@ -119,7 +119,7 @@ public class SharedProperty : MonoBehaviour
         }
         else
         {
-            if (float.IsNaN(FloatValue))
+            if (Changed || float.IsNaN(FloatValue))
             {
                 try
                 {
@@ -142,11 +142,11 @@ public class SharedProperty : MonoBehaviour
         switch (o.GetType().Name)
         {
             case "Single":
-                Changed = false;
                 if (Mathf.Abs(((float)o) - AsFloat) < 0.01)
                 {
                     return;
                 }
+                Changed = false;
                 FloatValue = (float)o;
                 Value = FloatValue.ToString();
                 Notify();
@@ -180,7 +180,7 @@ public class SharedProperty : MonoBehaviour
     {
         InteractionSystem InS = InteractionSystem.ISys;
 
-        if (!float.IsNaN(FloatValue))
+        if (!Changed && !float.IsNaN(FloatValue))
         {
             if (f != FloatValue)
             {
@@ -242,6 +242,7 @@ public class SharedProperty : MonoBehaviour
     {
         if (V != Value)
         {
+            Changed = true;
             Value = V;
             Notify();
         }
