@@ -357,7 +357,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.CompLoading = null;
                 this.CompBuffering = null;
                 this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
-                base.StartCoroutine(this.RequestComparisonData());
+                this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
                 this.WasComparing = true;
                 return;
             }
@@ -398,7 +398,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.CompLoading = null;
                 this.CompBuffering = null;
                 this.FirstCallCmp = true;
-                base.StartCoroutine(this.RequestComparisonData());
+                this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
             }
             return;
         }
@@ -454,7 +454,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
             this.CompLoading = null;
             this.CompBuffering = null;
-            base.StartCoroutine(this.RequestComparisonData());
+            this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
         }
     }
 
@@ -506,7 +506,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
             this.CompLoading = null;
             this.CompBuffering = null;
-            base.StartCoroutine(this.RequestComparisonData());
+            this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
         }
     }
 
@@ -530,12 +530,34 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
 
         Debug.Log("Sending Update Request...");
-        base.StartCoroutine(this.RequestData());
+        if (this.LoadingRoutine != null)
+        {
+            base.StopCoroutine(this.LoadingRoutine);
+        }
+
+        if (this.BufferRoutine != null)
+        {
+            base.StopCoroutine(this.BufferRoutine);
+        }
+
+        this.BufferRoutine = null;
+        this.LoadingRoutine = base.StartCoroutine(this.RequestData());
         if (this.Comparison)
         {
             this.CompareRequestStart = this.ComparisonBase;
             this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
-            base.StartCoroutine(this.RequestComparisonData());
+            if (this.CompLoading != null)
+            {
+                base.StopCoroutine(this.CompLoading);
+            }
+
+            if (this.CompBuffering != null)
+            {
+                base.StopCoroutine(this.CompBuffering);
+            }
+
+            this.CompBuffering = null;
+            this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
         }
     }
 
@@ -1190,6 +1212,8 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             {
                 this.PrimaryStream.Resync(this.CurrentViewTime);
             } else {
+                this.PrimaryStream.Resync(this.CurrentViewTime);
+                this.ComparisonStream.Resync(this.ComparisonBase);
                 this.PrimaryStream.Compare(this.CurrentViewTime, this.ComparisonBase, ref this.ComparisonStream, ref this.ComparisonMap);
                 if (this.Comparitors.Count > 0)
                 {
@@ -1938,8 +1962,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         this.BufferingComparison = false;
         this.FirstCallCmp = false;
-        this.Updating = false;
-        this.Loading = false;
+        if (this.LoadingRoutine == null && this.BufferRoutine == null)
+        {
+            this.Updating = false;
+            this.Loading = false;
+        }
         this.Settled = true;
         if (this.Loading == false && this.PlaybackSpeed == 0f && !this.CompareAgainstLive)
         {
