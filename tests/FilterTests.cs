@@ -180,6 +180,8 @@ public class FilterTests
         Assert.Equal(0f, v.Maximum);
         new BindingDetail { Parent = v, Target = v, Property = "Visible" }.SetValue("no");
         Assert.False(v.Visible);
+        new BindingDetail { Parent = v, Target = v, Property = "Visible" }.SetValue("True");
+        Assert.True(v.Visible);
         new BindingDetail { Parent = v, Target = v, Property = "Missing" }.SetValue("1");
         Assert.False(v.enabled);
 

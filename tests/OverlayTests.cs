@@ -120,12 +120,36 @@ public class OverlayTests
         GameObject pump = new GameObject("Pump");
         pump.transform.position = new Vector3(0, 0, 10);
         GameObject label = new GameObject("Label", typeof(RectTransform));
+        // A face registered first has no element until the canvas's next update.
+        GameObject tank = new GameObject("Tank");
+        AR2DCanvas.Register(tank, new Face());
         AR2DCanvas.Register(pump, label, Vector3.zero);
+        Assert.Same(pump, AR2DCanvas.GetParentFor(label));
         Scene.Frames(2);
         Vector3 screen = Camera.main.WorldToScreenPoint(pump.transform.position);
         Assert.Equal(screen.x, label.transform.position.x, 1);
         Assert.Equal(screen.y, label.transform.position.y, 1);
         AR2DCanvas.Unregister(pump);
+        AR2DCanvas.Unregister(tank);
+    }
+
+    class Face : IAR2D { public void SetOverlay(GameObject G) { } }
+
+    // An alarm that comes on shows its icon, with or without a sound to play.
+    [Fact]
+    public void AnAlarmShowsItsIcon()
+    {
+        Scene.Offline();
+        IconList icons = Overlay().Prefab.GetComponent<IconList>();
+        icons.gameObject.SetActive(true);
+        icons.AlertObject.SetActive(false);
+        SharedVariable alarm = icons.gameObject.AddComponent<SharedVariable>();
+        alarm.Value = "0";
+        icons.AddAlarmProperty(alarm);
+        Scene.Frames(1);
+        alarm.Value = "1";
+        Scene.Frames(1);
+        Assert.True(icons.AlertObject.activeSelf);
     }
 
     [Fact]

@@ -91,6 +91,11 @@ public class ResponseTests
         alarm.SetActive(false);
         v.Set("1");
         Assert.True(alarm.activeSelf);
+        // Hidden while it had priority, it goes when the priority does.
+        m.Hide(alarm);
+        Assert.True(alarm.activeSelf);
+        v.Set("0");
+        Assert.False(alarm.activeSelf);
     }
 
     static Animation Clip(GameObject g, string name)
@@ -135,7 +140,6 @@ public class ResponseTests
     public void AMultiInputResponseWritesTheStateOfTheLastMatch()
     {
         SharedVariable run = Start("0");
-        SharedVariable fault = Scene.Var("Motor", "Fault", "0");
         SharedVariable shown = Scene.Var("Panel", "Status", "");
         MultiInputStateResponse m = On<MultiInputStateResponse>("Logic");
         m.WriteProperty = "Panel.Status";
@@ -146,6 +150,9 @@ public class ResponseTests
         };
         Scene.Frames(1);
         Assert.Equal("Offline", shown.Value);
+        // The fault property comes after the response has started.
+        SharedVariable fault = Scene.Var("Motor", "Fault", "0");
+        Scene.Frames(1);
         run.Set("1");
         Assert.Equal("Running", shown.Value);
         fault.Set("1");
@@ -169,5 +176,29 @@ public class ResponseTests
         Assert.True(Scene.Until(() => a.SoundSource.clip == a.RunningSound, 2f));
         Assert.True(a.SoundSource.loop);
         Assert.True(a.SoundSource.isPlaying);
+
+        // On (any value but 0) when it starts, it shuts down when the property goes off.
+        AudioActiveWhen b = On<AudioActiveWhen>("Motor");
+        b.PropertyName = "Pump.State";
+        b.OnValue = "*";
+        b.RunningSound = a.RunningSound;
+        b.ShutdownSound = AudioClip.Create("stop", 4410, 1, 44100, false);
+        Scene.Frames(1);
+        Assert.Same(b.RunningSound, b.SoundSource.clip);
+        v.Set("0");
+        Assert.Same(b.ShutdownSound, b.SoundSource.clip);
+    }
+
+    // A curve whose first point is still to come leaves its property alone until then.
+    [Fact]
+    public void ACurveWaitsForItsFirstPoint()
+    {
+        SharedVariable v = Start("5");
+        PropertyAnimationManager curves = DataCore.GetCore().AddComponent<PropertyAnimationManager>();
+        Time.timeScale = 4f;
+        curves.AddCurve(v, "1=10:2=20", 2f);
+        Scene.Frames(2);
+        Assert.Equal("5", v.Value);
+        Assert.True(Scene.Until(() => v.Value == "20"));
     }
 }

@@ -55,9 +55,9 @@ public class IconList : MonoBehaviour
 
 		if(this.InAlert)
 		{
-			if(this.WasInAlert == false && this.AudioPlayer != null)
+			if(this.WasInAlert == false)
 			{
-				this.AudioPlayer.Play();
+				if(this.AudioPlayer != null) this.AudioPlayer.Play();
 				this.WasInAlert = this.InAlert;
 				this.Refresh();
 			}

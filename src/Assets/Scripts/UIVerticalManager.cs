@@ -154,7 +154,7 @@ public class UIVerticalManager : MonoBehaviour
 					Debug.Log("Normally Visible - Leaving As Is");
 				}
 
-				if(!E.ExpectedState && !E.RT.gameObject.activeSelf)
+				if(!E.ExpectedState && E.RT.gameObject.activeSelf)
 				{
 					Debug.Log("Triggering Fade Out");
 

@@ -118,6 +118,11 @@ public class PropertyAnimationManager : MonoBehaviour
         {
             Index++;
 
+            if (C.LastIndex == -1 && C.Point[0].Time > time)
+            {
+                continue;
+            }
+
             if (C.LastIndex == -1)
             {
                 Debug.Log("Initialising Animation Curve: " + C.Prop.gameObject.name + "." + C.Prop.Name);

@@ -52,7 +52,7 @@ public class MultiInputStateResponse : MonoBehaviour, ISharedPropertyUser
     {
 		string NewState = DefaultPropertyValue;
 		for (int I = 0; I < Properties.Length; I++) {
-			if (Properties[I].Prop.Value == Properties[I].TargetValue) {
+			if (Properties[I].Prop != null && Properties[I].Prop.Value == Properties[I].TargetValue) {
 				NewState = Properties[I].State;
 			}
 		}

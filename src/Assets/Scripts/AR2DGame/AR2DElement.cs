@@ -173,7 +173,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 		ARDIServer ards = DataCore.GetCore ().GetComponent<ARDIServer> ();
 
 		foreach (PropertyObject po in POb) {
-			if (po.ID == pid && po.Type=="TEXT") {
+			if (po.ID == pid && po.Type=="TEXT" && po.Base != null) {
 				Text[] Txts= po.Base.GetComponentsInChildren<Text>();
 
 				foreach (Text txt in Txts) {

@@ -93,7 +93,7 @@ public class AR2DCanvas : MonoBehaviour
 		{
 			foreach ( OverlayReg O in Registrations )
 			{
-				if ( O.Element.transform == P )
+				if ( O.Element != null && O.Element.transform == P )
 				{
 					return O.Parent;
 				}
