@@ -18,6 +18,10 @@ public class scriptunhide : ScriptStep {
 
     public override void Begin() {
         GameObject GO = Parent.GetObjectByName(Target);
+        if (GO == null) {
+            Finished();
+            return;
+        }
 
         if (BoolActive(IncludeChildren)) {
             Renderer[] AllRen = GO.GetComponentsInChildren<Renderer>();
@@ -136,6 +140,7 @@ public class lookat : ScriptStep {
         GameObject OB = Parent.GetObjectByName(Target);
         if (OB == null) {
             Debug.Log("Can't Find The Object!");
+            Finished();
             return;
         }
 
@@ -158,11 +163,11 @@ public class lookat : ScriptStep {
     }
 
     public override void Cleanup() {
-        Ob.transform.rotation = Start;
+        if (Ob != null) Ob.transform.rotation = Start;
     }
 
     public override void Skip() {
-        Ob.transform.rotation = End;
+        if (Ob != null) Ob.transform.rotation = End;
     }
 }
 
@@ -431,7 +436,7 @@ public class setvalue : ScriptStep {
     }
 
     public override void Cleanup() {
-        T.SetValue(OldValue);
+        if (T != null) T.SetValue(OldValue);
     }
 }
 

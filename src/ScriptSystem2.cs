@@ -110,7 +110,7 @@ public class ScriptSystem2 : MonoBehaviour {
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(Content);
 
-        StepList = doc.ChildNodes[0].ChildNodes;
+        StepList = doc.DocumentElement.ChildNodes;
 
         //Check For Options
         XmlNodeList Options = doc.GetElementsByTagName("option");

@@ -103,7 +103,7 @@ public class ControlTests
         Scene.Frames(1);
         Assert.True(ControlSystem.isLocked);
         Assert.True(Scene.Until(() => !m.enabled));
-        Assert.True(Vector3.Distance(new Vector3(6, 0, 8), walker.transform.position) < 0.3f);
+        Assert.True(walker.transform.position == new Vector3(6, 0, 8));
         Assert.False(ControlSystem.isLocked);
         MoveTo nowhere = walker.AddComponent<MoveTo>();
         Scene.Frames(2);

@@ -76,6 +76,39 @@ public class ScriptTests
         File.Delete(file);
     }
 
+    // A script may open with an XML declaration; steps whose objects are missing finish quietly; the rules object
+    // turned off comes back on; an indicator rises by its object's own height.
+    [Fact]
+    public void StepsWithMissingObjectsFinishAndTheRulesComeBack()
+    {
+        Offline();
+        Plant();
+        GameObject rules = new GameObject("Plant Rules");
+        GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        tank.name = "Tank";
+        tank.transform.position = new Vector3(0, 10, 10);
+        string script = "<?xml version=\"1.0\"?><script><option name=\"manualfade\"/>" +
+            "<lookat target=\"Nowhere\" obj=\"Pump\"/><scriptunhide target=\"Nowhere\"/><rotatecamera target=\"Nowhere\"/>" +
+            "<risingindicator target=\"Nowhere\" with=\"Panel/Lamp1\"/><pointat target=\"Pump\" with=\"Panel/Nothing\"/>" +
+            "<setvalue target=\"Nowhere\" property=\"name\" value=\"x\"/><rulesystem on=\"no\"/><rulesystem on=\"yes\"/>" +
+            "<risingindicator target=\"Tank\" with=\"Panel/Lamp1\"/><pause time=\"2\"/></script>";
+        float highest = float.MinValue;
+        string log = Scene.Log(() =>
+        {
+            ScriptSystem2 s = ScriptSystem2.Run(core, script, "");
+            Assert.True(Scene.Until(() =>
+            {
+                GameObject arrow = GameObject.Find("Lamp1(Clone)");
+                if (arrow) highest = Mathf.Max(highest, arrow.transform.position.y);
+                return !s;
+            }, 20f));
+        });
+        Assert.DoesNotContain("Trouble", log);
+        Assert.DoesNotContain("Exception", log);
+        Assert.True(rules.activeSelf);
+        Assert.InRange(highest, 10.5f, 11.01f);
+    }
+
     [Fact]
     public void AServedScriptShowsItsCaptionAndPlaysItsVoiceOver()
     {

@@ -66,6 +66,7 @@ public class MoveTo : MonoBehaviour
 			transform.rotation = Quaternion.Slerp( FromQuat, Target.rotation, R );
 		else
 		{
+			transform.position = Target.position;
 			transform.rotation = Target.rotation;
 			ControlSystem.UnlockControl(gameObject);
 			MLActive = true;

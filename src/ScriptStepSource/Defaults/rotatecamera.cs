@@ -23,6 +23,11 @@ public class rotatecamera : ScriptStep {
 	public override void Begin()
 	{
 		GameObject Target = Parent.GetObjectByName( this.Target );
+		if ( Target == null )
+		{
+			Finished();
+			return;
+		}
 		InitialRotation = Camera.main.transform.rotation;
 		Camera.main.transform.LookAt( Target.transform );
 		FinalRotation = Camera.main.transform.rotation;

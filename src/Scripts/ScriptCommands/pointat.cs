@@ -12,7 +12,7 @@ public class pointat : ScriptStep
 		//find a target object
 		Targ = Parent.GetObjectByName(Target);
 		GameObject ToClone = Parent.GetInactiveObjectByName(With);
-		if(Targ == null)
+		if(Targ == null || ToClone == null)
 		{
 			Debug.LogError("UNABLE TO FIND TARGET: " + Target);
 			Finished ();

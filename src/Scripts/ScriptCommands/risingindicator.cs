@@ -18,7 +18,12 @@ public class risingindicator : ScriptStep
 		//find a target object
 		Targ = Parent.GetObjectByName(Target);
 		GameObject ToClone = Parent.GetInactiveObjectByName(With);
-
+		if(Targ == null || ToClone == null)
+		{
+			Debug.LogError("UNABLE TO FIND TARGET: " + Target);
+			Finished ();
+			return;
+		}
 		
 		try
 		{
@@ -42,7 +47,7 @@ public class risingindicator : ScriptStep
 	
 	private Vector2 GetObjectVerticalExtent(GameObject G)
 	{
-		Vector2 Result = Vector2.zero;
+		Vector2 Result = new Vector2(float.MaxValue, float.MinValue);
 		if(G.GetComponent<Renderer>()!=null)
 		{
 			Bounds MB = G.GetComponent<Renderer>().bounds;
