@@ -62,6 +62,19 @@ public class EscapeTests
     }
 
     [Fact]
+    public void TheEscapeButtonDrawsOnATallScreen()
+    {
+        Start(Escapable.EscapeOptions.none).EscButtonTexture = new Texture2D(64, 32);
+        Escapable.AddEscapable(new Panel { Log = new List<string>(), Name = "p" });
+        Screen.width = 720;
+        Screen.height = 1280;
+        string log;
+        try { log = Scene.Log(() => Scene.Frames(1)); }
+        finally { Screen.width = 1280; Screen.height = 720; }
+        Assert.DoesNotContain("Exception", log);
+    }
+
+    [Fact]
     public void EscapeWithNothingOpenQuitsOrLoadsItsScene()
     {
         Start(Escapable.EscapeOptions.exitapplication);

@@ -105,6 +105,12 @@ public class FilterTests
         filters.RemoveFilter(FilterSystem.FilterDef.FilterStyle.localrelationship, "LRPumpPipe");
         Assert.False(Escapable.Contains(filters));
         Assert.True(Scene.Until(() => Shown(tank)));
+        // Escape lifts the whole filter, its exceptions with it.
+        filters.AddLocalRelationshipFilter(pump, "Pipe", 1);
+        Assert.True(Scene.Until(() => !Shown(tank)));
+        Escapable.Escape();
+        Assert.Empty(filters.Filters);
+        Assert.True(Scene.Until(() => Shown(tank)));
     }
 
     [Fact]

@@ -135,10 +135,25 @@ public class InteractionTests
         i.Interact("Tour");
         Assert.True(tour.isRunning());
         Assert.Empty(new Interactor(part).Interactions);
+        i.CheckForChanges();
+        Assert.Empty(i.Interactions);
         Assert.True(Scene.Until(() => !tour.isRunning()));
         Assert.Equal("1", v.Value);
         Assert.Equal(new[] { "Tour", "Turn On" }, new Interactor(part).Interactions);
+        i.CheckForChanges();
+        Assert.Equal(new[] { "Tour", "Turn On" }, i.Interactions);
         File.Delete(tour.ScriptName);
+    }
+
+    [Fact]
+    public void AConditionOnAMissingPropertyIsNotMet()
+    {
+        SharedVariable p = Pump("Power", "1");
+        Switch sw = p.gameObject.AddComponent<Switch>();
+        sw.VariableName = "Pump.Power";
+        sw.Conditions = new[] { new InteractionLink { Variable = "Tank.Missing", Value = "1" } };
+        Scene.Frames(1);
+        Assert.False(sw.isReady());
     }
 
     [Theory]

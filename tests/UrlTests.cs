@@ -87,6 +87,7 @@ public class PathTests
         Assert.Same(dob, VEAssetHierarchy.Find("/Pump/.."));
         Assert.Same(motor, VEAssetHierarchy.Find("*motor"));
         Assert.Same(tank, VEAssetHierarchy.Find("#102"));
+        Assert.Same(motor, VEAssetHierarchy.Find("#101/Motor"));
         Assert.Same(motor, VEAssetHierarchy.Find("Motor", pump));
         Assert.Null(VEAssetHierarchy.Find("/Pump/Valve"));
     }

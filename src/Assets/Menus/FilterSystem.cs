@@ -361,6 +361,7 @@ public class FilterSystem : MonoBehaviour , EscapableAction
         {
             FilterDef FD = Filters[Filters.Count-1];
             Filters.RemoveAt(Filters.Count - 1);
+            if (FD.Parent != null) RemoveFilter(FD.Parent.Style, FD.Parent.Key);
             Reprocess();
         }
         Escapable.RemoveEscapable(this, Escapable.EscapeKey);

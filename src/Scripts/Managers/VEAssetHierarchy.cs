@@ -39,7 +39,7 @@ public class VEAssetHierarchy
 			int i = 0;
 			if(Commands[0]!=string.Empty && Commands[0][0] =='#')
 			{
-				int ID = int.Parse(S.Substring (1));
+				int ID = int.Parse(Commands[0].Substring (1));
 				GameObject Env = GameObject.Find("Environment");
 				Result = System.Array.Find(Env.GetComponentsInChildren<Identity>(), I => I.ARDIID == ID).gameObject;
 				i++;

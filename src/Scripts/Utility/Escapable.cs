@@ -160,7 +160,7 @@ public class Escapable : MonoBehaviour {
 			{
 				GUIStyle NoChangeBG=new GUIStyle();
 				NoChangeBG.normal.background=EscButtonTexture;
-				if (GUI.Button(new Rect(Screen.width-EscButtonTexture.width/(Screen.width/Screen.height),
+				if (GUI.Button(new Rect(Screen.width-EscButtonTexture.width/((float)Screen.width/Screen.height),
 										Screen.height-EscButtonTexture.height,
 										EscButtonTexture.width,EscButtonTexture.height),string.Empty,NoChangeBG))
 					Escape();

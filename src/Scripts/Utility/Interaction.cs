@@ -66,7 +66,7 @@ public abstract class Interaction : MonoBehaviour {
 			}
 			switch (IL.Comparison) {
 			case InteractionLink.ComparisonType.equal:
-				if (IL.Value != IL.Prop.Value) {
+				if (IL.Prop == null || IL.Value != IL.Prop.Value) {
 					OK = false;
 				}
 				break;

@@ -30,6 +30,7 @@ public class Interactor {
 		}
 		if (RC != RunningCount) {
 			GetInteractions (G);
+			RunningCount = RC;
 		}
 	}
 
