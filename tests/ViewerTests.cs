@@ -83,6 +83,27 @@ public class ViewerTests
             v.MoveToScene(202);
             Assert.True(Scene.Until(() => v.currentScene.ARDIID == 202 && v.BlurManager.State == BlurControl.BlurState.Clear));
 
+            // A click on a link to a scene that is not configured leaves the view as it is.
+            Indicator nowhere = v.currentScene.hotspots.First(h => h.IsLink).Indicator.GetComponent<Indicator>();
+            v.LookAtAsset(nowhere.ARDIID);
+            Assert.True(Scene.Until(() => !v.MouseMovementHandler.Rotating));
+            nowhere.ARDIID = 999;
+            Input.mousePosition = Camera.main.WorldToScreenPoint(nowhere.GetComponent<Collider>().bounds.center);
+            Input.mouseDown[0] = true;
+            Scene.Frames(1);
+            Input.mouseDown[0] = false;
+            Input.mouseUp[0] = true;
+            Scene.Frames(1);
+            Input.mouseUp[0] = false;
+            Input.mousePosition = Vector3.zero;
+            Scene.Frames(5);
+            Assert.Equal(BlurControl.BlurState.Clear, v.BlurManager.State);
+
+            // A path to an asset that no camera shows ends with the loading icon hidden.
+            v.LoadingIcon = new GameObject("Loading");
+            v.GeneratePath(999, 202);
+            Assert.True(Scene.Until(() => !v.LoadingIcon.activeSelf));
+
             v.GeneratePath(203, 201);
             Assert.True(Scene.Until(() => v.ExploringPath));
             Assert.Equal(new[] { "201>202", "202>203", "203>-1" }, v.Path.Select(p => p.Scene + ">" + p.LookAtAssetID));
@@ -133,6 +154,15 @@ public class ViewerTests
             fromPumpHall.ClickIt();
             Assert.True(Scene.Until(() => v.currentScene.ARDIID == 201 && v.BlurManager.State == BlurControl.BlurState.Clear));
 
+            // An asset that one camera shows moves the view there at once.
+            b.Chooser.ButtonToCopy.GetComponent<CameraSelectButton>().Viewer = v;
+            b.Chooser.ButtonToCopy.SetActive(false);
+            b.Chooser.gameObject.SetActive(true);
+            v.MoveToScene(203);
+            Assert.True(Scene.Until(() => v.currentScene.ARDIID == 203 && v.BlurManager.State == BlurControl.BlurState.Clear));
+            b.Chooser.FindCamerasFor(101);
+            Assert.True(Scene.Until(() => v.currentScene.ARDIID == 201 && !b.Chooser.gameObject.activeSelf));
+
             Open360Scene opener = new GameObject("Open").AddComponent<Open360Scene>();
             opener.Scn = v;
             opener.Mapper = b.Map;
@@ -159,6 +189,7 @@ public class ViewerTests
             map.ItemList = Scene.Child(map.gameObject, "Items");
             map.ScrollRegion = Scene.Child(map.ItemList, "Region").GetComponent<RectTransform>();
             map.ItemButton = Scene.Child(map.ScrollRegion.gameObject, "Item").AddComponent<Button>();
+            Scene.Child(map.ItemButton.gameObject, "Label").AddComponent<Text>();
             map.UpButton = Scene.Child(map.gameObject, "Up").AddComponent<Button>();
             map.DownButton = Scene.Child(map.gameObject, "Down").AddComponent<Button>();
             Assert.True(Scene.Until(() => c.Connected));
@@ -166,12 +197,14 @@ public class ViewerTests
             map.Load();
             Assert.True(Scene.Until(() => map.LevelName.text == "Ground"));
             Assert.Equal(new[] { "Clarifier 103", "Filter 102", "Pump 101" }, map.Assets.Select(a => a.Ob.name).OrderBy(n => n));
+            Assert.Equal(new[] { true, true, false }, map.Assets.OrderBy(a => a.ID).Select(a => a.Ob.activeSelf));
             Assert.NotEqual(Vector2.zero, map.MapPanel.rectTransform.sizeDelta);
             Assert.NotEqual(map.Assets[0].Ob.GetComponent<RectTransform>().anchoredPosition, map.Assets[1].Ob.GetComponent<RectTransform>().anchoredPosition);
             Assert.True(map.DownButton.interactable);
             Assert.False(map.UpButton.interactable);
             map.MapDown();
             Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine"));
+            Assert.True(Scene.Until(() => map.Assets.OrderBy(a => a.ID).Select(a => a.Ob.activeSelf).SequenceEqual(new[] { false, false, true })));
 
             // An asset's map opens on the asset's own level.
             map.AssetID = 102;
@@ -180,6 +213,31 @@ public class ViewerTests
             map.AssetID = 103;
             map.Load();
             Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine"));
+            // Focusing on an asset of a level not yet shown downloads and shows that level.
+            Sprite mezzanine = map.MapPanel.sprite;
+            map.FocusOnAsset();
+            Assert.True(Scene.Until(() => map.MapPanel.sprite != mezzanine));
+
+            // Opened again where no level is marked current, it opens on the first.
+            map.MapDown();
+            Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine"));
+            ((System.Xml.XmlElement)s.Site.Root.SelectSingleNode("maps/map[@name='Ground']")).RemoveAttribute("current");
+            map.AssetID = 1;
+            map.Load();
+            Assert.True(Scene.Until(() => map.LevelName.text == "Ground"));
+
+            // A level whose image cannot be had still opens, and its markers come with the next level that loads.
+            ((System.Xml.XmlElement)s.Site.Root.SelectSingleNode("maps/map[@name='Ground']")).SetAttribute("src", "/maps/missing.png");
+            map.Load();
+            string log = Scene.Log(() =>
+            {
+                Assert.True(Scene.Until(() => map.LoadingPanel.transform.GetChild(0).GetComponent<Text>().text.StartsWith("Error")));
+                map.MapDown();
+                Assert.True(Scene.Until(() => map.LevelName.text == "Mezzanine" && map.Assets.All(a => a.Ob)));
+                map.MapUp();
+                Assert.True(Scene.Until(() => map.LevelName.text == "Ground"));
+            });
+            Assert.DoesNotContain("Exception", log);
         }
     }
 }

@@ -153,7 +153,7 @@ public class CameraList : MonoBehaviour
         
         if(Numbers==1&&LooksLikeScene!=-1) //If there are exactly one
             {
-                var CurrentScene = ButtonToCopy.GetComponentsInChildren<CameraSelectButton>()[0].Viewer;
+                var CurrentScene = ButtonToCopy.GetComponentsInChildren<CameraSelectButton>(true)[0].Viewer;
                 CurrentScene.enabled = true;
                 CurrentScene.MoveToScene(LooksLikeScene,LooksFor);
                 this.gameObject.SetActive(false);

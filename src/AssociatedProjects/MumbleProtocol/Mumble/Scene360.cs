@@ -625,10 +625,10 @@ public class Scene360 : MonoBehaviour
                 Path.Clear();
                 Debug.LogError("Error: Failed to generate path from Scene:" + StartScene +" to asset:" + TargetAsset);
             }
-            EndScene = -1;
-            if (LoadingIcon != null)
-                LoadingIcon.SetActive(false);
         }
+        EndScene = -1;
+        if (LoadingIcon != null)
+            LoadingIcon.SetActive(false);
     }
 
 
@@ -1153,9 +1153,12 @@ public class Scene360 : MonoBehaviour
                                     }
                                 }
 
-                                LoadingNextScene = true;
-                                BlurManager.State = BlurControl.BlurState.BlurIn;
-                                BlurManager.TransitionOffset = rh.collider.bounds.center;
+                                if (nextScene != null)
+                                {
+                                    LoadingNextScene = true;
+                                    BlurManager.State = BlurControl.BlurState.BlurIn;
+                                    BlurManager.TransitionOffset = rh.collider.bounds.center;
+                                }
 
                             }
                             else

@@ -335,7 +335,7 @@ public class MapLoader : MonoBehaviour
             LevelName.text = CurrentMap.Name;
             Realign();
         }
-        if (First == true)
+        if (First == true && L.Texture != null)
         {
             First = false;
         }
@@ -349,12 +349,17 @@ public class MapLoader : MonoBehaviour
     {
         foreach (MapAsset MA in Assets)
         {
+            if (MA.Ob == null)
+            {
+                continue;
+            }
             RectTransform NewRT = MA.Ob.GetComponent<RectTransform>();
             Vector2 dp = MapToLocal(MA.Position);
             NewRT.anchoredPosition = dp;
 
             if (MA.OnLevel != LevelNumber + 1)
             {
+                MA.Ob.SetActive(false);
                 continue;
             }
             MA.Ob.SetActive(true);
@@ -404,6 +409,8 @@ public class MapLoader : MonoBehaviour
             }
         }
         Maps.Clear();
+        CurrentMap = null;
+        MapTransTimer = -1;
         MainMapLoading = false;
         ActiveMapLoading = false;
         MainMapLoaded = false;
@@ -504,15 +511,18 @@ public class MapLoader : MonoBehaviour
                     LoadingPanel.SetActive(false);
                     MapPanel.color = new Color(1, 1, 1, 1);
 
-                    float Aspect = (float)Maps[MapTransDest].Texture.width / (float)Maps[MapTransDest].Texture.height;
-                    RectTransform RT = MapPanel.GetComponent<RectTransform>();
-                    if (Aspect > 1)
+                    if (CurrentMap.Texture != null)
                     {
-                        RT.sizeDelta = new Vector3(RT.sizeDelta.x, RT.sizeDelta.x / Aspect);
-                    }
-                    else
-                    {
-                        RT.sizeDelta = new Vector3(RT.sizeDelta.y * Aspect, RT.sizeDelta.y);
+                        float Aspect = (float)Maps[MapTransDest].Texture.width / (float)Maps[MapTransDest].Texture.height;
+                        RectTransform RT = MapPanel.GetComponent<RectTransform>();
+                        if (Aspect > 1)
+                        {
+                            RT.sizeDelta = new Vector3(RT.sizeDelta.x, RT.sizeDelta.x / Aspect);
+                        }
+                        else
+                        {
+                            RT.sizeDelta = new Vector3(RT.sizeDelta.y * Aspect, RT.sizeDelta.y);
+                        }
                     }
                     LevelName.text = CurrentMap.Name;
                     Debug.Log("New Level Number: " + LevelNumber);
@@ -656,6 +666,7 @@ public class MapLoader : MonoBehaviour
             CurrentMap = Maps[LevelNumber];
             if (CurrentMap.Texture == null)
             {
+                MapTransDest = LevelNumber;
                 StartCoroutine(LoadActiveMap());
             }
             else
@@ -698,6 +709,7 @@ public class MapLoader : MonoBehaviour
             CurrentMap = Maps[LevelNumber];
             if (CurrentMap.Texture == null)
             {
+                MapTransDest = LevelNumber;
                 StartCoroutine(LoadActiveMap());
             }
             else
@@ -736,6 +748,7 @@ public class MapLoader : MonoBehaviour
                 CurrentMap = Maps[LevelNumber];
                 if (CurrentMap.Texture == null)
                 {
+                    MapTransDest = LevelNumber;
                     StartCoroutine(LoadActiveMap());
                 }
                 else
