@@ -72,6 +72,7 @@ public class IglooTests
         OscOut room = Room(port);
         IglooCameraCreator creator = new GameObject("Creator").AddComponent<IglooCameraCreator>();
         creator.iglooCameras = new[] { Prefab<IglooSpoutCamera>(), Prefab<IglooCubeCameraBasic>(), Prefab<IglooUnwrapCamera>() };
+        creator.iglooCameras[2].GetComponent<IglooUnwrapCamera>().numWalls = 5;
         creator.followTransform = head.transform;
         head.transform.position = new Vector3(1, 2, 3);
         Scene.Frames(2);
@@ -84,6 +85,10 @@ public class IglooTests
 
         room.Send("/gameEngine/setCameraType", 2f);
         Assert.True(Scene.Until(() => Object.FindObjectOfType<IglooUnwrapCamera>() != null && !rig));
+        // Five walls, each with both eyes.
+        IglooUnwrapCamera unwrap = Object.FindObjectOfType<IglooUnwrapCamera>();
+        Assert.True(Scene.Until(() => unwrap.CameraControl3D != null && unwrap.CameraControl3D.cameras3D.Count == 5));
+        Assert.All(unwrap.CameraControl3D.cameras3D, w => Assert.True(w.leftEye && w.rightEye));
         Assert.True(Scene.Until(() => warper.Any(m => m.address == "/sourceClosed") && warper.Any(m => m.address == "/spout/reset")
             && warper.Any(m => m.address == "/sourceCreated" && (string)m.args[1] == "singleCanvas")));
         warper.Clear();
@@ -139,6 +144,7 @@ public class IglooTests
             creator.iglooCameras = new[] { Prefab<IglooSpoutCamera3D>(6) };
             IglooCameraController control = new GameObject("Controller").AddComponent<IglooCameraController>();
             IglooInputController input = new GameObject("Input").AddComponent<IglooInputController>();
+            input.setInvertPitch(false); // before any player is there
             IglooFirstPersonController player = new GameObject("Player").AddComponent<IglooFirstPersonController>();
             Camera.main.transform.SetParent(player.transform);
             new GameObject("Save").AddComponent<IglooSaveController>();
@@ -240,5 +246,19 @@ public class IglooTests
         Assert.True(room.activeSelf);
         Assert.False(desktop.enabled);
         Assert.False(desktop.GetComponent<AudioListener>().enabled);
+    }
+
+    // Counter-clockwise, the camera's tilt eases out from its few degrees, whatever the player's heading.
+    [Fact]
+    public void ReturningToFlatEasesTheTiltOut()
+    {
+        GameObject rig = Scene.New("Rig");
+        rig.SetActive(false);
+        IglooCamera cam = rig.AddComponent<IglooCamera>();
+        cam.player = new GameObject("Player");
+        cam.player.transform.rotation = Quaternion.Euler(0, 45, 0);
+        System.Collections.IEnumerator ease = cam.returnToFlat(-10f, false);
+        Assert.True(ease.MoveNext());
+        Assert.InRange(Quaternion.Angle(rig.transform.rotation, Quaternion.identity), 1f, 10.5f);
     }
 }

@@ -242,7 +242,10 @@ public class IglooInputController : MonoBehaviour
     public void setInvertPitch(bool value)
     {
         Debug.Log("Invert Pitch set to: " + value);
-        player.m_invertPitch = value;
+        if (player != null)
+        {
+            player.m_invertPitch = value;
+        }
     }
 
     void setMovementOSCUnity(OscMessage message)

@@ -182,7 +182,7 @@ public class IglooUnwrapCamera : IglooSpoutCamera3D
         parentObject.transform.parent = gameObject.transform;
         parentObject.transform.localPosition = new Vector3(0f, 0f, 0f);
         parentObject.name = "Camera" + i.ToString ();
-        numberOfCameras = 4;
+        numberOfCameras = numWalls;
         parentObject.transform.localRotation = Quaternion.Euler (0f, cameraRotY(i - 1), 0f);
     }
 

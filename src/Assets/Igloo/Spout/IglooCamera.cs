@@ -347,7 +347,7 @@ public class IglooCamera : MonoBehaviour {
 		    	initTilt = Mathf.Lerp(initTilt, 360f, 3f * Time.deltaTime);	
 
 		    	float heading = player.transform.eulerAngles.y * Mathf.Deg2Rad + Mathf.PI / 2;
-				var targetRotation = new Vector3(Mathf.Sin(heading)*initTilt, 0.0f, Mathf.Cos(heading)*initTilt);	
+				var targetRotation = new Vector3(Mathf.Sin(heading)*(initTilt-360f), 0.0f, Mathf.Cos(heading)*(initTilt-360f));	
 				transform.eulerAngles = targetRotation;
 		    	yield return null;
 		    }

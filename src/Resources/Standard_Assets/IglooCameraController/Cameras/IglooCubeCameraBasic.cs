@@ -114,7 +114,7 @@ public class IglooCubeCameraBasic : IglooSpoutCamera3D
         parentObject.transform.parent = this.gameObject.transform;
         parentObject.transform.localPosition = new Vector3(0.00f, 0.00f, 0.00f);
         parentObject.name = "Camera" + i.ToString();
-        numberOfCameras = 4;
+        numberOfCameras = numWalls;
         parentObject.transform.localRotation = Quaternion.Euler(0.00f, cameraRotY(i - 1), 0.00f);
     }
     string getCameraName3D_leftRight(int i)
