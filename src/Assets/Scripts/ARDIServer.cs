@@ -95,7 +95,6 @@ public class ARDIServer : MonoBehaviour {
 
     private bool m_Connected;
     private bool m_Authenticated;
-    private string FullServerName = string.Empty;
     private int ConnectionProcess = -1;
 	public string FriendlyName = string.Empty;
     public bool Connected
@@ -415,8 +414,6 @@ public class ARDIServer : MonoBehaviour {
             ButtonAnimator.SetBool("WantSubscription", false);
             ButtonAnimator.SetBool("Subscribed", false);
         }
-
-        FullServerName = S.Trim();
 
         Username = String.Empty;
         Password = String.Empty;
