@@ -38,8 +38,8 @@ public class ServerBrowser : UITransition
             ConnectionDetails.SetMessage(string.Empty);
         }
 
-        string Names = PlayerPrefs.GetString("ServerNameCount", "0");
-        int ServerCount = int.Parse(Names);
+        string NameCount = PlayerPrefs.GetString("ServerNameCount", "0");
+        int ServerCount = int.Parse(NameCount);
         if (ServerCount == 0)
         {
             RecentAddresses = null;
@@ -48,34 +48,34 @@ public class ServerBrowser : UITransition
         {
             RecentAddresses = new string[ServerCount];
         }
-        Debug.Log("There are " + Names + " Server Names!");
+        Debug.Log("There are " + NameCount + " Server Names!");
         int ResultCount = 0;
         for (int i = 0; i < ServerCount; i++)
         {
-            string dp = PlayerPrefs.GetString("AddressList" + i, string.Empty);
-            bool NewPref = false;
+            string StoredAddress = PlayerPrefs.GetString("AddressList" + i, string.Empty);
+            bool AlreadyListed = false;
             foreach (string AddRec in RecentAddresses)
             {
                 if (AddRec == null)
                     continue;
                 string[] Rec = AddRec.Split('|');
                 string CuServer = Rec[0];
-                if (dp == CuServer)
+                if (StoredAddress == CuServer)
                 {
-                    NewPref = true;
+                    AlreadyListed = true;
                     break;
                 }
-                if (CuServer.Replace(":80", string.Empty) == dp)
+                if (CuServer.Replace(":80", string.Empty) == StoredAddress)
                 {
-                    NewPref = true;
+                    AlreadyListed = true;
                     break;
                 }
             }
 
-            if (NewPref)
+            if (AlreadyListed)
                 continue;
 
-            RecentAddresses[ResultCount] = dp;
+            RecentAddresses[ResultCount] = StoredAddress;
             ResultCount++;
         }
 
@@ -95,9 +95,6 @@ public class ServerBrowser : UITransition
                 Destroy(child);
             }
         }
-
-        RectTransform ServerRect = ServerButton.GetComponent<RectTransform>();
-        RectTransform DeleteRect = DeleteButton.GetComponent<RectTransform>();
 
         float Offset = 0;
         if (RecentAddresses != null)
@@ -131,7 +128,6 @@ public class ServerBrowser : UITransition
                 UIServerButton B = NewButton.GetComponent<UIServerButton>();
                 B.ServerURL = Rec[0];
                 NewButton.SetActive(true);
-                NewRect = NewDeleteButton.GetComponent<RectTransform>();
                 B = NewDeleteButton.GetComponent<UIServerButton>();
                 B.ServerURL = Rec[0];
                 NewDeleteButton.SetActive(true);
@@ -155,33 +151,33 @@ public class ServerBrowser : UITransition
 
     public void NameServer(string Address, string Name)
     {
-        string Names = PlayerPrefs.GetString("ServerNameCount", "0");
-        int ServerCount = int.Parse(Names);
-        Debug.Log("There are " + Names + " Server Names!");
+        string NameCount = PlayerPrefs.GetString("ServerNameCount", "0");
+        int ServerCount = int.Parse(NameCount);
+        Debug.Log("There are " + NameCount + " Server Names!");
 
         string AppServer = Address.Replace(":80", string.Empty);
 
-        bool NewPref = false;
+        bool AlreadyListed = false;
         for(int i=0;i<ServerCount;i++)
         {
-            string dp = PlayerPrefs.GetString("AddressList" + i, string.Empty);
-            string[] Rec = dp.Split('|');
+            string StoredAddress = PlayerPrefs.GetString("AddressList" + i, string.Empty);
+            string[] Rec = StoredAddress.Split('|');
             if (Rec[0] == AppServer)
             {
                 PlayerPrefs.SetString("AddressList" + i, Rec[0] + "|" + Name);
-                NewPref = true;
+                AlreadyListed = true;
             }
             if (Rec.Length > 1)
             {
                 if (Rec[1] == AppServer)
                 {
                     PlayerPrefs.SetString("AddressList" + i, Rec[0] + "|" + Name);
-                    NewPref = true;
+                    AlreadyListed = true;
                 }
             }
         }
 
-        if (!NewPref)
+        if (!AlreadyListed)
         {
             string[] Newlist = new string[ServerCount + 1];
             for (int i = 0; i < ServerCount; i++)
@@ -220,8 +216,8 @@ public class ServerBrowser : UITransition
 
     public void RemoveServer(string SName)
     {
-        string Names = PlayerPrefs.GetString("ServerNameCount", "0");
-        int ServerCount = int.Parse(Names);
+        string NameCount = PlayerPrefs.GetString("ServerNameCount", "0");
+        int ServerCount = int.Parse(NameCount);
         if (ServerCount == 0)
         {
             RecentAddresses = null;
