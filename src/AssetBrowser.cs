@@ -100,15 +100,12 @@ public class AssetBrowser : UITransition
                 Destroy(obj);
         }
 
-        RectTransform rc = AssetButton.GetComponent<RectTransform>();
-
         float yp = 0;
 
         foreach (InfoNode In in NodeList)
         {
             GameObject obj = (GameObject)Instantiate(AssetButton);
             obj.transform.SetParent(AssetList.transform, false);
-            RectTransform rc2 = obj.GetComponent<RectTransform>();
             obj.transform.GetChild(0).gameObject.GetComponent<Text>().text = In.Name;
             UIAssetButton assBtn = obj.GetComponent<UIAssetButton>();
             assBtn.ARDIID = In.ID;

@@ -117,8 +117,7 @@ public class ConnectionDetails : UITransition
             string DisOut = ((int)(5.0f - dOut)).ToString();
             Status.text = "License Exceeded - Wait " + DisOut + " Seconds";
 
-            float LD = Time.time - WarningTimer;
-            if (LD > 5.0f)
+            if (dOut > 5.0f)
             {
                 ConstructionMessage = string.Empty;
                 Status.text = "Connected";

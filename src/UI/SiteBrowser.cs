@@ -37,8 +37,6 @@ public class SiteBrowser : UITransition
             }
         }
 
-        RectTransform ServerRect = ServerButton.GetComponent<RectTransform>();
-
         float Offset = 0;
         if (Srv.SubSites != null)
         {

@@ -881,7 +881,6 @@ public class ARDIServer : MonoBehaviour {
         {
             StopCoroutine(ConnectionCR);
         }
-        ConnectionCR = null;
         ConnectionCR = StartCoroutine(ConnectToServer());
     }
 
@@ -896,7 +895,6 @@ public class ARDIServer : MonoBehaviour {
         {
             StopCoroutine(ConnectionCR);
         }
-        ConnectionCR = null;
         ConnectionCR = StartCoroutine(ConnectToServer());
     }
 
