@@ -44,7 +44,7 @@ public class ServerStatus : UITransition
 #elif UNITY_STANDALONE
         Platform = "win64";
 #endif
-        UnityEngine.Debug.Log("Checking For Client Updates: http://" + Srv.WebURL + "/clients?platform=" + Platform + "&client=" + ClientName);
+        Debug.Log("Checking For Client Updates: http://" + Srv.WebURL + "/clients?platform=" + Platform + "&client=" + ClientName);
         WWW Query = new WWW("http://" + Srv.WebURL + "/clients?platform=" + Platform + "&client=" + ClientName);
         yield return Query;
         if (string.IsNullOrEmpty(Query.error))

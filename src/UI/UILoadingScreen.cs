@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class UILoadingScreen : MonoBehaviour
 {
-    public UnityEngine.GameObject Target;
+    public GameObject Target;
     public float RotationXOffset = -25;
     public Text VRLoadingText;
     public Text FlatLoadingText;

@@ -32,8 +32,8 @@ public class AlertHandler : MonoBehaviour
         
         ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
         string sceneNum = Scene.currentScene.ARDIID.ToString();
-        string ServerConfirm = "http://" + Srv.WebURL + "/api/360/getalerts?id=" + sceneNum;
-        WWW request = new WWW(ServerConfirm);
+        string AlertsURL = "http://" + Srv.WebURL + "/api/360/getalerts?id=" + sceneNum;
+        WWW request = new WWW(AlertsURL);
         yield return request;
         responseFromServer = string.IsNullOrEmpty(request.error) ? request.text : string.Empty;
         Debug.Log(responseFromServer);
@@ -53,10 +53,10 @@ public class AlertHandler : MonoBehaviour
                     XmlDocument Doc = new XmlDocument();
                     Doc.XmlResolver = null;
                     Doc.LoadXml(responseFromServer);
-                    XmlNodeList QueryStatus = Doc.GetElementsByTagName("alert");
-                    foreach (XmlNode Alert in QueryStatus)
+                    XmlNodeList AlertNodes = Doc.GetElementsByTagName("alert");
+                    foreach (XmlNode AlertNode in AlertNodes)
                     {
-                        string AssetIDStr = Alert.Attributes["asset"].Value;
+                        string AssetIDStr = AlertNode.Attributes["asset"].Value;
                         try
                         {
                             int AssetID = int.Parse(AssetIDStr);
@@ -66,9 +66,9 @@ public class AlertHandler : MonoBehaviour
                                 Debug.Log("Asset: " + AssetIDStr + " has an alert");
                                 DynamicServerSource DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
                                 SharedProperty SA = Target.AddComponent<SharedProperty>();
-                                SA.Name = Alert.Attributes["name"].Value;
-                                SA.Value = Alert.Attributes["state"].Value;
-                                DSS.AddData(SA, AssetIDStr + ":-1:" + Alert.Attributes["id"].Value, false);
+                                SA.Name = AlertNode.Attributes["name"].Value;
+                                SA.Value = AlertNode.Attributes["state"].Value;
+                                DSS.AddData(SA, AssetIDStr + ":-1:" + AlertNode.Attributes["id"].Value, false);
                                 if (Target.GetComponentInChildren<AlertPulse>() == null)
                                 {
                                     Alert NewAlert = new Alert();

@@ -40,8 +40,8 @@ public class AlertPulse : MonoBehaviour
             }
         }
 
-        float Index = (current - Min) / (Max - Min);
-        transform.localScale = Vector3.Slerp(MinV, MaxV, Index);
+        float Fraction = (current - Min) / (Max - Min);
+        transform.localScale = Vector3.Slerp(MinV, MaxV, Fraction);
 
     }
 }
