@@ -26,24 +26,24 @@ public class ShareShowAsset : MonoBehaviour, IShareHandler
         string search360api = "http://" + SearchUrl + "/api/360/camerasearch?query=%23" + Remainder + "&version=2";
 
 
-        var request1 = (HttpWebRequest)WebRequest.Create(search360api);
-        WebResponse response1 = request1.GetResponse();
-        Debug.Log(((HttpWebResponse)response1).StatusDescription);
-        Stream dataStream1 = response1.GetResponseStream();
-        StreamReader reader1 = new StreamReader(dataStream1);
-        string s1 = reader1.ReadToEnd();
-        Debug.Log(s1);
+        var request = (HttpWebRequest)WebRequest.Create(search360api);
+        WebResponse response = request.GetResponse();
+        Debug.Log(((HttpWebResponse)response).StatusDescription);
+        Stream dataStream = response.GetResponseStream();
+        StreamReader reader = new StreamReader(dataStream);
+        string ResponseText = reader.ReadToEnd();
+        Debug.Log(ResponseText);
 
         XmlDocument searchxml = new XmlDocument();
         searchxml.XmlResolver = null;
-        searchxml.LoadXml(s1);
+        searchxml.LoadXml(ResponseText);
 
         // now need to parse the id of the scene.
-        XmlNodeList child1 = searchxml.GetElementsByTagName("scene");
+        XmlNodeList SceneNodes = searchxml.GetElementsByTagName("scene");
         string scenetoId = string.Empty;
         string lookatID = string.Empty;
 
-        foreach (XmlNode sub in child1)
+        foreach (XmlNode sub in SceneNodes)
         {
             //navigate through the specific child nodes.
             foreach (XmlNode ele in sub.ChildNodes)

@@ -94,9 +94,9 @@ public class TextChatSession : MonoBehaviour
 		Chob.Object = GO;
 		GO.transform.SetParent(IncomingSharePrefab.transform.parent, false);
 		RectTransform BaseRT = IncomingSharePrefab.GetComponent<RectTransform>();
-		RectTransform GanETT = GO.GetComponent<RectTransform>();
-		GanETT.anchoredPosition = new Vector2(BaseRT.anchoredPosition.x, BaseRT.anchoredPosition.y - ypos);
-		Chob.RT = GanETT;
+		RectTransform EntryRT = GO.GetComponent<RectTransform>();
+		EntryRT.anchoredPosition = new Vector2(BaseRT.anchoredPosition.x, BaseRT.anchoredPosition.y - ypos);
+		Chob.RT = EntryRT;
 		float Height = 20f;
 		
 		foreach(Text txt in GO.GetComponentsInChildren<Text>())
@@ -143,7 +143,7 @@ public class TextChatSession : MonoBehaviour
 				Height += txt.preferredHeight;
 			}
 		}
-		GanETT.sizeDelta = new Vector2(GanETT.sizeDelta.x, Height + 30f);
+		EntryRT.sizeDelta = new Vector2(EntryRT.sizeDelta.x, Height + 30f);
 		Chob.height = Height + 30f;
 		ypos += 30f + Height;
 		
@@ -154,12 +154,12 @@ public class TextChatSession : MonoBehaviour
 		ChatObjects.Add(Chob);
 		if(AutoSize)
 		{
-			RectTransform AnaltToastee = LogList.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
-			AnaltToastee.sizeDelta = new Vector2(AnaltToastee.sizeDelta.x, Mathf.Max(AnaltToastee.sizeDelta.y, ypos + 40f));
+			RectTransform ContentRT = LogList.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
+			ContentRT.sizeDelta = new Vector2(ContentRT.sizeDelta.x, Mathf.Max(ContentRT.sizeDelta.y, ypos + 40f));
 		}
 
-		ScrollRect Scrall = LogList.GetComponent<ScrollRect>();
-		Scrall.normalizedPosition = new Vector2(1, 0);
+		ScrollRect LogScroll = LogList.GetComponent<ScrollRect>();
+		LogScroll.normalizedPosition = new Vector2(1, 0);
 		
 		UpdateChanges();
 	}
@@ -175,9 +175,9 @@ public class TextChatSession : MonoBehaviour
 			GO.SetActive(true);
 			GO.transform.SetParent(IncomingPrefab.transform.parent, false);
 			RectTransform BaseRT = IncomingPrefab.GetComponent<RectTransform>();
-			RectTransform GanETT = GO.GetComponent<RectTransform>();
-			GanETT.anchoredPosition = new Vector2(BaseRT.anchoredPosition.x, BaseRT.anchoredPosition.y - ypos);
-			Chob.RT = GanETT;
+			RectTransform EntryRT = GO.GetComponent<RectTransform>();
+			EntryRT.anchoredPosition = new Vector2(BaseRT.anchoredPosition.x, BaseRT.anchoredPosition.y - ypos);
+			Chob.RT = EntryRT;
 			
 			float Height = 15f;
 			
@@ -206,7 +206,7 @@ public class TextChatSession : MonoBehaviour
 					Rt.sizeDelta = new Vector2(Rt.sizeDelta.x, Height);
 				}
 			}
-			GanETT.sizeDelta = new Vector2(GanETT.sizeDelta.x, Height + 30f);
+			EntryRT.sizeDelta = new Vector2(EntryRT.sizeDelta.x, Height + 30f);
 			Chob.height = Height;
 			ypos += 30f + Height;
 		}
@@ -217,9 +217,9 @@ public class TextChatSession : MonoBehaviour
 			GO.SetActive(true);
 			GO.transform.SetParent(IncomingPrefab.transform.parent, false);
 			RectTransform BaseRT = IncomingPrefab.GetComponent<RectTransform>();
-			RectTransform GanETT = GO.GetComponent<RectTransform>();
-			GanETT.anchoredPosition = new Vector2(BaseRT.anchoredPosition.x, BaseRT.anchoredPosition.y - ypos);
-			Chob.RT = GanETT;
+			RectTransform EntryRT = GO.GetComponent<RectTransform>();
+			EntryRT.anchoredPosition = new Vector2(BaseRT.anchoredPosition.x, BaseRT.anchoredPosition.y - ypos);
+			Chob.RT = EntryRT;
 			float Height = 15f;
 			
 			foreach(Text txt in GO.GetComponentsInChildren<Text>())
@@ -241,7 +241,7 @@ public class TextChatSession : MonoBehaviour
 				}
 			}
 			
-			GanETT.sizeDelta = new Vector2(GanETT.sizeDelta.x, Height + 30f);
+			EntryRT.sizeDelta = new Vector2(EntryRT.sizeDelta.x, Height + 30f);
 			Chob.height = Height;
 			ypos += 30f + Height;
 		}
@@ -249,11 +249,11 @@ public class TextChatSession : MonoBehaviour
 		ChatObjects.Add(Chob);
 		if(AutoSize)
 		{		
-			RectTransform AnaltToastee = LogList.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
-			AnaltToastee.sizeDelta = new Vector2(AnaltToastee.sizeDelta.x, Mathf.Max(AnaltToastee.sizeDelta.y, ypos + 40f));
+			RectTransform ContentRT = LogList.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
+			ContentRT.sizeDelta = new Vector2(ContentRT.sizeDelta.x, Mathf.Max(ContentRT.sizeDelta.y, ypos + 40f));
 		}
-		ScrollRect Scrall = LogList.GetComponent<ScrollRect>();
-		Scrall.normalizedPosition = new Vector2(1, 0);
+		ScrollRect LogScroll = LogList.GetComponent<ScrollRect>();
+		LogScroll.normalizedPosition = new Vector2(1, 0);
 		
 		UpdateChanges();
 	}
@@ -294,10 +294,10 @@ public class TextChatSession : MonoBehaviour
 		AddLine(LM, false);	
 		}			
 		
-		RectTransform AnaltToastee = LogList.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
-		AnaltToastee.sizeDelta = new Vector2(AnaltToastee.sizeDelta.x, Mathf.Max(AnaltToastee.sizeDelta.y, ypos + 40f));
-		ScrollRect Scrall = LogList.GetComponent<ScrollRect>();
-		Scrall.normalizedPosition = new Vector2(1, 0);
+		RectTransform ContentRT = LogList.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
+		ContentRT.sizeDelta = new Vector2(ContentRT.sizeDelta.x, Mathf.Max(ContentRT.sizeDelta.y, ypos + 40f));
+		ScrollRect LogScroll = LogList.GetComponent<ScrollRect>();
+		LogScroll.normalizedPosition = new Vector2(1, 0);
 	}
 	
 	public void ProcessButton()

@@ -13,7 +13,7 @@ namespace Chatterbox
         public short ListenOn;
         public short SpeakTo;
 
-        private UdpClient Mex = null;
+        private UdpClient Udp = null;
         private IPEndPoint Target = null;
 
         //Resolve IPEndPoint from HostName
@@ -39,10 +39,10 @@ namespace Chatterbox
 
         public void Close()
         {
-            if (Mex == null)
+            if (Udp == null)
                 return;
-            Mex.Close();
-            Mex = null;
+            Udp.Close();
+            Udp = null;
         }
 
         public void Write(byte[] buf, int ln, uint Speaker)
@@ -59,7 +59,7 @@ namespace Chatterbox
             //Send it along
             try
             {
-                Mex.Send(FinalBuf, FinalBuf.Length);
+                Udp.Send(FinalBuf, FinalBuf.Length);
                 Console.WriteLine("Sent Voice Data To " + Target.Port);
             }
             catch(Exception E)
@@ -71,8 +71,8 @@ namespace Chatterbox
         public void Init()
         {
             IPEndPoint EP = GetIPEndPointFromHostName(Host, SpeakTo, false);
-            Mex = new UdpClient();
-            Mex.Connect(EP);
+            Udp = new UdpClient();
+            Udp.Connect(EP);
             Target = EP;
         }
 
@@ -80,8 +80,8 @@ namespace Chatterbox
         {
             VoicePacket Packet = new VoicePacket();
             Console.WriteLine("Requesting Incoming Voice Data...");
-            IPEndPoint EP = new IPEndPoint(IPAddress.Any, ((IPEndPoint)Mex.Client.LocalEndPoint).Port);
-            byte[] Bytes = Mex.Receive(ref EP);
+            IPEndPoint EP = new IPEndPoint(IPAddress.Any, ((IPEndPoint)Udp.Client.LocalEndPoint).Port);
+            byte[] Bytes = Udp.Receive(ref EP);
 
             //The first byte doesn't matter, we assume type business.
             byte Type = Bytes[0];
