@@ -63,7 +63,6 @@ public class PinList : UITransition
 
     void Start()
     {
-        OriginalSize = Vector2.zero;
         RectTransform rect = ToDuplicate.GetComponent<RectTransform>();
         OriginalSize = rect.sizeDelta;
         Instance = this;

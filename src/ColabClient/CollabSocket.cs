@@ -119,12 +119,7 @@ namespace ColabClient
                     Wrtr.Write(IPAddress.HostToNetworkOrder((short)typ));
                     Wrtr.Flush();
 
-                    MemoryStream AMS = new MemoryStream();
-
-                    Serializer.Serialize<T>(AMS, payload);
-
-
-                    Serializer.SerializeWithLengthPrefix<T>(SSL, payload, ProtoBuf.PrefixStyle.Fixed32BigEndian);
+                    Serializer.SerializeWithLengthPrefix<T>(SSL, payload, PrefixStyle.Fixed32BigEndian);
                     SSL.Flush();
                     Wrtr.Flush();
                     return true;
@@ -153,15 +148,14 @@ namespace ColabClient
                 if (Length < 1200000)
                 {
                     // Read the data...
-                    byte[] ABytes = Rdr.ReadBytes(Length);
-                    ABytes = null;
+                    Rdr.ReadBytes(Length);
                 }
             }
         }
 
         public void FetchProto<T>(out T payload)
         {
-            payload = Serializer.DeserializeWithLengthPrefix<T>(SSL, ProtoBuf.PrefixStyle.Fixed32BigEndian);
+            payload = Serializer.DeserializeWithLengthPrefix<T>(SSL, PrefixStyle.Fixed32BigEndian);
         }
 
         public enum SocketState

@@ -290,13 +290,13 @@ namespace ColabClient
         {
             byte Header = Tunnel.packet[0];
 
-                if ((Header & (byte)0x40) != 0)
-                {
+            if ((Header & (byte)0x40) != 0)
+            {
                 UnityEngine.Debug.Log("Incoming SPEEX data...");
-                    // Speex Data
+                // Speex Data
                 ulong Seq = 0;
-                    int pos = 1 + MumbleNum.getValue(Tunnel.packet, 1, out Seq);
-                    UnityEngine.Debug.Log("Sequence: " + Seq);
+                int pos = 1 + MumbleNum.getValue(Tunnel.packet, 1, out Seq);
+                UnityEngine.Debug.Log("Sequence: " + Seq);
                 m_Client.NewSpeexData(Tunnel.packet, pos, Seq);
             }
         }
@@ -347,8 +347,7 @@ namespace ColabClient
                 MySessionID = (int)Sync.session;
             }
 
-            m_Client.Connected
-                (MySessionID);
+            m_Client.Connected(MySessionID);
             connected = true;
 
             if (InitialLoad)
@@ -370,9 +369,7 @@ namespace ColabClient
         }
 
 
-        public void AddRoom
-        (String Name
-            )
+        public void AddRoom(String Name)
         {
             MumbleProto.ChannelState NChan = new MumbleProto.ChannelState();
             NChan.description = string.Empty;
@@ -398,7 +395,7 @@ namespace ColabClient
                         //Current Connected User
                         //Update Our ID
                         MyUserID = (int)U.actor;
-                    };
+                    }
                 }
             }
 
@@ -442,9 +439,7 @@ namespace ColabClient
 
 
             //  If We Reach Here - New User, Add To List and Pass Up To Application
-            CollabClient.User User = new
-                    CollabClient.User
-                    ((int)U.session, U.name, (int)U.channel_id, (int)U.user_id);
+            CollabClient.User User = new CollabClient.User((int)U.session, U.name, (int)U.channel_id, (int)U.user_id);
 
             m_Client.Users.Add(User);
             if (!InitialLoad)
@@ -462,9 +457,7 @@ namespace ColabClient
                     return;
             }
 
-            CollabClient.Channel Channel = new
-                    CollabClient.Channel
-                    ((int)C.channel_id, (String)C.name, (int)C.parent);
+            CollabClient.Channel Channel = new CollabClient.Channel((int)C.channel_id, C.name, (int)C.parent);
 
             m_Client.Channels.Add(Channel);
             if (m_Client.RootChannel == null)
@@ -523,8 +516,7 @@ namespace ColabClient
             m_Client.NewTextMessage(M.message, M.actor, privateMessage);
         }
 
-        public void StartSpeaking
-            ()
+        public void StartSpeaking()
         {
         }
         public void SendAudio(byte[] buf)
@@ -563,11 +555,7 @@ namespace ColabClient
             m_Socket.SendProto<MumbleProto.Authenticate>(PacketType.Authenticate, MumbAuth);
         }
 
-       public bool Connect(
-            String ServerName = "",
-            String Username = "",
-            String Password = ""
-            )
+        public bool Connect(String ServerName = "", String Username = "", String Password = "")
         {
 
             if (ServerName == String.Empty)

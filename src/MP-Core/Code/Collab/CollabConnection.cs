@@ -345,7 +345,7 @@ public class CollabConnection : MonoBehaviour {
 	public static int GetUserIDFromName(string UName) {
 		int res = -1;
 
-		ColabClient.CollabClient.User U = Instance.Collaber.Users.Find (x => x.Name == UName);
+		CollabClient.User U = Instance.Collaber.Users.Find (x => x.Name == UName);
 		if (U != null) {
 			res = U.ID;
 		}
@@ -356,7 +356,7 @@ public class CollabConnection : MonoBehaviour {
 	public static int GetServerUserIDFromName(string UName) {
 		int res = -1;
 
-		ColabClient.CollabClient.User U = Instance.Collaber.Users.Find (x => x.Name == UName);
+		CollabClient.User U = Instance.Collaber.Users.Find (x => x.Name == UName);
 		if (U != null) {
 			res = U.UserID;
 		}
@@ -371,7 +371,7 @@ public class CollabConnection : MonoBehaviour {
 			return "Web User";
 		}
 
-		ColabClient.CollabClient.User U = Instance.Collaber.Users.Find (x => x.ID == UID);
+		CollabClient.User U = Instance.Collaber.Users.Find (x => x.ID == UID);
 		if (U != null) {
 			res = U.Name;
 		}
@@ -385,7 +385,7 @@ public class CollabConnection : MonoBehaviour {
 			return "Web User";
 		}
 
-		ColabClient.CollabClient.User U = Instance.Collaber.Users.Find (x => x.UserID == UID);
+		CollabClient.User U = Instance.Collaber.Users.Find (x => x.UserID == UID);
 		if (U != null) {
 			res = U.Name;
 		}
@@ -565,7 +565,7 @@ public class CollabConnection : MonoBehaviour {
 	public static List<string> GetUserNameList()
     {
 		List<string> Res = new List<string>();
-		foreach (ColabClient.CollabClient.User U in Instance.Collaber.Users) {
+		foreach (CollabClient.User U in Instance.Collaber.Users) {
 			if (U.Name != Instance.Username) {
 				Res.Add (U.Name);
 			}
@@ -816,7 +816,7 @@ public class CollabConnection : MonoBehaviour {
 		} else {
 			int ID = Collaber.ChannelID;
 			bool FoundSomeone = false;
-			foreach (ColabClient.CollabClient.User U in Collaber.Users) {
+			foreach (CollabClient.User U in Collaber.Users) {
 				if (U.ChannelID == ID && U.ID != Collaber.SessionID) {
 					FoundSomeone = true;
 				}
@@ -853,7 +853,7 @@ public class CollabConnection : MonoBehaviour {
 
 	public void ShareWith(int id)
     {
-		PreviousConnectedTo = ConnectedTo;;
+		PreviousConnectedTo = ConnectedTo;
 		ConnectedTo = id;
 		UpdateUsername (Username);
 		GroupTab.SetActive (false);
@@ -887,7 +887,7 @@ public class CollabConnection : MonoBehaviour {
 		if (Connected && !GroupLoaded) {
 			bool Joined = false;
 			if (DefaultGroup.Trim () != string.Empty) {
-				foreach (ColabClient.CollabClient.Channel s in Collaber.Channels) {
+				foreach (CollabClient.Channel s in Collaber.Channels) {
 					if (s.Name == DefaultGroup) {
 						Joined = true;
 						JoinGroup (s.ID);
@@ -902,7 +902,7 @@ public class CollabConnection : MonoBehaviour {
 		}
 
 		if (!JoinDefaultGroup && DefaultGroup.Trim() != string.Empty && Collaber != null) {
-			foreach (ColabClient.CollabClient.Channel s in Collaber.Channels) {
+			foreach (CollabClient.Channel s in Collaber.Channels) {
 				if (s.Name == DefaultGroup) {
 					JoinGroup (s.ID);
 					JoinDefaultGroup = true;
@@ -1294,7 +1294,7 @@ public class CollabConnection : MonoBehaviour {
 	#region Voice Chat
 
 	private void AddChannelsUnder(int ChanID, float Depth=0f) {
-		foreach (ColabClient.CollabClient.Channel c in Collaber.Channels) {
+		foreach (CollabClient.Channel c in Collaber.Channels) {
 			if (c != Collaber.RootChannel) {
 				if (c.Parent == ChanID) {
 					GameObject G = Instantiate (GroupPrefab);
@@ -1319,7 +1319,7 @@ public class CollabConnection : MonoBehaviour {
 					}
 					txt.text = c.Name;
 
-					foreach (ColabClient.CollabClient.User u in Collaber.Users) {
+					foreach (CollabClient.User u in Collaber.Users) {
 						if (u.ChannelID == c.ID) {
 							GameObject UO = Instantiate (ContactPrefab);
 							UO.SetActive (true);
@@ -1380,7 +1380,7 @@ public class CollabConnection : MonoBehaviour {
 
 	public string ChannelName() {
 		int ID = Collaber.ChannelID;
-		foreach (ColabClient.CollabClient.Channel c in Collaber.Channels) {
+		foreach (CollabClient.Channel c in Collaber.Channels) {
 			if (c.ID == ID) {
 				return c.Name;
 			}
@@ -1418,7 +1418,7 @@ public class CollabConnection : MonoBehaviour {
 		}
 		txt.text = "General";
 
-		foreach (ColabClient.CollabClient.User u in Collaber.Users) {
+		foreach (CollabClient.User u in Collaber.Users) {
 			if (u.ChannelID == 0) {
 				G = Instantiate (ContactPrefab);
 				G.SetActive (true);
@@ -1533,7 +1533,7 @@ public class CollabConnection : MonoBehaviour {
 		IShareHandler SH = GetShareHandler (Typ);
 		if (SH != null) {
 			string SenderName = string.Empty;
-			foreach (ColabClient.CollabClient.User u in Collaber.Users) {
+			foreach (CollabClient.User u in Collaber.Users) {
 				if (u.UserID == Origin) {
 					SenderName = u.Name;
 				}
@@ -1562,7 +1562,7 @@ public class CollabConnection : MonoBehaviour {
 			IShareHandler SH = GetShareHandler (Typ);
 			if (SH != null) {
 				string SenderName = string.Empty;
-				foreach (ColabClient.CollabClient.User u in Collaber.Users) {
+				foreach (CollabClient.User u in Collaber.Users) {
 					if (u.UserID == Origin) {
 						SenderName = u.Name;
 					}
