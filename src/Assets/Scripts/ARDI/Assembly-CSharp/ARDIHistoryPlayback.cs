@@ -12,11 +12,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private ARDIServer Srv;
 
-    public ARDIHistoryPlayback.HistorianStatus Status;
+    public HistorianStatus Status;
 
-    public ARDIHistoryPlayback.HistorianMode Mode;
+    public HistorianMode Mode;
 
-    private ARDIHistoryPlayback.HistorianMode LastMode;
+    private HistorianMode LastMode;
 
     public DataChangeRecorder Recorder;
 
@@ -26,7 +26,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private int ComparisonContext;
 
-    private ARDIHistoryPlayback.RangeType RType;
+    private RangeType RType;
 
     private DateTime RequestStart;
 
@@ -52,7 +52,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private bool FirstCallCmp;
 
-    private ARDIHistoryPlayback.HistoryStream ComparisonStream;
+    private HistoryStream ComparisonStream;
 
     private bool AwaitingLoad;
 
@@ -70,7 +70,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private bool WasRunning;
 
-    private ARDIHistoryPlayback.NTFetchParams NTParams;
+    private NTFetchParams NTParams;
 
     private bool NTRefreshing;
 
@@ -94,7 +94,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private bool NonTrivialComparisionInit;
 
-    public ARDIHistoryPlayback.HistorianStatus ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.waiting;
+    public HistorianStatus ComparisonStatus = HistorianStatus.waiting;
 
     private int SampleWidth = 60;
 
@@ -118,7 +118,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private string HistoryContent = string.Empty;
 
-    private ARDIHistoryPlayback.HistoryStream PrimaryStream = new ARDIHistoryPlayback.HistoryStream();
+    private HistoryStream PrimaryStream = new HistoryStream();
 
     private bool ComparisonLoaded = true;
 
@@ -131,17 +131,17 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private float TimeBuffer = 4f;
 
-    private List<ARDIHistoryPlayback.ComparisonRenderer> Comparitors = new List<ARDIHistoryPlayback.ComparisonRenderer>();
+    private List<ComparisonRenderer> Comparitors = new List<ComparisonRenderer>();
 
     private string NTHistoryContent = string.Empty;
 
     private string ComparisonContent = string.Empty;
 
-    private List<ARDIHistoryPlayback.NonTrivialComparison> NTComparisonList = new List<ARDIHistoryPlayback.NonTrivialComparison>();
+    private List<NonTrivialComparison> NTComparisonList = new List<NonTrivialComparison>();
 
     public void Escaped()
     {
-        if (this.Status != ARDIHistoryPlayback.HistorianStatus.live && this.Status != ARDIHistoryPlayback.HistorianStatus.nodata)
+        if (this.Status != HistorianStatus.live && this.Status != HistorianStatus.nodata)
         {
             this.DisableHistorian();
         }
@@ -155,7 +155,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             this.PrimaryContext = i;
             this.BufferEnd = DateTime.MinValue;
             this.BufferStart = DateTime.MaxValue;
-            if (this.Status != ARDIHistoryPlayback.HistorianStatus.live && this.Status != ARDIHistoryPlayback.HistorianStatus.livecomparison)
+            if (this.Status != HistorianStatus.live && this.Status != HistorianStatus.livecomparison)
             {
                 this.PlaybackSpeed = 0f;
                 this.FetchInstant();
@@ -173,7 +173,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.ComparisonBase = DateTime.Now;
             }
 
-            if (this.CompareAgainstLive || this.Status == ARDIHistoryPlayback.HistorianStatus.live || this.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison)
+            if (this.CompareAgainstLive || this.Status == HistorianStatus.live || this.Status == HistorianStatus.livecomparison)
             {
                 this.CompareAgainstLive = true;
             } else {
@@ -182,7 +182,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
             this.CompareBufferEnd = DateTime.MinValue;
             this.CompareBufferStart = DateTime.MaxValue;
-            if (this.Status != ARDIHistoryPlayback.HistorianStatus.live)
+            if (this.Status != HistorianStatus.live)
             {
                 if (this.ComparisonStream != null)
                 {
@@ -212,35 +212,35 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     public Dictionary<string, string> GetSnapshot()
     {
-        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-        foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.PrimaryStream.Points)
+        Dictionary<string, string> Snapshot = new Dictionary<string, string>();
+        foreach (HistoryPoint historyPoint in this.PrimaryStream.Points)
         {
             try
             {
-                dictionary.Add(historyPoint.Prop.Source, historyPoint.GetValueAt(this.CurrentViewTime.ToUniversalTime()).ToString());
+                Snapshot.Add(historyPoint.Prop.Source, historyPoint.GetValueAt(this.CurrentViewTime.ToUniversalTime()).ToString());
             }
             catch
             {
             }
         }
 
-        return dictionary;
+        return Snapshot;
     }
 
     public void EnableHistorian()
     {
-        if (this.Status == ARDIHistoryPlayback.HistorianStatus.live)
+        if (this.Status == HistorianStatus.live)
         {
             this.Warmup();
-            this.Status = ARDIHistoryPlayback.HistorianStatus.waiting;
+            this.Status = HistorianStatus.waiting;
         }
     }
 
     public void DisableHistorian()
     {
-        if (this.Status != ARDIHistoryPlayback.HistorianStatus.live)
+        if (this.Status != HistorianStatus.live)
         {
-            this.Status = ARDIHistoryPlayback.HistorianStatus.live;
+            this.Status = HistorianStatus.live;
             this.Cooldown();
         }
     }
@@ -249,7 +249,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         if (this.ProcessingThread != null && this.ProcessingThread.IsAlive)
         {
-            this.Status = ARDIHistoryPlayback.HistorianStatus.live;
+            this.Status = HistorianStatus.live;
             this.Cooldown();
             this.ProcessingThread.Abort();
             this.ProcessingThread = null;
@@ -260,10 +260,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         Debug.Log("Warming Up Historian...");
         this.Src.Pause();
-        InteractionSystem component = DataCore.GetCore().GetComponent<InteractionSystem>();
-        component.Preload = 0f;
+        InteractionSystem Interactions = DataCore.GetCore().GetComponent<InteractionSystem>();
+        Interactions.Preload = 0f;
         Debug.LogWarning("Live Data Is Suspended During Historian Playback");
-        this.Status = ARDIHistoryPlayback.HistorianStatus.waiting;
+        this.Status = HistorianStatus.waiting;
     }
 
     private void Cooldown()
@@ -274,14 +274,14 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     public void Pause()
     {
-        this.Mode = ARDIHistoryPlayback.HistorianMode.instant;
+        this.Mode = HistorianMode.instant;
         if (this.PlaybackSpeed > 1f)
         {
             this.PlaybackSpeed = 0f;
-            this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
+            this.Status = HistorianStatus.requesting;
             if (this.Loading || this.Updating)
             {
-                base.StopAllCoroutines();
+                this.StopAllCoroutines();
                 if (this.ProcessingThread != null)
                 {
                     this.ProcessingThread.Abort();
@@ -302,12 +302,12 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         Debug.Log("Range Has Changed");
     }
 
-    public void FetchSpan(int Offset, ARDIHistoryPlayback.RangeType RT)
+    public void FetchSpan(int Offset, RangeType RT)
     {
         this.BufferStart = DateTime.MinValue;
-        this.Mode = ARDIHistoryPlayback.HistorianMode.range;
+        this.Mode = HistorianMode.range;
         this.RequestStart = this.CurrentViewTime;
-        this.RequestEnd = this.CurrentViewTime.AddSeconds((double)Offset);
+        this.RequestEnd = this.CurrentViewTime.AddSeconds(Offset);
         this.RType = RT;
         this.FetchData();
     }
@@ -320,7 +320,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             return;
         }
 
-        this.Mode = ARDIHistoryPlayback.HistorianMode.instant;
+        this.Mode = HistorianMode.instant;
         this.RequestStart = this.CurrentViewTime;
         this.RequestEnd = this.CurrentViewTime;
         this.FetchData();
@@ -346,33 +346,29 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
                 if (this.CompLoading != null)
                 {
-                    base.StopCoroutine(this.CompLoading);
+                    this.StopCoroutine(this.CompLoading);
                 }
 
                 if (this.CompBuffering != null)
                 {
-                    base.StopCoroutine(this.CompBuffering);
+                    this.StopCoroutine(this.CompBuffering);
                 }
 
                 this.CompLoading = null;
                 this.CompBuffering = null;
-                this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
-                this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
+                this.Status = HistorianStatus.requesting;
+                this.CompLoading = this.StartCoroutine(this.RequestComparisonData());
                 this.WasComparing = true;
                 return;
             }
 
             if (this.WasComparing)
             {
-                using (List<ARDIHistoryPlayback.ComparisonRenderer>.Enumerator enumerator = this.Comparitors.GetEnumerator())
+                foreach (ComparisonRenderer comparisonRenderer in this.Comparitors)
                 {
-                    while (enumerator.MoveNext())
-                    {
-                        ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer = enumerator.Current;
-                        comparisonRenderer.Ren.RenderCancel();
-                    }
-                    return;
+                    comparisonRenderer.Ren.RenderCancel();
                 }
+                return;
             }
 
             return;
@@ -380,25 +376,25 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         if (this.Comparison && this.CompareAgainstLive)
         {
-            this.PrimaryStream = new ARDIHistoryPlayback.HistoryStream();
+            this.PrimaryStream = new HistoryStream();
             if (this.Comparison)
             {
                 this.CompareRequestStart = this.ComparisonBase;
                 this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
                 if (this.CompLoading != null)
                 {
-                    base.StopCoroutine(this.CompLoading);
+                    this.StopCoroutine(this.CompLoading);
                 }
 
                 if (this.CompBuffering != null)
                 {
-                    base.StopCoroutine(this.CompBuffering);
+                    this.StopCoroutine(this.CompBuffering);
                 }
 
                 this.CompLoading = null;
                 this.CompBuffering = null;
                 this.FirstCallCmp = true;
-                this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
+                this.CompLoading = this.StartCoroutine(this.RequestComparisonData());
             }
             return;
         }
@@ -414,11 +410,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         this.FirstCallCmp = true;
         this.SampleWidth = 60;
         Debug.Log("New Request for a Range: Going Into Buffering State");
-        this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
+        this.Status = HistorianStatus.requesting;
         Debug.Log("New Request for a Range: Going Into Buffering for " + this.RequestEnd.Subtract(this.RequestStart).TotalSeconds + "s");
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.playback && this.RequestEnd.Subtract(this.RequestStart).TotalSeconds > (double)this.SampleWidth)
+        if (this.Mode == HistorianMode.playback && this.RequestEnd.Subtract(this.RequestStart).TotalSeconds > this.SampleWidth)
         {
-            this.RequestEnd = this.RequestStart.AddSeconds((double)this.SampleWidth);
+            this.RequestEnd = this.RequestStart.AddSeconds(this.SampleWidth);
             Debug.Log("Resizing Initial Data Grab - " + this.RequestStart.ToString() + " - " + this.RequestEnd.ToString());
             Debug.Log("Flagging For Buffered Data Loading...");
             this.MoreFetch = true;
@@ -427,34 +423,34 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         Debug.Log("Sending Data Request...");
         if (this.LoadingRoutine != null)
         {
-            base.StopCoroutine(this.LoadingRoutine);
+            this.StopCoroutine(this.LoadingRoutine);
         }
 
         if (this.BufferRoutine != null)
         {
-            base.StopCoroutine(this.BufferRoutine);
+            this.StopCoroutine(this.BufferRoutine);
         }
 
         this.LoadingRoutine = null;
         this.BufferRoutine = null;
-        this.LoadingRoutine = base.StartCoroutine(this.RequestData());
+        this.LoadingRoutine = this.StartCoroutine(this.RequestData());
         if (this.Comparison)
         {
             this.CompareRequestStart = this.ComparisonBase;
             this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
             if (this.CompLoading != null)
             {
-                base.StopCoroutine(this.CompLoading);
+                this.StopCoroutine(this.CompLoading);
             }
 
             if (this.CompBuffering != null)
             {
-                base.StopCoroutine(this.CompBuffering);
+                this.StopCoroutine(this.CompBuffering);
             }
 
             this.CompLoading = null;
             this.CompBuffering = null;
-            this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
+            this.CompLoading = this.StartCoroutine(this.RequestComparisonData());
         }
     }
 
@@ -474,39 +470,39 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             this.SampleWidth = (10 * (int)this.PlaybackSpeed);
         }
 
-        this.RequestEnd = this.BufferEnd.AddSeconds((double)this.SampleWidth);
+        this.RequestEnd = this.BufferEnd.AddSeconds(this.SampleWidth);
         Debug.Log("Requesting " + this.SampleWidth + " seconds of data!");
         Debug.Log("Sending Update Request...");
         if (this.LoadingRoutine != null)
         {
-            base.StopCoroutine(this.LoadingRoutine);
+            this.StopCoroutine(this.LoadingRoutine);
         }
 
         if (this.BufferRoutine != null)
         {
-            base.StopCoroutine(this.BufferRoutine);
+            this.StopCoroutine(this.BufferRoutine);
         }
 
         this.LoadingRoutine = null;
         this.BufferRoutine = null;
-        this.LoadingRoutine = base.StartCoroutine(this.RequestData());
+        this.LoadingRoutine = this.StartCoroutine(this.RequestData());
         if (this.Comparison)
         {
             this.CompareRequestStart = this.ComparisonBase;
             this.CompareRequestEnd = this.CompareRequestStart.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
             if (this.CompLoading != null)
             {
-                base.StopCoroutine(this.CompLoading);
+                this.StopCoroutine(this.CompLoading);
             }
 
             if (this.CompBuffering != null)
             {
-                base.StopCoroutine(this.CompBuffering);
+                this.StopCoroutine(this.CompBuffering);
             }
 
             this.CompLoading = null;
             this.CompBuffering = null;
-            this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
+            this.CompLoading = this.StartCoroutine(this.RequestComparisonData());
         }
     }
 
@@ -514,17 +510,17 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         this.Updating = true;
         this.RequestStart = CV;
-        this.RequestEnd = CV.AddSeconds((double)this.SampleWidth);
-        if (this.Status == ARDIHistoryPlayback.HistorianStatus.waiting)
+        this.RequestEnd = CV.AddSeconds(this.SampleWidth);
+        if (this.Status == HistorianStatus.waiting)
         {
             Debug.LogError("Moving from Waiting into Requesting State");
-            this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
+            this.Status = HistorianStatus.requesting;
         }
 
         this.MoreFetch = false;
-        if (this.RequestEnd.Subtract(this.RequestStart).TotalSeconds > (double)this.SampleWidth)
+        if (this.RequestEnd.Subtract(this.RequestStart).TotalSeconds > this.SampleWidth)
         {
-            this.RequestEnd = this.RequestStart.AddSeconds((double)this.SampleWidth);
+            this.RequestEnd = this.RequestStart.AddSeconds(this.SampleWidth);
             Debug.Log("Resizing Resync Data Grab - " + this.RequestStart.ToString() + " - " + this.RequestEnd.ToString());
             this.MoreFetch = true;
         }
@@ -532,32 +528,32 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         Debug.Log("Sending Update Request...");
         if (this.LoadingRoutine != null)
         {
-            base.StopCoroutine(this.LoadingRoutine);
+            this.StopCoroutine(this.LoadingRoutine);
         }
 
         if (this.BufferRoutine != null)
         {
-            base.StopCoroutine(this.BufferRoutine);
+            this.StopCoroutine(this.BufferRoutine);
         }
 
         this.BufferRoutine = null;
-        this.LoadingRoutine = base.StartCoroutine(this.RequestData());
+        this.LoadingRoutine = this.StartCoroutine(this.RequestData());
         if (this.Comparison)
         {
             this.CompareRequestStart = this.ComparisonBase;
             this.CompareRequestEnd = this.ComparisonBase.AddSeconds((this.RequestEnd - this.RequestStart).TotalSeconds);
             if (this.CompLoading != null)
             {
-                base.StopCoroutine(this.CompLoading);
+                this.StopCoroutine(this.CompLoading);
             }
 
             if (this.CompBuffering != null)
             {
-                base.StopCoroutine(this.CompBuffering);
+                this.StopCoroutine(this.CompBuffering);
             }
 
             this.CompBuffering = null;
-            this.CompLoading = base.StartCoroutine(this.RequestComparisonData());
+            this.CompLoading = this.StartCoroutine(this.RequestComparisonData());
         }
     }
 
@@ -584,13 +580,13 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             }
 
             SB.Append(dynamicData.Source);
-            bool item = false;
+            bool Discrete = false;
             if (!dynamicData.Source.Contains("measurement"))
             {
-                item = true;
+                Discrete = true;
             }
 
-            this.IsDiscrete.Add(item);
+            this.IsDiscrete.Add(Discrete);
         }
 
         Codes = SB.ToString();
@@ -607,58 +603,45 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         Frm.AddField("end", RE.ToString("yyyy-MM-dd HH:mm:ss"));
         Frm.AddField("format", "tdle");
         Frm.AddField("context", this.PrimaryContext);
-        string text = "interp";
+        string Function = "interp";
         this.DataSplit = -1f;
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.instant)
+        if (this.Mode == HistorianMode.instant)
         {
-            text = "interp";
+            Function = "interp";
             this.RequestEnd = this.RequestStart;
         }
 
         if (!this.FirstCall)
         {
-            text = "continue";
+            Function = "continue";
         }
 
-        int num = (int)(this.RequestEnd - this.RequestStart).TotalSeconds;
-        num = -30;
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.instant)
+        int Grain = (int)(this.RequestEnd - this.RequestStart).TotalSeconds;
+        Grain = -30;
+        if (this.Mode == HistorianMode.instant)
         {
-            num = -1;
+            Grain = -1;
         }
 
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.range)
+        if (this.Mode == HistorianMode.range)
         {
-            text = "avg";
-            if (this.RType == ARDIHistoryPlayback.RangeType.min)
+            Function = "avg";
+            if (this.RType == RangeType.min)
             {
-                text = "min";
+                Function = "min";
             }
 
-            if (this.RType == ARDIHistoryPlayback.RangeType.max)
+            if (this.RType == RangeType.max)
             {
-                text = "max";
+                Function = "max";
             }
 
-            num = -1;
+            Grain = -1;
         }
 
-        Frm.AddField("function", text);
-        Frm.AddField("grain", num);
-        Debug.Log(string.Concat(new string[]
-        {
-            "Requesting History: ",
-            url,
-            "?function=",
-            text,
-            "&grain=",
-            num.ToString(),
-            "&start=",
-            RS.ToString("yyyy-MM-dd HH:mm:ss"),
-            "&end=",
-            RE.ToString("yyyy-MM-dd HH:mm:ss"),
-            "&format=tdle"
-        }));
+        Frm.AddField("function", Function);
+        Frm.AddField("grain", Grain);
+        Debug.Log("Requesting History: " + url + "?function=" + Function + "&grain=" + Grain.ToString() + "&start=" + RS.ToString("yyyy-MM-dd HH:mm:ss") + "&end=" + RE.ToString("yyyy-MM-dd HH:mm:ss") + "&format=tdle");
 
         WWW query;
         if (Frm != null)
@@ -672,9 +655,9 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         float Tm = Time.time;
         yield return query;
         Debug.Log("Total Query Time: " + (Time.time - Tm));
-        if (this.Status != ARDIHistoryPlayback.HistorianStatus.playback)
+        if (this.Status != HistorianStatus.playback)
         {
-            this.Status = ARDIHistoryPlayback.HistorianStatus.downloading;
+            this.Status = HistorianStatus.downloading;
         }
 
         try
@@ -682,7 +665,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             if (!string.IsNullOrEmpty(query.error))
             {
                 Debug.Log("Error Response: " + query.error);
-                this.Status = ARDIHistoryPlayback.HistorianStatus.nodata;
+                this.Status = HistorianStatus.nodata;
             }
             else
             {
@@ -706,7 +689,6 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             Debug.LogError(ex.Message);
         }
         this.Scanning = false;
-        yield break;
     }
 
     private void LoadHistory(DateTime St, DateTime En)
@@ -720,25 +702,19 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
 
         this.LoadingRoutine = null;
-        if (this.Status != ARDIHistoryPlayback.HistorianStatus.playback)
+        if (this.Status != HistorianStatus.playback)
         {
-            this.Status = ARDIHistoryPlayback.HistorianStatus.buffering;
+            this.Status = HistorianStatus.buffering;
         }
 
-        this.BufferRoutine = base.StartCoroutine(this.ProcessHistory(St, En));
+        this.BufferRoutine = this.StartCoroutine(this.ProcessHistory(St, En));
     }
 
     private IEnumerator ProcessHistory(DateTime St, DateTime En)
     {
         StringReader Rdr = null;
         Dictionary<string, int> Lookup = null;
-        Debug.Log(string.Concat(new object[]
-        {
-            "Processing Started Between ",
-            St.ToString(),
-            " and ",
-            En.ToString()
-        }));
+        Debug.Log("Processing Started Between " + St.ToString() + " and " + En.ToString());
         float PTime = Time.time;
         if (this.FirstCall)
         {
@@ -757,29 +733,29 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             Rdr = new StringReader(this.HistoryContent);
             if (this.PrimaryStream == null)
             {
-                this.PrimaryStream = new ARDIHistoryPlayback.HistoryStream();
+                this.PrimaryStream = new HistoryStream();
                 Debug.Log("Reset History Data.");
             }
 
-            if (this.PrimaryStream.Points == null || this.Status != ARDIHistoryPlayback.HistorianStatus.playback)
+            if (this.PrimaryStream.Points == null || this.Status != HistorianStatus.playback)
             {
-                this.PrimaryStream.Points = new List<ARDIHistoryPlayback.HistoryPoint>();
+                this.PrimaryStream.Points = new List<HistoryPoint>();
                 Debug.Log("Reset History Points");
             }
 
-            if (this.Mode == ARDIHistoryPlayback.HistorianMode.instant)
+            if (this.Mode == HistorianMode.instant)
             {
-                this.PrimaryStream.Points = new List<ARDIHistoryPlayback.HistoryPoint>();
+                this.PrimaryStream.Points = new List<HistoryPoint>();
             }
 
             Lookup = new Dictionary<string, int>();
             if (this.PrimaryStream != null)
             {
-                int num = 0;
-                foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.PrimaryStream.Points)
+                int Index = 0;
+                foreach (HistoryPoint historyPoint in this.PrimaryStream.Points)
                 {
-                    Lookup.Add(historyPoint.SourceID.ToString(), num);
-                    num++;
+                    Lookup.Add(historyPoint.SourceID.ToString(), Index);
+                    Index++;
                 }
             }
 
@@ -812,10 +788,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 string Line = Rdr.ReadLine();
                 while (Line != null)
                 {
-                    string[] bits = Line.Split(new char[]
-                    {
-                        ','
-                    });
+                    string[] bits = Line.Split(',');
                     if (bits.Length < 3)
                     {
                         Line = Rdr.ReadLine();
@@ -834,28 +807,28 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         DateTime DT = DateTime.Now;
                         try
                         {
-                            DT = epoch.AddSeconds((double)long.Parse(bits[0]));
+                            DT = epoch.AddSeconds(long.Parse(bits[0]));
                             Good = true;
                         }
                         catch
                         {
                             Debug.Log("Could not interpret datestamp - " + bits[0]);
                         }
-                        ARDIHistoryPlayback.HistoryPoint.HistoryValue HV = null;
+                        HistoryPoint.HistoryValue HV = null;
                         try
                         {
                             if (this.IsDiscrete[ValueID])
                             {
-                                HV = new ARDIHistoryPlayback.HistoryPoint.HistoryValueString(DT, Val);
+                                HV = new HistoryPoint.HistoryValueString(DT, Val);
                             } else {
                                 try
                                 {
                                     float a = float.Parse(Val);
-                                    HV = new ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat(DT, a);
+                                    HV = new HistoryPoint.HistoryValueFloat(DT, a);
                                 }
                                 catch
                                 {
-                                    HV = new ARDIHistoryPlayback.HistoryPoint.HistoryValueString(DT, Val);
+                                    HV = new HistoryPoint.HistoryValueString(DT, Val);
                                 }
                             }
                         }
@@ -867,9 +840,9 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         {
                             if (!Lookup.ContainsKey(bits[1]))
                             {
-                                ARDIHistoryPlayback.HistoryPoint historyPoint = new ARDIHistoryPlayback.HistoryPoint();
+                                HistoryPoint historyPoint = new HistoryPoint();
                                 historyPoint.Prop = this.Src.DataList[ValueID];
-                                historyPoint.Values = new List<ARDIHistoryPlayback.HistoryPoint.HistoryValue>();
+                                historyPoint.Values = new List<HistoryPoint.HistoryValue>();
                                 try
                                 {
                                     if (Good)
@@ -889,7 +862,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                                     Lookup[bits[1]] = this.PrimaryStream.Points.Count - 1;
                                 }
                             } else {
-                                ARDIHistoryPlayback.HistoryPoint historyPoint = this.PrimaryStream.Points[Lookup[bits[1]]];
+                                HistoryPoint historyPoint = this.PrimaryStream.Points[Lookup[bits[1]]];
                                 if (historyPoint.Values.Count != 0 && Good && DT >= historyPoint.Values[historyPoint.Values.Count - 1].Stamp)
                                 {
                                     try
@@ -935,17 +908,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         {
             this.Recorder.NewHistoryAvailable(this.PrimaryStream);
         }
-        Debug.Log(string.Concat(new object[]
-        {
-            "Processing Complete - Total Time ",
-            (Time.time - PTime).ToString(),
-            " / ",
-            AdaptiveThreshold
-        }));
+        Debug.Log("Processing Complete - Total Time " + (Time.time - PTime).ToString() + " / " + AdaptiveThreshold);
 
         this.CheckForMissingHistory();
         this.BufferStart = this.RequestStart;
-        if (this.Status == ARDIHistoryPlayback.HistorianStatus.playback)
+        if (this.Status == HistorianStatus.playback)
         {
             if (this.BufferStart > this.CurrentViewTime)
             {
@@ -976,7 +943,6 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.PrimaryStream.Playback(this.CurrentViewTime);
             }
         }
-        yield break;
     }
 
     private IEnumerator FetchHistorySnapshot(string Pth)
@@ -984,8 +950,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         WWW www = new WWW(Pth);
         yield return www;
         if (string.IsNullOrEmpty(www.error))
-            base.StartCoroutine(this.BufferHistorySnapshot(www.text));
-        yield break;
+            this.StartCoroutine(this.BufferHistorySnapshot(www.text));
     }
 
     public IEnumerator BufferHistorySnapshot(string S)
@@ -996,15 +961,15 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         DSS.ReleaseHistoryStream(false);
         if (this.PrimaryStream == null)
         {
-            this.PrimaryStream = new ARDIHistoryPlayback.HistoryStream();
+            this.PrimaryStream = new HistoryStream();
         }
 
-        this.PrimaryStream.Points = new List<ARDIHistoryPlayback.HistoryPoint>();
-        int num = -1;
+        this.PrimaryStream.Points = new List<HistoryPoint>();
+        int Index = -1;
         foreach (DynamicServerSource.DynamicData dynamicData in DSS.DataList)
         {
-            num++;
-            DynamicDataLookup.Add(dynamicData.Source, num);
+            Index++;
+            DynamicDataLookup.Add(dynamicData.Source, Index);
         }
 
         DateTime Earliest = DateTime.MaxValue;
@@ -1013,52 +978,49 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         string Ln = Rdr.ReadLine();
         while (Ln != null)
         {
-            string[] bits = Ln.Split(new char[]
-            {
-                ','
-            });
+            string[] bits = Ln.Split(',');
             if (Ln == string.Empty)
                 break;
             if (bits.Length < 3)
             {
                 Ln = Rdr.ReadLine();
             } else {
-            string text = bits[2];
+            string Val = bits[2];
             for (int i = 3; i < bits.Length; i++)
             {
-                text = text + "," + bits[i];
+                Val = Val + "," + bits[i];
             }
 
-            int num2 = -1;
+            int PointIndex = -1;
             if (!HistoryPointLookup.ContainsKey(bits[1]))
             {
                 if (DynamicDataLookup.ContainsKey(bits[1]))
                 {
-                    DynamicServerSource.DynamicData dynamicData2 = DSS.DataList[DynamicDataLookup[bits[1]]];
-                    ARDIHistoryPlayback.HistoryPoint historyPoint = new ARDIHistoryPlayback.HistoryPoint();
-                    historyPoint.Prop = dynamicData2;
+                    DynamicServerSource.DynamicData Data = DSS.DataList[DynamicDataLookup[bits[1]]];
+                    HistoryPoint historyPoint = new HistoryPoint();
+                    historyPoint.Prop = Data;
                     historyPoint.SourceID = this.PrimaryStream.Points.Count;
-                    historyPoint.Values = new List<ARDIHistoryPlayback.HistoryPoint.HistoryValue>();
+                    historyPoint.Values = new List<HistoryPoint.HistoryValue>();
                     this.PrimaryStream.Points.Add(historyPoint);
                     HistoryPointLookup.Add(bits[1], this.PrimaryStream.Points.Count - 1);
-                    num2 = this.PrimaryStream.Points.Count - 1;
+                    PointIndex = this.PrimaryStream.Points.Count - 1;
                 }
             } else {
-                num2 = HistoryPointLookup[bits[1]];
+                PointIndex = HistoryPointLookup[bits[1]];
             }
 
-            if (num2 != -1)
+            if (PointIndex != -1)
             {
-                DateTime dateTime = DateTime.Parse(bits[0]);
-                this.PrimaryStream.Points[HistoryPointLookup[bits[1]]].AddPoint(new ARDIHistoryPlayback.HistoryPoint.HistoryValue(dateTime.ToUniversalTime(), text));
-                if (dateTime < Earliest)
+                DateTime Stamp = DateTime.Parse(bits[0]);
+                this.PrimaryStream.Points[HistoryPointLookup[bits[1]]].AddPoint(new HistoryPoint.HistoryValue(Stamp.ToUniversalTime(), Val));
+                if (Stamp < Earliest)
                 {
-                    Earliest = dateTime;
+                    Earliest = Stamp;
                 }
 
-                if (dateTime > Latest)
+                if (Stamp > Latest)
                 {
-                    Latest = dateTime;
+                    Latest = Stamp;
                 }
             }
             Ln = Rdr.ReadLine();
@@ -1066,7 +1028,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
         yield return 0;
         this.BufferStart = Earliest;
-        if (this.Status == ARDIHistoryPlayback.HistorianStatus.playback)
+        if (this.Status == HistorianStatus.playback)
         {
             if (this.BufferStart > this.CurrentViewTime)
             {
@@ -1092,17 +1054,16 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             }
         }
 
-        this.Status = ARDIHistoryPlayback.HistorianStatus.playback;
-        this.Mode = ARDIHistoryPlayback.HistorianMode.instant;
+        this.Status = HistorianStatus.playback;
+        this.Mode = HistorianMode.instant;
         this.BufferStart = Earliest;
         this.BufferEnd = Latest;
         this.LoadedEverything = true;
-        yield break;
     }
 
     public void LoadRecordedHistory(string Path)
     {
-        base.StartCoroutine(this.FetchHistorySnapshot(Path));
+        this.StartCoroutine(this.FetchHistorySnapshot(Path));
     }
 
     private void CheckForMissingHistory()
@@ -1110,15 +1071,15 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         StringBuilder stringBuilder = new StringBuilder();
         foreach (DynamicServerSource.DynamicData dynamicData in this.Src.DataList)
         {
-            bool flag = false;
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.PrimaryStream.Points)
+            bool Found = false;
+            foreach (HistoryPoint historyPoint in this.PrimaryStream.Points)
             {
                 if (historyPoint.Prop.Prop[0] == dynamicData.Prop[0])
                 {
                     historyPoint.Restart();
                     if (historyPoint.Values.Count > 0)
                     {
-                        flag = true;
+                        Found = true;
                         break;
                     }
 
@@ -1126,26 +1087,26 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 }
             }
 
-            if (!flag)
+            if (!Found)
             {
                 stringBuilder.Append("," + dynamicData.Prop[0].gameObject.name + "." + dynamicData.Prop[0].Name);
             }
         }
 
-        string text = stringBuilder.ToString();
-        if (text != string.Empty)
+        string Missing = stringBuilder.ToString();
+        if (Missing != string.Empty)
         {
-            Debug.LogWarning("History Not Fetched For " + text.Substring(1));
+            Debug.LogWarning("History Not Fetched For " + Missing.Substring(1));
         }
     }
 
     public void SetPlaybackSpeed(float spd)
     {
         this.PlaybackSpeed = spd;
-        float num = 30f * spd;
-        if (this.SampleWidth < num)
+        float Width = 30f * spd;
+        if (this.SampleWidth < Width)
         {
-            this.SampleWidth = (int)num;
+            this.SampleWidth = (int)Width;
         }
     }
 
@@ -1157,7 +1118,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     public void EnableComparison(int Context, DateTime Spot)
     {
         Debug.LogWarning("Beginning Comparison");
-        if (this.Status == ARDIHistoryPlayback.HistorianStatus.live || this.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison)
+        if (this.Status == HistorianStatus.live || this.Status == HistorianStatus.livecomparison)
         {
             this.CompareAgainstLive = true;
             this.CompareToName = "Earlier";
@@ -1173,8 +1134,8 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         this.CompareRequestEnd = Spot;
         this.ComparisonDistance = (float)(this.CurrentViewTime - Spot).TotalSeconds;
         this.FetchInstant();
-        DisplayModeBase component = DataCore.GetCore().GetComponent<DisplayModeBase>();
-        component.Differential = true;
+        DisplayModeBase DisplayModes = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        DisplayModes.Differential = true;
     }
 
     public void DisableComparison()
@@ -1182,28 +1143,28 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         Debug.LogWarning("Disabling Comparison!");
         this.Comparison = false;
         this.ComparisonStream = null;
-        this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.waiting;
+        this.ComparisonStatus = HistorianStatus.waiting;
         if (this.CompareAgainstLive)
         {
-            this.Status = ARDIHistoryPlayback.HistorianStatus.live;
+            this.Status = HistorianStatus.live;
             this.Src.ReleaseHistoryStream(true);
         }
-        if (this.Status != ARDIHistoryPlayback.HistorianStatus.live)
+        if (this.Status != HistorianStatus.live)
         {
             this.FetchInstant();
         }
 
-        DisplayModeBase component = DataCore.GetCore().GetComponent<DisplayModeBase>();
-        component.Differential = false;
+        DisplayModeBase DisplayModes = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        DisplayModes.Differential = false;
     }
 
     public void SetCursor(DateTime Tm, bool ForceReload = false)
     {
-        float num = (float)(Tm - this.CurrentViewTime).TotalSeconds;
+        float Shift = (float)(Tm - this.CurrentViewTime).TotalSeconds;
         this.CurrentViewTime = Tm;
         if (this.Comparison)
         {
-            this.ComparisonBase = this.ComparisonBase.AddSeconds((double)num);
+            this.ComparisonBase = this.ComparisonBase.AddSeconds(Shift);
         }
 
         if (!ForceReload && this.CurrentViewTime >= this.RequestStart && this.CurrentViewTime <= this.RequestEnd)
@@ -1219,7 +1180,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 {
                     try
                     {
-                        foreach (ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer in this.Comparitors)
+                        foreach (ComparisonRenderer comparisonRenderer in this.Comparitors)
                         {
                             if (comparisonRenderer.A != null && comparisonRenderer.B != null)
                             {
@@ -1238,7 +1199,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             Debug.Log("  Time is outside our frame....");
             this.FirstCall = true;
             this.FirstCallCmp = true;
-            this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
+            this.Status = HistorianStatus.requesting;
             this.RequestAtTime(this.CurrentViewTime);
         }
     }
@@ -1247,17 +1208,17 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         if (this.Mode != this.LastMode)
         {
-            if (this.Mode == ARDIHistoryPlayback.HistorianMode.instant)
+            if (this.Mode == HistorianMode.instant)
             {
                 this.PlaybackSpeed = 0f;
             }
 
-            if (this.Mode == ARDIHistoryPlayback.HistorianMode.playback && this.PlaybackSpeed == 0f)
+            if (this.Mode == HistorianMode.playback && this.PlaybackSpeed == 0f)
             {
                 this.PlaybackSpeed = 1f;
             }
 
-            if (this.Mode == ARDIHistoryPlayback.HistorianMode.range)
+            if (this.Mode == HistorianMode.range)
             {
                 this.PlaybackSpeed = 0f;
             }
@@ -1272,63 +1233,56 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         {
             if (!this.BufferingComparison)
             {
-                if (this.Status != ARDIHistoryPlayback.HistorianStatus.playback)
+                if (this.Status != HistorianStatus.playback)
                 {
                     this.CurrentViewTime = this.RequestStart;
                 }
 
-                float num = 30f * this.PlaybackSpeed;
+                float Width = 30f * this.PlaybackSpeed;
                 if (this.PlaybackSpeed == 0f)
                 {
-                    num = 30f;
+                    Width = 30f;
                 }
 
-                float num2 = num;
-                if (num2 < num)
+                float FinalWidth = Width;
+                if (FinalWidth < Width)
                 {
-                    num2 = num;
+                    FinalWidth = Width;
                 }
 
-                this.SampleWidth = (int)num2;
-                float num3 = Time.time - this.LoadStartTime;
-                float num4 = num3 * this.PlaybackSpeed * 1.5f;
-                if (num4 > (float)this.SampleWidth)
+                this.SampleWidth = (int)FinalWidth;
+                float LoadTime = Time.time - this.LoadStartTime;
+                float LoadWidth = LoadTime * this.PlaybackSpeed * 1.5f;
+                if (LoadWidth > this.SampleWidth)
                 {
-                    this.SampleWidth = (int)num4;
+                    this.SampleWidth = (int)LoadWidth;
                 }
 
                 if (this.PlaybackSpeed != 0f)
                 {
-                    Debug.Log(string.Concat(new object[]
-                    {
-                        "Final Sample Rate - ",
-                        this.SampleWidth,
-                        " ( ",
-                        (float)this.SampleWidth / this.PlaybackSpeed,
-                        "s Worth )"
-                    }));
+                    Debug.Log("Final Sample Rate - " + this.SampleWidth + " ( " + this.SampleWidth / this.PlaybackSpeed + "s Worth )");
                 }
 
                 this.MoreFetch = true;
-                this.MoreFetchThreshold = num3 * 2f;
+                this.MoreFetchThreshold = LoadTime * 2f;
                 if (this.PrimaryStream.Points.Count == 0)
                 {
                     Debug.LogError("No Data Available For Query");
-                    this.Status = ARDIHistoryPlayback.HistorianStatus.nodata;
+                    this.Status = HistorianStatus.nodata;
                 }
                 else
                 {
-                    if (this.Status == ARDIHistoryPlayback.HistorianStatus.buffering)
+                    if (this.Status == HistorianStatus.buffering)
                     {
                         this.SetCursor(this.CurrentViewTime, false);
                     }
                     if (this.Comparison && this.CompareAgainstLive)
                     {
-                        this.Status = ARDIHistoryPlayback.HistorianStatus.livecomparison;
+                        this.Status = HistorianStatus.livecomparison;
                     }
                     else
                     {
-                        this.Status = ARDIHistoryPlayback.HistorianStatus.playback;
+                        this.Status = HistorianStatus.playback;
                     }
                 }
                 this.Settled = false;
@@ -1342,34 +1296,34 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             {
                 if (this.Comparison && this.CompareAgainstLive)
                 {
-                    this.Status = ARDIHistoryPlayback.HistorianStatus.livecomparison;
+                    this.Status = HistorianStatus.livecomparison;
                 }
                 else
                 {
-                    this.Status = ARDIHistoryPlayback.HistorianStatus.playback;
+                    this.Status = HistorianStatus.playback;
                 }
             }
         }
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.playback && this.Status == ARDIHistoryPlayback.HistorianStatus.playback)
+        if (this.Mode == HistorianMode.playback && this.Status == HistorianStatus.playback)
         {
-            float num5 = Time.deltaTime;
-            if (num5 > 0.1f)
+            float Delta = Time.deltaTime;
+            if (Delta > 0.1f)
             {
-                num5 = 0f;
+                Delta = 0f;
             }
 
-            this.CurrentViewTime = this.CurrentViewTime.AddSeconds((double)(num5 * this.PlaybackSpeed));
+            this.CurrentViewTime = this.CurrentViewTime.AddSeconds(Delta * this.PlaybackSpeed);
             if (this.Comparison)
             {
-                this.ComparisonBase = this.ComparisonBase.AddSeconds((double)(num5 * this.PlaybackSpeed));
+                this.ComparisonBase = this.ComparisonBase.AddSeconds(Delta * this.PlaybackSpeed);
             }
             if (this.CurrentViewTime > this.BufferEnd)
             {
-                if (this.Status != ARDIHistoryPlayback.HistorianStatus.buffering)
+                if (this.Status != HistorianStatus.buffering)
                 {
                     Debug.LogError("Exceeded Buffer End: Going Into Buffering State");
                     this.RequestStart = this.BufferEnd;
-                    this.Status = ARDIHistoryPlayback.HistorianStatus.buffering;
+                    this.Status = HistorianStatus.buffering;
                 }
             }
             else if (!this.Comparison)
@@ -1381,7 +1335,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.PrimaryStream.Compare(this.CurrentViewTime, this.ComparisonBase, ref this.ComparisonStream, ref this.ComparisonMap);
                 if (this.Comparitors.Count > 0)
                 {
-                    foreach (ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer in this.Comparitors)
+                    foreach (ComparisonRenderer comparisonRenderer in this.Comparitors)
                     {
                         if (comparisonRenderer.A != null && comparisonRenderer.B != null)
                         {
@@ -1394,8 +1348,8 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             {
                 Debug.Log("Comparison Stream Not Ready Yet");
             }
-            DateTime t = this.BufferEnd.AddSeconds((double)(-(double)(this.MoreFetchThreshold * this.PlaybackSpeed) * 2.0));
-            if (this.CurrentViewTime > t && !this.Loading && !this.Updating)
+            DateTime FetchPoint = this.BufferEnd.AddSeconds(-(this.MoreFetchThreshold * this.PlaybackSpeed) * 2.0);
+            if (this.CurrentViewTime > FetchPoint && !this.Loading && !this.Updating)
             {
                 this.RequestNextSegment();
             }
@@ -1415,11 +1369,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 this.PrimaryStream.Compare(this.CurrentViewTime, this.ComparisonBase, ref this.ComparisonStream, ref this.ComparisonMap);
                 if (this.Comparitors.Count > 0)
                 {
-                    foreach (ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer2 in this.Comparitors)
+                    foreach (ComparisonRenderer comparisonRenderer in this.Comparitors)
                     {
-                        if (comparisonRenderer2.A != null && comparisonRenderer2.B != null)
+                        if (comparisonRenderer.A != null && comparisonRenderer.B != null)
                         {
-                            comparisonRenderer2.Ren.RenderPreview(comparisonRenderer2.A.GetValueAt(this.CurrentViewTime).ToString(), comparisonRenderer2.B.GetValueAt(this.ComparisonBase).ToString());
+                            comparisonRenderer.Ren.RenderPreview(comparisonRenderer.A.GetValueAt(this.CurrentViewTime).ToString(), comparisonRenderer.B.GetValueAt(this.ComparisonBase).ToString());
                         }
                     }
                 }
@@ -1451,24 +1405,24 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         get { return this.ComparisonBase; }
     }
 
-    public void RegisterComparisonRenderer(ARDIHistoryPlayback.IComparisonRenderer Ren)
+    public void RegisterComparisonRenderer(IComparisonRenderer Ren)
     {
-        ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer = new ARDIHistoryPlayback.ComparisonRenderer();
+        ComparisonRenderer comparisonRenderer = new ComparisonRenderer();
         comparisonRenderer.Ren = Ren;
         this.Comparitors.Add(comparisonRenderer);
     }
 
-    public static void RegisterComparitor(ARDIHistoryPlayback.IComparisonRenderer Ren)
+    public static void RegisterComparitor(IComparisonRenderer Ren)
     {
         DataCore.GetCore().GetComponent<ARDIHistoryPlayback>().RegisterComparisonRenderer(Ren);
     }
 
-    public static void UnregisterComparitor(ARDIHistoryPlayback.IComparisonRenderer Ren)
+    public static void UnregisterComparitor(IComparisonRenderer Ren)
     {
         DataCore.GetCore().GetComponent<ARDIHistoryPlayback>().UnregisterComparisonRenderer(Ren);
     }
 
-    public void UnregisterComparisonRenderer(ARDIHistoryPlayback.IComparisonRenderer Ren)
+    public void UnregisterComparisonRenderer(IComparisonRenderer Ren)
     {
         for (int i = 0; i < this.Comparitors.Count; i++)
         {
@@ -1484,35 +1438,35 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         if (this.PrimaryStream == null || this.ComparisonStream == null)
         {
-            foreach (ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer in this.Comparitors)
+            foreach (ComparisonRenderer comparisonRenderer in this.Comparitors)
             {
                 comparisonRenderer.A = null;
                 comparisonRenderer.B = null;
             }
             return;
         }
-        foreach (ARDIHistoryPlayback.ComparisonRenderer comparisonRenderer2 in this.Comparitors)
+        foreach (ComparisonRenderer comparisonRenderer in this.Comparitors)
         {
-            comparisonRenderer2.A = null;
-            comparisonRenderer2.B = null;
-            SharedProperty comparisonProperty = comparisonRenderer2.Ren.ComparisonProperty;
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.PrimaryStream.Points)
+            comparisonRenderer.A = null;
+            comparisonRenderer.B = null;
+            SharedProperty comparisonProperty = comparisonRenderer.Ren.ComparisonProperty;
+            foreach (HistoryPoint historyPoint in this.PrimaryStream.Points)
             {
                 foreach (SharedProperty sharedProperty in historyPoint.Prop.Prop)
                 {
                     if (sharedProperty == comparisonProperty)
                     {
-                        comparisonRenderer2.A = historyPoint;
+                        comparisonRenderer.A = historyPoint;
                     }
                 }
             }
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint2 in this.ComparisonStream.Points)
+            foreach (HistoryPoint historyPoint in this.ComparisonStream.Points)
             {
-                foreach (SharedProperty sharedProperty2 in historyPoint2.Prop.Prop)
+                foreach (SharedProperty sharedProperty in historyPoint.Prop.Prop)
                 {
-                    if (sharedProperty2 == comparisonProperty)
+                    if (sharedProperty == comparisonProperty)
                     {
-                        comparisonRenderer2.B = historyPoint2;
+                        comparisonRenderer.B = historyPoint;
                     }
                 }
             }
@@ -1522,17 +1476,17 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     private void FetchNonTrivialHistory(int[] Properties, DateTime From, DateTime To)
     {
         Debug.Log("Fetching Non-Trivial History");
-        this.NTParams = new ARDIHistoryPlayback.NTFetchParams();
+        this.NTParams = new NTFetchParams();
         this.NTParams.From = From;
         this.NTParams.To = To;
         this.NTParams.Properties = Properties;
 
-        base.StartCoroutine("RequestNTData", null);
+        this.StartCoroutine("RequestNTData", null);
     }
 
     private IEnumerator RequestNTData()
     {
-        ARDIHistoryPlayback.NTFetchParams Params = this.NTParams;
+        NTFetchParams Params = this.NTParams;
         this.Scanning = true;
         WWWForm Frm = null;
         string url = this.Srv.WebServerURL + ":" + this.Srv.WebPortNumber + "/api/gethistorybulk";
@@ -1542,13 +1496,13 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
 
         string Codes = string.Empty;
-        foreach (int num in Params.Properties)
+        foreach (int Index in Params.Properties)
         {
             if (Codes != string.Empty)
             {
                 Codes += "_";
             }
-            Codes += this.Src.DataList[num].Source;
+            Codes += this.Src.DataList[Index].Source;
         }
         Frm = new WWWForm();
         Frm.AddField("points", Codes);
@@ -1602,7 +1556,6 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             Debug.LogError(ex.Message + " / " + ex.StackTrace);
         }
         this.Scanning = false;
-        yield break;
     }
 
     private void LoadNTHistory(string Txt)
@@ -1624,7 +1577,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private IEnumerator RequestComparisonData()
     {
-        this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.requesting;
+        this.ComparisonStatus = HistorianStatus.requesting;
         this.BufferingComparison = true;
         this.Scanning = true;
         WWWForm Frm = null;
@@ -1636,7 +1589,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
         else
         {
-            this.ComparisonStream = new ARDIHistoryPlayback.HistoryStream();
+            this.ComparisonStream = new HistoryStream();
         }
         string url = this.Srv.WebURL + "/api/gethistorybulk";
         if (url.ToLower().IndexOf("http") == -1)
@@ -1654,13 +1607,13 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 SB.Append("_");
             }
 
-            bool flag = false;
+            bool Discrete = false;
             if (!dynamicData.Source.Contains("measurement"))
             {
-                flag = true;
+                Discrete = true;
             }
 
-            this.IsDiscrete.Add(flag);
+            this.IsDiscrete.Add(Discrete);
             SB.Append(dynamicData.Source);
         }
 
@@ -1678,41 +1631,41 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         Frm.AddField("end", RE.ToString("yyyy-MM-dd HH:mm:ss"));
         Frm.AddField("format", "tdle");
         Frm.AddField("context", this.ComparisonContext);
-        string text = "interp";
+        string Function = "interp";
         this.DataSplit = -1f;
-        int num = (int)(this.RequestEnd - this.RequestStart).TotalSeconds;
-        if (num < 30)
+        int Grain = (int)(this.RequestEnd - this.RequestStart).TotalSeconds;
+        if (Grain < 30)
         {
-            num = 1;
+            Grain = 1;
         }
         else
         {
-            num = -30;
+            Grain = -30;
         }
 
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.instant)
+        if (this.Mode == HistorianMode.instant)
         {
-            num = -1;
+            Grain = -1;
         }
 
-        if (this.Mode == ARDIHistoryPlayback.HistorianMode.range)
+        if (this.Mode == HistorianMode.range)
         {
-            text = "avg";
-            if (this.RType == ARDIHistoryPlayback.RangeType.min)
+            Function = "avg";
+            if (this.RType == RangeType.min)
             {
-                text = "min";
+                Function = "min";
             }
 
-            if (this.RType == ARDIHistoryPlayback.RangeType.max)
+            if (this.RType == RangeType.max)
             {
-                text = "max";
+                Function = "max";
             }
 
-            num = -1;
+            Grain = -1;
         }
 
-        Frm.AddField("function", text);
-        Frm.AddField("grain", num);
+        Frm.AddField("function", Function);
+        Frm.AddField("grain", Grain);
         Debug.Log("Request Content: " + Frm.ToString());
         Debug.Log("There are " + this.Src.DataList.Count + " Codes In The Comparison History Request");
         Debug.Log("Loaded Codes: " + Codes);
@@ -1738,18 +1691,17 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
         this.Scanning = false;
         this.CompLoading = null;
-        yield break;
     }
 
     private void LoadComparison(DateTime StartTime, DateTime EndTime)
     {
-        this.Status = ARDIHistoryPlayback.HistorianStatus.requesting;
-        this.CompBuffering = base.StartCoroutine(this.ProcessComparison(StartTime, EndTime));
+        this.Status = HistorianStatus.requesting;
+        this.CompBuffering = this.StartCoroutine(this.ProcessComparison(StartTime, EndTime));
     }
 
     private IEnumerator ProcessComparison(DateTime St, DateTime En)
     {
-        this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.buffering;
+        this.ComparisonStatus = HistorianStatus.buffering;
         StringReader Rdr = null;
         Dictionary<string, int> Lookup = null;
         this.WasComparing = true;
@@ -1766,23 +1718,23 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             Rdr = new StringReader(this.ComparisonContent);
             if (this.ComparisonStream == null)
             {
-                this.ComparisonStream = new ARDIHistoryPlayback.HistoryStream();
+                this.ComparisonStream = new HistoryStream();
             }
 
-            if (this.ComparisonStream.Points == null || this.Status != ARDIHistoryPlayback.HistorianStatus.playback)
+            if (this.ComparisonStream.Points == null || this.Status != HistorianStatus.playback)
             {
-                this.ComparisonStream.Points = new List<ARDIHistoryPlayback.HistoryPoint>();
+                this.ComparisonStream.Points = new List<HistoryPoint>();
             }
 
             Lookup = new Dictionary<string, int>();
             if (this.ComparisonStream != null)
             {
-                int num = 0;
+                int Index = 0;
                 Debug.Log("Adding Points to Stream");
-                foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.ComparisonStream.Points)
+                foreach (HistoryPoint historyPoint in this.ComparisonStream.Points)
                 {
-                    Lookup.Add(historyPoint.SourceID.ToString(), num);
-                    num++;
+                    Lookup.Add(historyPoint.SourceID.ToString(), Index);
+                    Index++;
                 }
             }
         } catch (Exception ex)
@@ -1802,10 +1754,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 string Line = Rdr.ReadLine();
                 while (Line != null)
                 {
-                    string[] bits = Line.Split(new char[]
-                    {
-                        ','
-                    });
+                    string[] bits = Line.Split(',');
                     if (bits.Length < 3)
                     {
                         Debug.Log("Too Small");
@@ -1825,28 +1774,28 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         DateTime DT = DateTime.Now;
                         try
                         {
-                            DT = epoch.AddSeconds((double)long.Parse(bits[0]));
+                            DT = epoch.AddSeconds(long.Parse(bits[0]));
                             Good = true;
                         }
                         catch
                         {
                             Debug.Log("Could not interpret datestamp - " + bits[0]);
                         }
-                        ARDIHistoryPlayback.HistoryPoint.HistoryValue HV = null;
+                        HistoryPoint.HistoryValue HV = null;
                         try
                         {
                             if (this.IsDiscrete[ValueID])
                             {
-                                HV = new ARDIHistoryPlayback.HistoryPoint.HistoryValueString(DT, Val);
+                                HV = new HistoryPoint.HistoryValueString(DT, Val);
                             } else {
                                 try
                                 {
                                     float a = float.Parse(Val);
-                                    HV = new ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat(DT, a);
+                                    HV = new HistoryPoint.HistoryValueFloat(DT, a);
                                 }
                                 catch
                                 {
-                                    HV = new ARDIHistoryPlayback.HistoryPoint.HistoryValueString(DT, Val);
+                                    HV = new HistoryPoint.HistoryValueString(DT, Val);
                                 }
                             }
                         }
@@ -1858,9 +1807,9 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         {
                             if (!Lookup.ContainsKey(bits[1]))
                             {
-                                ARDIHistoryPlayback.HistoryPoint historyPoint = new ARDIHistoryPlayback.HistoryPoint();
+                                HistoryPoint historyPoint = new HistoryPoint();
                                 historyPoint.Prop = this.Src.DataList[int.Parse(bits[1])];
-                                historyPoint.Values = new List<ARDIHistoryPlayback.HistoryPoint.HistoryValue>();
+                                historyPoint.Values = new List<HistoryPoint.HistoryValue>();
                                 try
                                 {
                                     if (Good)
@@ -1914,39 +1863,38 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         {
             if (this.CompareAgainstLive)
             {
-                this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.nodata;
-                this.Status = ARDIHistoryPlayback.HistorianStatus.live;
+                this.ComparisonStatus = HistorianStatus.nodata;
+                this.Status = HistorianStatus.live;
             }
             else
             {
-                this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.nodata;
-                this.Status = ARDIHistoryPlayback.HistorianStatus.playback;
+                this.ComparisonStatus = HistorianStatus.nodata;
+                this.Status = HistorianStatus.playback;
             }
             DynamicServerSource DSS = this.gameObject.GetComponent<DynamicServerSource>();
             DSS.ReleaseHistoryStream(false);
         }
         else
         {
-            this.ComparisonStatus = ARDIHistoryPlayback.HistorianStatus.playback;
+            this.ComparisonStatus = HistorianStatus.playback;
             this.CompBuffering = null;
             if (!this.Loading)
             {
                 if (this.Comparison && this.CompareAgainstLive)
                 {
-                    this.Status = ARDIHistoryPlayback.HistorianStatus.livecomparison;
+                    this.Status = HistorianStatus.livecomparison;
                 }
                 else
                 {
-                    this.Status = ARDIHistoryPlayback.HistorianStatus.playback;
+                    this.Status = HistorianStatus.playback;
                 }
             }
-            this.ComparisonMap = null;
             this.ComparisonMap = new Dictionary<int, int>();
-            int num4 = -1;
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint2 in this.ComparisonStream.Points)
+            int Index = -1;
+            foreach (HistoryPoint historyPoint in this.ComparisonStream.Points)
             {
-                num4++;
-                this.ComparisonMap.Add(historyPoint2.SourceID, num4);
+                Index++;
+                this.ComparisonMap.Add(historyPoint.SourceID, Index);
             }
             if (this.CompareAgainstLive)
             {
@@ -1973,7 +1921,6 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             this.SetCursor(this.CurrentViewTime, false);
         }
         Debug.Log("And finalised after " + (Time.time - Tm));
-        yield break;
     }
 
     private void LoadNonTrivialComparison()
@@ -1996,7 +1943,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public DynamicServerSource.DynamicData Prop;
 
-        public List<ARDIHistoryPlayback.HistoryPoint.HistoryValue> Values;
+        public List<HistoryPoint.HistoryValue> Values;
 
         private int NextIndex;
 
@@ -2015,36 +1962,36 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public void AddPoint(DateTime Stamp, float Value)
         {
-            float num = (float)((ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat)this.Values[this.Values.Count - 1]).Value;
-            if (Stamp == ((ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat)this.Values[this.Values.Count - 1]).Stamp)
+            float LastValue = (float)((HistoryPoint.HistoryValueFloat)this.Values[this.Values.Count - 1]).Value;
+            if (Stamp == ((HistoryPoint.HistoryValueFloat)this.Values[this.Values.Count - 1]).Stamp)
             {
                 this.Values[this.Values.Count - 1].Value = Value;
                 return;
             }
-            if (num == Value && (Stamp - this.Values[this.Values.Count - 1].Stamp).TotalSeconds < 1.5)
+            if (LastValue == Value && (Stamp - this.Values[this.Values.Count - 1].Stamp).TotalSeconds < 1.5)
             {
                 return;
             }
-            this.Values.Add(new ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat(Stamp, Value));
+            this.Values.Add(new HistoryPoint.HistoryValueFloat(Stamp, Value));
         }
 
-        public void AddPoint(ARDIHistoryPlayback.HistoryPoint.HistoryValue HV)
+        public void AddPoint(HistoryPoint.HistoryValue HV)
         {
             if (this.Values.Count == 0)
             {
                 this.Values.Add(HV);
                 return;
             }
-            ARDIHistoryPlayback.HistoryPoint.HistoryValue value = this.Values[this.Values.Count - 1];
-            if (HV.Stamp == value.Stamp)
+            HistoryPoint.HistoryValue Last = this.Values[this.Values.Count - 1];
+            if (HV.Stamp == Last.Stamp)
             {
                 return;
             }
             try
             {
-                float num = (float)value.Value;
-                float num2 = (float)HV.Value;
-                if (num == num2 && (HV.Stamp - value.Stamp).TotalSeconds < 1.5)
+                float LastValue = (float)Last.Value;
+                float NewValue = (float)HV.Value;
+                if (LastValue == NewValue && (HV.Stamp - Last.Stamp).TotalSeconds < 1.5)
                 {
                     return;
                 }
@@ -2082,11 +2029,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         i--;
                         continue;
                     }
-                    float num = (float)(this.Values[i + 1].Stamp - this.Values[i].Stamp).TotalSeconds;
-                    float num2 = (float)(From - this.Values[i].Stamp).TotalSeconds;
-                    float num3 = num2 / num;
+                    float Span = (float)(this.Values[i + 1].Stamp - this.Values[i].Stamp).TotalSeconds;
+                    float Offset = (float)(From - this.Values[i].Stamp).TotalSeconds;
+                    float Fraction = Offset / Span;
                     this.Values[i].Stamp = From;
-                    this.Values[i].Value = this.Values[i].InterpolateBetween(this.Values[i].Value, this.Values[i + 1].Value, num3);
+                    this.Values[i].Value = this.Values[i].InterpolateBetween(this.Values[i].Value, this.Values[i + 1].Value, Fraction);
                 }
                 if (this.Values[i].Stamp > To)
                 {
@@ -2099,10 +2046,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         this.Values.RemoveAt(i);
                         i--;
                     } else {
-                        float num = (float)(this.Values[i].Stamp - this.Values[i - 1].Stamp).TotalSeconds;
-                        float num4 = (float)(To - this.Values[i - 1].Stamp).TotalSeconds;
-                        float num5 = num4 / num;
-                        this.Values[i].Value = this.Values[i].InterpolateBetween(this.Values[i - 1].Value, this.Values[i].Value, num5);
+                        float Span = (float)(this.Values[i].Stamp - this.Values[i - 1].Stamp).TotalSeconds;
+                        float Offset = (float)(To - this.Values[i - 1].Stamp).TotalSeconds;
+                        float Fraction = Offset / Span;
+                        this.Values[i].Value = this.Values[i].InterpolateBetween(this.Values[i - 1].Value, this.Values[i].Value, Fraction);
                         this.Values[i].Stamp = To;
                     }
                 }
@@ -2139,10 +2086,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
             if (this.NextIndex == 0) return (float.Parse(Values[0].Value.ToString()));
 
-            float num = (float)(this.Values[this.NextIndex].Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
-            float num2 = (float)(Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
-            float num3 = num2 / num;
-            return this.Values[this.NextIndex].InterpolateBetween(this.Values[this.NextIndex - 1].Value, this.Values[this.NextIndex].Value, num3);
+            float Span = (float)(this.Values[this.NextIndex].Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
+            float Offset = (float)(Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
+            float Fraction = Offset / Span;
+            return this.Values[this.NextIndex].InterpolateBetween(this.Values[this.NextIndex - 1].Value, this.Values[this.NextIndex].Value, Fraction);
         }
 
         public void Animate(DateTime Stamp)
@@ -2178,7 +2125,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                     SharedProperty sharedProperty = prop[j];
                     try
                     {
-                        sharedVariable = (SharedVariable)(object)sharedProperty;
+                        sharedVariable = (SharedVariable)sharedProperty;
                         if (sharedVariable.Format[0] == '|')
                         {
                             try
@@ -2209,22 +2156,22 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 }
                 return;
             }
-            float num = (float)(this.Values[this.NextIndex].Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
-            float num2 = (float)(Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
-            float num3 = num2 / num;
-            string text = string.Empty;
-            float num4 = float.MinValue;
-            float num5 = float.MinValue;
+            float Span = (float)(this.Values[this.NextIndex].Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
+            float Offset = (float)(Stamp - this.Values[this.NextIndex - 1].Stamp).TotalSeconds;
+            float Fraction = Offset / Span;
+            string TextValue = string.Empty;
+            float Current = float.MinValue;
+            float Previous = float.MinValue;
             if (!this.Values[this.NextIndex].IsNumeric())
             {
                 if (this.Values[this.NextIndex].CanInterpolate())
                 {
-                    text = this.Values[this.NextIndex].InterpolateBetween(this.Values[this.NextIndex - 1].Value, this.Values[this.NextIndex].Value, num3).ToString();
+                    TextValue = this.Values[this.NextIndex].InterpolateBetween(this.Values[this.NextIndex - 1].Value, this.Values[this.NextIndex].Value, Fraction).ToString();
                 }
 
                 else
                 {
-                    text = this.Values[this.NextIndex - 1].Value.ToString();
+                    TextValue = this.Values[this.NextIndex - 1].Value.ToString();
                 }
                 SharedProperty[] prop = this.Prop.Prop;
                 for (int j = 0; j < prop.Length; j++)
@@ -2232,7 +2179,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                     SharedProperty sharedProperty = prop[j];
                     if (sharedProperty.Animatable)
                     {
-                        sharedProperty.Set(text, true);
+                        sharedProperty.Set(TextValue, true);
                     }
                     else
                     {
@@ -2241,19 +2188,19 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 }
                 return;
             }
-            num4 = (float)this.Values[this.NextIndex].InterpolateBetween(this.Values[this.NextIndex - 1].Value, this.Values[this.NextIndex].Value, num3);
-            num5 = (float)this.Values[this.NextIndex - 1].Value;
+            Current = (float)this.Values[this.NextIndex].InterpolateBetween(this.Values[this.NextIndex - 1].Value, this.Values[this.NextIndex].Value, Fraction);
+            Previous = (float)this.Values[this.NextIndex - 1].Value;
             SharedProperty[] prop3 = this.Prop.Prop;
             for (int i = 0; i < prop3.Length; i++)
             {
                 SharedProperty sharedProperty = prop3[i];
                 if (sharedProperty.Animatable)
                 {
-                    sharedProperty.SetNumeric(num4, true);
+                    sharedProperty.SetNumeric(Current, true);
                 }
                 else
                 {
-                    sharedProperty.SetNumeric(num5, true);
+                    sharedProperty.SetNumeric(Previous, true);
                 }
             }
         }
@@ -2300,7 +2247,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             }
         }
 
-        public class HistoryValueFloat : ARDIHistoryPlayback.HistoryPoint.HistoryValue
+        public class HistoryValueFloat : HistoryPoint.HistoryValue
         {
             public HistoryValueFloat(DateTime D, float V) : base(D, V)
             {
@@ -2329,7 +2276,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             }
         }
 
-        public class HistoryValueString : ARDIHistoryPlayback.HistoryPoint.HistoryValue
+        public class HistoryValueString : HistoryPoint.HistoryValue
         {
             public HistoryValueString(DateTime D, string V) : base(D, V)
             {
@@ -2392,7 +2339,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
     {
         public bool Initialised;
 
-        public List<ARDIHistoryPlayback.NonTrivialComparison.Prop> Properties;
+        public List<NonTrivialComparison.Prop> Properties;
 
         public bool NotAvailable;
 
@@ -2413,13 +2360,13 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     public class HistoryStream
     {
-        public List<ARDIHistoryPlayback.HistoryPoint> Points = new List<ARDIHistoryPlayback.HistoryPoint>();
+        public List<HistoryPoint> Points = new List<HistoryPoint>();
 
         public DateTime EndsAt = DateTime.Now;
 
         public void Clear()
         {
-            this.Points = new List<ARDIHistoryPlayback.HistoryPoint>();
+            this.Points = new List<HistoryPoint>();
             this.MapIssues = false;
         }
 
@@ -2427,7 +2374,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public void ClearOld()
         {
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            foreach (HistoryPoint historyPoint in this.Points)
             {
                 historyPoint.Cleanup();
             }
@@ -2435,7 +2382,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public void TrimEnd(DateTime T)
         {
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            foreach (HistoryPoint historyPoint in this.Points)
             {
                 historyPoint.TrimEnd(T);
             }
@@ -2445,29 +2392,25 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         {
             TextWriter textWriter = File.CreateText(Fldr + this.qd + ".txt");
             this.qd++;
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            foreach (HistoryPoint historyPoint in this.Points)
             {
                 textWriter.WriteLine("-----");
-                foreach (SharedProperty sharedProperty2 in historyPoint.Prop.Prop)
+                foreach (SharedProperty sharedProperty in historyPoint.Prop.Prop)
                 {
-                    textWriter.WriteLine(sharedProperty2.gameObject.name + "." + sharedProperty2.Name);
+                    textWriter.WriteLine(sharedProperty.gameObject.name + "." + sharedProperty.Name);
                 }
                 textWriter.WriteLine("-----");
-                using (List<ARDIHistoryPlayback.HistoryPoint.HistoryValue>.Enumerator enumerator3 = historyPoint.Values.GetEnumerator())
+                foreach (HistoryPoint.HistoryValue historyValue in historyPoint.Values)
                 {
-                    while (enumerator3.MoveNext())
+                    try
                     {
-                        ARDIHistoryPlayback.HistoryPoint.HistoryValue historyValue = enumerator3.Current;
-                        try
-                        {
-                            ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat historyValueFloat = (ARDIHistoryPlayback.HistoryPoint.HistoryValueFloat)historyValue;
-                            textWriter.WriteLine("  " + historyValue.Stamp.ToString() + " = " + historyValueFloat.Value.ToString());
-                        }
-                        catch
-                        {
-                            ARDIHistoryPlayback.HistoryPoint.HistoryValueString historyValueString = (ARDIHistoryPlayback.HistoryPoint.HistoryValueString)historyValue;
-                            textWriter.WriteLine("  " + historyValue.Stamp.ToString() + " = '" + historyValueString.Value + "'");
-                        }
+                        HistoryPoint.HistoryValueFloat historyValueFloat = (HistoryPoint.HistoryValueFloat)historyValue;
+                        textWriter.WriteLine("  " + historyValue.Stamp.ToString() + " = " + historyValueFloat.Value.ToString());
+                    }
+                    catch
+                    {
+                        HistoryPoint.HistoryValueString historyValueString = (HistoryPoint.HistoryValueString)historyValue;
+                        textWriter.WriteLine("  " + historyValue.Stamp.ToString() + " = '" + historyValueString.Value + "'");
                     }
                 }
             }
@@ -2479,46 +2422,46 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public void Playback(DateTime CurrentViewTime)
         {
-            DateTime dateTime = CurrentViewTime.ToUniversalTime();
+            DateTime ViewTime = CurrentViewTime.ToUniversalTime();
             lock (this)
             {
-                foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+                foreach (HistoryPoint historyPoint in this.Points)
                 {
-                    try {  historyPoint.Animate(dateTime); } catch { }
+                    try {  historyPoint.Animate(ViewTime); } catch { }
 
                 }
             }
         }
 
-        public void Compare(DateTime CurrentViewTime, DateTime CompareTime, ref ARDIHistoryPlayback.HistoryStream Other, ref Dictionary<int, int> Map)
+        public void Compare(DateTime CurrentViewTime, DateTime CompareTime, ref HistoryStream Other, ref Dictionary<int, int> Map)
         {
-            DateTime dateTime = CurrentViewTime.ToUniversalTime();
-            DateTime dateTime2 = CompareTime.ToUniversalTime();
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            DateTime ViewTime = CurrentViewTime.ToUniversalTime();
+            DateTime ComparedTime = CompareTime.ToUniversalTime();
+            foreach (HistoryPoint historyPoint in this.Points)
             {
-                float num2;
+                float Current;
                 try
                 {
-                    num2 = (float)historyPoint.GetValueAt(dateTime);
+                    Current = (float)historyPoint.GetValueAt(ViewTime);
                 }
                 catch
                 {
-                    string text = (string)historyPoint.GetValueAt(dateTime);
+                    string TextValue = (string)historyPoint.GetValueAt(ViewTime);
                     SharedProperty[] prop = historyPoint.Prop.Prop;
                     for (int i = 0; i < prop.Length; i++)
                     {
-                        prop[i].Set(text, true);
+                        prop[i].Set(TextValue, true);
                     }
                     continue;
                 }
                 try
                 {
-                    float num3 = (float)Other.Points[Map[historyPoint.SourceID]].GetValueAt(dateTime2);
-                    float num4 = num3 - num2;
+                    float Compared = (float)Other.Points[Map[historyPoint.SourceID]].GetValueAt(ComparedTime);
+                    float Difference = Compared - Current;
                     SharedProperty[] prop = historyPoint.Prop.Prop;
                     for (int i = 0; i < prop.Length; i++)
                     {
-                        prop[i].Set(num4.ToString(), true);
+                        prop[i].Set(Difference.ToString(), true);
                     }
                 }
                 catch (Exception)
@@ -2530,7 +2473,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public void Resync(DateTime CurrentViewTime)
         {
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            foreach (HistoryPoint historyPoint in this.Points)
             {
                 historyPoint.Restart();
             }
@@ -2538,7 +2481,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public void Trim(DateTime From, DateTime To)
         {
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            foreach (HistoryPoint historyPoint in this.Points)
             {
                 historyPoint.Trim(From, To);
             }
@@ -2546,19 +2489,19 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
         public float GetMinHistoryRate()
         {
-            float num = 999999f;
-            foreach (ARDIHistoryPlayback.HistoryPoint historyPoint in this.Points)
+            float Shortest = 999999f;
+            foreach (HistoryPoint historyPoint in this.Points)
             {
                 for (int i = 1; i < historyPoint.Values.Count; i++)
                 {
-                    float num2 = (float)(historyPoint.Values[i].Stamp - historyPoint.Values[i - 1].Stamp).TotalSeconds;
-                    if (num2 < num)
+                    float Gap = (float)(historyPoint.Values[i].Stamp - historyPoint.Values[i - 1].Stamp).TotalSeconds;
+                    if (Gap < Shortest)
                     {
-                        num = num2;
+                        Shortest = Gap;
                     }
                 }
             }
-            return Mathf.Abs(num);
+            return Mathf.Abs(Shortest);
         }
     }
 
@@ -2573,10 +2516,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private class ComparisonRenderer
     {
-        public ARDIHistoryPlayback.IComparisonRenderer Ren;
+        public IComparisonRenderer Ren;
 
-        public ARDIHistoryPlayback.HistoryPoint A;
+        public HistoryPoint A;
 
-        public ARDIHistoryPlayback.HistoryPoint B;
+        public HistoryPoint B;
     }
 }
