@@ -12,11 +12,11 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		bargraph
 	}
 
-	public DisplayModeBase.DisplayModeStyle ActiveStyle;
+	public DisplayModeStyle ActiveStyle;
 
-	public List<DisplayModeBase.RegionInfo> Regions = new List<DisplayModeBase.RegionInfo>();
+	public List<RegionInfo> Regions = new List<RegionInfo>();
 
-	private DisplayModeBase.DisplayModeStyle PreviousStyle;
+	private DisplayModeStyle PreviousStyle;
 
 	public bool ManualScaleOverride;
 
@@ -60,7 +60,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 
 	private string OldSubMode = string.Empty;
 
-	private List<DisplayModeBase.OtherObject> OtherObjects;
+	private List<OtherObject> OtherObjects;
 
 	private GameObject[] List;
 
@@ -80,7 +80,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 
 	private List<AOEConnection> AOEConnections = new List<AOEConnection>();
 
-	private List<DisplayModeBase.UpdateInfo> ToUpdate = new List<DisplayModeBase.UpdateInfo>();
+	private List<UpdateInfo> ToUpdate = new List<UpdateInfo>();
 
 	public DisplayModeInfo[] DisplayModes;
 
@@ -227,7 +227,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 
 	private List<GameObject> Occluders = new List<GameObject>();
 
-	private List<DisplayModeBase.VoxDetails> Voxels = new List<DisplayModeBase.VoxDetails>();
+	private List<VoxDetails> Voxels = new List<VoxDetails>();
 
 	private List<GameObject> RelLines;
 
@@ -282,10 +282,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 
 		for (int Pos = 0; Pos < this.DisplayModes.Length; Pos++)
 		{
-			string[] Parts = this.DisplayModes[Pos].Name.Split(new char[]
-			{
-				'-'
-			});
+			string[] Parts = this.DisplayModes[Pos].Name.Split('-');
 			string Parent = Parts[0].Trim();
 			if (Parts.Length > 1)
 			{
@@ -345,8 +342,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if (!Exists)
 			{
-                DisplayModeBase.RegionInfo NewInfo;
-                NewInfo = new DisplayModeBase.RegionInfo();
+                RegionInfo NewInfo;
+                NewInfo = new RegionInfo();
 				NewInfo.Region = Reg;
 				NewInfo.Inactive = false;
 				this.Regions.Add(NewInfo);
@@ -371,7 +368,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 	{
 		this.List = GameObject.FindGameObjectsWithTag(this.TagName);
 		this.ViewTrackTimer = new LinearTimer(2f);
-		this.Playback = base.GetComponent<ARDIHistoryPlayback>();
+		this.Playback = this.GetComponent<ARDIHistoryPlayback>();
 	}
 
 	public void ReloadObjectList()
@@ -395,7 +392,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		if (this.FlareTexture != null && this.FlareTiming != null)
 		{
 			GUIEffects.FadeIn(this.FlareTiming);
-			GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), this.FlareTexture);
+			GUI.DrawTexture(new Rect(0f, 0f, Screen.width, Screen.height), this.FlareTexture);
 		}
 		this.LegendSize = 260f;
 		if (this.ActiveMode != null)
@@ -403,10 +400,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			if (this.ActiveMode.Logo != null && this.DisplayLogo)
 			{
 				UIScaling.Scale(10f, 10f);
-				float LogoSize = (float)Screen.width / 5.5f;
-				float Scale = LogoSize / (float)this.ActiveMode.Logo.width;
+				float LogoSize = Screen.width / 5.5f;
+				float Scale = LogoSize / this.ActiveMode.Logo.width;
 				GUI.color = Color.white;
-				GUI.DrawTexture(new Rect(10f, 10f, (float)this.ActiveMode.Logo.width * Scale, (float)this.ActiveMode.Logo.height * Scale), this.ActiveMode.Logo);
+				GUI.DrawTexture(new Rect(10f, 10f, this.ActiveMode.Logo.width * Scale, this.ActiveMode.Logo.height * Scale), this.ActiveMode.Logo);
 				GUI.matrix = Mat;
 			}
 			if (this.DisplayLogo)
@@ -426,14 +423,14 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				if (this.ActiveMode.Title != string.Empty)
 				{
-					sd = UIScaling.Scale(0f, (float)Screen.height);
-					GUI.DrawTexture(new Rect(0f, (float)Screen.height - Height, (float)Screen.width, Height), this.Black);
+					sd = UIScaling.Scale(0f, Screen.height);
+					GUI.DrawTexture(new Rect(0f, Screen.height - Height, Screen.width, Height), this.Black);
 					GUI.color = Color.white;
-					GUI.Label(new Rect(10f, (float)(Screen.height - 30), sd.ScreenWidth - 10f, 30f), this.ActiveMode.Title, GUI.skin.GetStyle("ViewName"));
+					GUI.Label(new Rect(10f, (Screen.height - 30), sd.ScreenWidth - 10f, 30f), this.ActiveMode.Title, GUI.skin.GetStyle("ViewName"));
 					if (this.ActiveVariables)
 					{
 						GUIStyle RangeStyle = GUI.skin.GetStyle("ViewDetail");
-						GUI.Label(new Rect(0f, (float)(Screen.height - 30), sd.ScreenWidth - 10f, 30f), this.RangeDesc, RangeStyle);
+						GUI.Label(new Rect(0f, (Screen.height - 30), sd.ScreenWidth - 10f, 30f), this.RangeDesc, RangeStyle);
 						this.LegendSize = (RangeStyle.CalcSize(new GUIContent(this.RangeDesc)).x + 110f) * sd.Scaling;
 					}
 				}
@@ -469,7 +466,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 						{
 							Message += this.HPB.CurrentComparisonTime.ToString("dd/MM/yyy @ hh:mm");
 						}
-						GUI.Label(new Rect(10f, (float)Screen.height - Height, sd.ScreenWidth - 10f, 30f), Message, GUI.skin.GetStyle("ViewName"));
+						GUI.Label(new Rect(10f, Screen.height - Height, sd.ScreenWidth - 10f, 30f), Message, GUI.skin.GetStyle("ViewName"));
 					}
 					catch
 					{
@@ -481,10 +478,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			if (sd == null)
 			{
-				sd = UIScaling.Scale(0f, (float)Screen.height);
+				sd = UIScaling.Scale(0f, Screen.height);
 			}
-			GUI.DrawTexture(new Rect(8f, (float)(Screen.height - 25), sd.Offset((float)Screen.width - this.LegendSize), 20f), this.Black);
-			Rect Box = new Rect(10f, (float)(Screen.height - 23), sd.Offset((float)Screen.width - (this.LegendSize + 4f)), 16f);
+			GUI.DrawTexture(new Rect(8f, (Screen.height - 25), sd.Offset(Screen.width - this.LegendSize), 20f), this.Black);
+			Rect Box = new Rect(10f, (Screen.height - 23), sd.Offset(Screen.width - (this.LegendSize + 4f)), 16f);
 			float MinDist = Box.width * this.ManMinScale;
 			float MaxDist = Box.width * this.ManMaxScale;
 			Texture2D UseTex = this.ActiveMode.ScaleImage;
@@ -586,8 +583,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if (this.ActiveMode != null && this.ActiveMode.RangeStyle != DisplayModeInfo.RangeType.lockedrange)
 			{
-				GUI.DrawTextureWithTexCoords(new Rect(6f + MinDist, (float)(Screen.height - 25), 25f, 20f), this.RangeStart, new Rect(0f, 0f, 1f, 1f));
-				GUI.DrawTextureWithTexCoords(new Rect(-15f + MaxDist, (float)(Screen.height - 25), 25f, 20f), this.RangeStart, new Rect(0f, 0f, -1f, 1f));
+				GUI.DrawTextureWithTexCoords(new Rect(6f + MinDist, (Screen.height - 25), 25f, 20f), this.RangeStart, new Rect(0f, 0f, 1f, 1f));
+				GUI.DrawTextureWithTexCoords(new Rect(-15f + MaxDist, (Screen.height - 25), 25f, 20f), this.RangeStart, new Rect(0f, 0f, -1f, 1f));
 			}
 			if (GUI.Button(new Rect(Box.x + Box.width + 5f, Box.y - 3f, 20f, 20f), string.Empty, GUI.skin.GetStyle("ResetButton")))
 			{
@@ -678,10 +675,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		if (this.OtherObjects.Count != 0)
 		{
 			this.ActiveMode = null;
-			DisplayModeLegend[] legends = this.Legends;
-			for (int i = 0; i < legends.Length; i++)
+			foreach (DisplayModeLegend L in this.Legends)
 			{
-				DisplayModeLegend L = legends[i];
 				L.gameObject.SetActive(false);
 			}
 			this.ModeName = string.Empty;
@@ -701,7 +696,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			return;
 		}
-		foreach (DisplayModeBase.UpdateInfo Update in this.ToUpdate)
+		foreach (UpdateInfo Update in this.ToUpdate)
 		{
 			if (Update.R != null)
 			{
@@ -709,10 +704,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				{
 					if (Update.R[0].material.shader.name == CS.Conventional.name)
 					{
-						Renderer[] r = Update.R;
-						for (int j = 0; j < r.Length; j++)
+						foreach (Renderer R in Update.R)
 						{
-							Renderer R = r[j];
 							ShaderHistory.AssignShader(R.gameObject, CS.Clip, this, true, 50, false);
 						}
 					}
@@ -732,12 +725,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			return;
 		}
 		Debug.Log("Switching To Conventional Shaders!");
-		foreach (DisplayModeBase.UpdateInfo Update in this.ToUpdate)
+		foreach (UpdateInfo Update in this.ToUpdate)
 		{
-			Renderer[] r = Update.R;
-			for (int i = 0; i < r.Length; i++)
+			foreach (Renderer R in Update.R)
 			{
-				Renderer R = r[i];
 				if (Update.R != null)
 				{
 					for (int j = 0; j < R.materials.Length; j++)
@@ -810,23 +801,19 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				Bounds objectBounds = MF.sharedMesh.bounds;
 				float Scale = 1f / objectBounds.size.y;
 				float MinPos = objectBounds.min.y;
-				Vector3[] array = Verts;
-				for (int j = 0; j < array.Length; j++)
+				foreach (Vector3 V in Verts)
 				{
-					Vector3 V = array[j];
 					UVChan2.Add(new Vector2(V.x, (V.y - MinPos) * Scale));
 				}
 			}
 			else
 			{
-				Bounds objectBounds2 = MF.sharedMesh.bounds;
-				float Scale2 = 1f / objectBounds2.size.y;
-				float MinPos2 = objectBounds2.min.y;
-				Vector3[] array2 = Verts;
-				for (int i = 0; i < array2.Length; i++)
+				Bounds objectBounds = MF.sharedMesh.bounds;
+				float Scale = 1f / objectBounds.size.y;
+				float MinPos = objectBounds.min.y;
+				foreach (Vector3 V in Verts)
 				{
-					Vector3 V2 = array2[i];
-					UVChan2.Add(new Vector2(V2.z, (V2.y - MinPos2) * Scale2));
+					UVChan2.Add(new Vector2(V.z, (V.y - MinPos) * Scale));
 				}
 			}
 		}
@@ -834,51 +821,43 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			if (UVAxis == 0)
 			{
-				Bounds objectBounds3 = MF.sharedMesh.bounds;
-				float Scale3 = 1f / objectBounds3.size.z;
-				float MinPos3 = objectBounds3.min.z;
-				Vector3[] array3 = Verts;
-				for (int k = 0; k < array3.Length; k++)
+				Bounds objectBounds = MF.sharedMesh.bounds;
+				float Scale = 1f / objectBounds.size.z;
+				float MinPos = objectBounds.min.z;
+				foreach (Vector3 V in Verts)
 				{
-					Vector3 V3 = array3[k];
-					UVChan2.Add(new Vector2(V3.x, (V3.z - MinPos3) * Scale3));
+					UVChan2.Add(new Vector2(V.x, (V.z - MinPos) * Scale));
 				}
 			}
 			else
 			{
-				Bounds objectBounds4 = MF.sharedMesh.bounds;
-				float Scale4 = 1f / objectBounds4.size.z;
-				float MinPos4 = objectBounds4.min.z;
-				Vector3[] array4 = Verts;
-				for (int l = 0; l < array4.Length; l++)
+				Bounds objectBounds = MF.sharedMesh.bounds;
+				float Scale = 1f / objectBounds.size.z;
+				float MinPos = objectBounds.min.z;
+				foreach (Vector3 V in Verts)
 				{
-					Vector3 V4 = array4[l];
-					UVChan2.Add(new Vector2(V4.y, (V4.z - MinPos4) * Scale4));
+					UVChan2.Add(new Vector2(V.y, (V.z - MinPos) * Scale));
 				}
 			}
 		}
 		else if (UVAxis == 1)
 		{
-			Bounds objectBounds5 = MF.sharedMesh.bounds;
-			float Scale5 = 1f / objectBounds5.size.x;
-			float MinPos5 = objectBounds5.min.x;
-			Vector3[] array5 = Verts;
-			for (int m = 0; m < array5.Length; m++)
+			Bounds objectBounds = MF.sharedMesh.bounds;
+			float Scale = 1f / objectBounds.size.x;
+			float MinPos = objectBounds.min.x;
+			foreach (Vector3 V in Verts)
 			{
-				Vector3 V5 = array5[m];
-				UVChan2.Add(new Vector2(V5.y, (V5.x - MinPos5) * Scale5));
+				UVChan2.Add(new Vector2(V.y, (V.x - MinPos) * Scale));
 			}
 		}
 		else
 		{
-			Bounds objectBounds6 = MF.sharedMesh.bounds;
-			float Scale6 = 1f / objectBounds6.size.x;
-			float MinPos6 = objectBounds6.min.x;
-			Vector3[] array6 = Verts;
-			for (int n = 0; n < array6.Length; n++)
+			Bounds objectBounds = MF.sharedMesh.bounds;
+			float Scale = 1f / objectBounds.size.x;
+			float MinPos = objectBounds.min.x;
+			foreach (Vector3 V in Verts)
 			{
-				Vector3 V6 = array6[n];
-				UVChan2.Add(new Vector2(V6.z, (V6.x - MinPos6) * Scale6));
+				UVChan2.Add(new Vector2(V.z, (V.x - MinPos) * Scale));
 			}
 		}
 		MF.sharedMesh.uv2 = UVChan2.ToArray();
@@ -893,7 +872,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 		Debug.Log("Switching To Normal Shaders");
 		this.UsingDifShaders = false;
-		foreach (DisplayModeBase.UpdateInfo Update in this.ToUpdate)
+		foreach (UpdateInfo Update in this.ToUpdate)
 		{
 			Material UseMat = this.DefaultVariableMaterial;
 			Material UseMatUV2 = this.DefaultVariableMaterial;
@@ -919,26 +898,20 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			{
 				if (Update.R[0].gameObject.GetComponent<MeshFilter>().sharedMesh.uv2.Length == 0)
 				{
-					Renderer[] r = Update.R;
-					for (int i = 0; i < r.Length; i++)
+					foreach (Renderer m in Update.R)
 					{
-						Renderer m = r[i];
 						this.GenerateLevelUVMap(m);
 					}
 				}
 				Final = UseMatUV2;
 			}
-			Renderer[] r2 = Update.R;
-			for (int j = 0; j < r2.Length; j++)
+			foreach (Renderer R in Update.R)
 			{
-				Renderer R = r2[j];
 				ShaderHistory.AssignMaterial(R.gameObject, Final, this, true, 50, false, false);
 			}
 			Texture UseTex = this.ActiveMode.ScaleImage;
-			Renderer[] r3 = Update.R;
-			for (int k = 0; k < r3.Length; k++)
+			foreach (Renderer R in Update.R)
 			{
-				Renderer R = r3[k];
 				R.material.SetTexture("_Response", UseTex);
 			}
 			if (Update.CD != null)
@@ -946,10 +919,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				Update.CD.UpdateRequired();
 			}
 		}
-		DisplayModeLegend[] legends = this.Legends;
-		for (int l = 0; l < legends.Length; l++)
+		foreach (DisplayModeLegend L in this.Legends)
 		{
-			DisplayModeLegend L = legends[l];
 			L.Differential = false;
 			L.Refresh();
 		}
@@ -967,7 +938,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			return;
 		}
 		this.UsingDifShaders = true;
-		foreach (DisplayModeBase.UpdateInfo Update in this.ToUpdate)
+		foreach (UpdateInfo Update in this.ToUpdate)
 		{
 			Material UseMat = this.ActiveMode.DifferentialMaterial;
 			if (UseMat == null)
@@ -976,17 +947,13 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if (UseMat != this.ActiveMode.VariableMaterial)
 			{
-				Renderer[] r = Update.R;
-				for (int j = 0; j < r.Length; j++)
+				foreach (Renderer R in Update.R)
 				{
-					Renderer R = r[j];
 					ShaderHistory.AssignMaterial(R.gameObject, UseMat, this, true, 50, false, false);
 				}
 			}
-			Renderer[] r2 = Update.R;
-			for (int k = 0; k < r2.Length; k++)
+			foreach (Renderer R in Update.R)
 			{
-				Renderer R = r2[k];
 				R.material.SetTexture("_Response", this.ActiveMode.DifferentialScaleImage);
 			}
 			if (Update.CD != null)
@@ -995,10 +962,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 		}
 		this.AOERenderer.UpdateResponseTexture(this.ActiveMode.DifferentialScaleImage);
-		DisplayModeLegend[] legends = this.Legends;
-		for (int l = 0; l < legends.Length; l++)
+		foreach (DisplayModeLegend L in this.Legends)
 		{
-			DisplayModeLegend L = legends[l];
 			L.Differential = true;
 			L.Refresh();
 		}
@@ -1008,10 +973,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 	{
 		this.CustomSampler = new Sampler();
 		this.CustomSampler.Elements = new List<Sampler.CalcElement>();
-		Sampler.CalcElement[] array = Elements;
-		for (int i = 0; i < array.Length; i++)
+		foreach (Sampler.CalcElement E in Elements)
 		{
-			Sampler.CalcElement E = array[i];
 			this.CustomSampler.Elements.Add(E);
 		}
 		this.CustomSampler.Name = Name;
@@ -1063,17 +1026,17 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 		if (this.ActiveMode != null && this.ActiveMode.Overlay == DisplayModeInfo.OverlayMode.scale)
 		{
-			Rect Box = new Rect(10f, (float)Screen.height - 25f * ds.Scaling, (float)Screen.width - this.LegendSize, 25f);
+			Rect Box = new Rect(10f, Screen.height - 25f * ds.Scaling, Screen.width - this.LegendSize, 25f);
 			if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1))
 			{
-				if (Box.Contains(new Vector2(Input.mousePosition.x, (float)Screen.height - Input.mousePosition.y)))
+				if (Box.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)))
 				{
 					this.MouseFocus = true;
 				}
 			}
 			if (this.MouseFocus)
 			{
-				if (Box.Contains(new Vector2(Input.mousePosition.x, (float)Screen.height - Input.mousePosition.y)))
+				if (Box.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)))
 				{
 					if (Input.GetMouseButton(1))
 					{
@@ -1324,16 +1287,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				else if (this.DisplayFormat[0] == '|')
 				{
-					string[] Ops = this.DisplayFormat.Split(new char[]
-					{
-						'|'
-					});
+					string[] Ops = this.DisplayFormat.Split('|');
 					for (int i = 1; i < Ops.Length; i++)
 					{
-						string[] sp = Ops[i].Split(new char[]
-						{
-							'='
-						});
+						string[] sp = Ops[i].Split('=');
 						if (sp.Length > 1 && this.ViewMaximum.ToString() == sp[0])
 						{
 							this.RangeDesc = "All " + sp[1];
@@ -1349,16 +1306,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			else if (this.DisplayFormat[0] == '|')
 			{
 				this.RangeDesc = string.Empty;
-				string[] Ops2 = this.DisplayFormat.Split(new char[]
-				{
-					'|'
-				});
+				string[] Ops2 = this.DisplayFormat.Split('|');
 				for (int j = 1; j < Ops2.Length; j++)
 				{
-					string[] sp2 = Ops2[j].Split(new char[]
-					{
-						'='
-					});
+					string[] sp2 = Ops2[j].Split('=');
 					if (sp2.Length > 1)
 					{
 						if (this.ViewMinimum.ToString() == sp2[0])
@@ -1371,10 +1322,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				this.RangeDesc += " - ";
 				for (int j = 1; j < Ops2.Length; j++)
 				{
-					string[] sp2 = Ops2[j].Split(new char[]
-					{
-						'='
-					});
+					string[] sp2 = Ops2[j].Split('=');
 					if (sp2.Length > 1)
 					{
 						if (this.ViewMaximum.ToString() == sp2[0])
@@ -1399,10 +1347,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			if (this.ModeName == string.Empty || this.ModeName == "None")
 			{
 				this.ActiveMode = null;
-				DisplayModeLegend[] legends = this.Legends;
-				for (int k = 0; k < legends.Length; k++)
+				foreach (DisplayModeLegend L in this.Legends)
 				{
-					DisplayModeLegend L = legends[k];
 					L.gameObject.SetActive(false);
 				}
 				this.FlareTiming = new LinearTimer(0.5f);
@@ -1430,10 +1376,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                         this.ActiveMode = DM;
                         if (this.ActiveMode.ColourLookup != null)
                         {
-                            DisplayModeLegend[] legends2 = this.Legends;
-                            for (int i = 0; i < legends2.Length; i++)
+                            foreach (DisplayModeLegend L in this.Legends)
                             {
-                                DisplayModeLegend L = legends2[i];
                                 L.gameObject.SetActive(true);
                                 L.Table = this.ActiveMode.ColourLookup;
                                 L.Differential = this.Differential;
@@ -1442,10 +1386,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                         }
                         else
                         {
-                            DisplayModeLegend[] legends3 = this.Legends;
-                            for (int i = 0; i < legends3.Length; i++)
+                            foreach (DisplayModeLegend L in this.Legends)
                             {
-                                DisplayModeLegend L = legends3[i];
                                 L.gameObject.SetActive(false);
                             }
                         }
@@ -1497,10 +1439,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			this.OldModeName = this.ModeName;
 			this.OldSubMode = this.SubModeName;
 		}
-		DisplayModeInfo[] displayModes2 = this.DisplayModes;
-		for (int i = 0; i < displayModes2.Length; i++)
+		foreach (DisplayModeInfo DM in this.DisplayModes)
 		{
-            DisplayModeInfo DM = displayModes2[i];
 			if (Input.GetKeyDown(DM.Hotkey))
 			{
 				if (this.ActiveMode != DM)
@@ -1520,10 +1460,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					this.OldModeName = this.ModeName;
 					if (this.ActiveMode.ColourLookup != null)
 					{
-						DisplayModeLegend[] legends3 = this.Legends;
-						for (int j = 0; j < legends3.Length; j++)
+						foreach (DisplayModeLegend L in this.Legends)
 						{
-							DisplayModeLegend L = legends3[j];
 							L.gameObject.SetActive(true);
 							L.Table = this.ActiveMode.ColourLookup;
 							L.Differential = this.Differential;
@@ -1532,10 +1470,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					}
 					else
 					{
-						DisplayModeLegend[] legends2 = this.Legends;
-						for (int j = 0; j < legends2.Length; j++)
+						foreach (DisplayModeLegend L in this.Legends)
 						{
-							DisplayModeLegend L = legends2[j];
 							L.gameObject.SetActive(false);
 						}
 					}
@@ -1547,10 +1483,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					this.ActiveMode = null;
 					this.ModeName = "None";
 					this.OldModeName = this.ModeName;
-					DisplayModeLegend[] legends2 = this.Legends;
-					for (int j = 0; j < legends2.Length; j++)
+					foreach (DisplayModeLegend L in this.Legends)
 					{
-						DisplayModeLegend L = legends2[j];
 						L.gameObject.SetActive(false);
 					}
 				}
@@ -1593,10 +1527,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		try
 		{
 			string PropID = "12";
-			ARDIServer.Prop[] aRDIProperties = Srv.ARDIProperties.ToArray();
-			for (int i = 0; i < aRDIProperties.Length; i++)
+			foreach (ARDIServer.Prop P in Srv.ARDIProperties.ToArray())
 			{
-				ARDIServer.Prop P = aRDIProperties[i];
 				if (P.Name == this.ActiveMode.Name)
 				{
 					PropID = P.ID.ToString();
@@ -1650,7 +1582,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			this.EndTransition();
 			return;
 		}
-		base.StartCoroutine(this.FetchAdditionalData());
+		this.StartCoroutine(this.FetchAdditionalData());
 	}
 
 	private void EndTransition()
@@ -1688,7 +1620,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 			}
 		}
-		foreach (DisplayModeBase.UpdateInfo DMU in this.ToUpdate)
+		foreach (UpdateInfo DMU in this.ToUpdate)
 		{
 			if (DMU.AoE != null)
 			{
@@ -1747,10 +1679,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				if (this.ActiveMode.SubModeOf == "Everything" || this.SubModeName == "Everything")
 				{
 					List<string> VarList = new List<string>();
-					DisplayModeInfo[] displayModes = this.DisplayModes;
-					for (int i = 0; i < displayModes.Length; i++)
+					foreach (DisplayModeInfo DM2 in this.DisplayModes)
 					{
-						DisplayModeInfo DM2 = displayModes[i];
 						VarList.Add(DM2.Name);
 					}
 					this.ActiveVariableSet = VarList.ToArray();
@@ -1758,17 +1688,12 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				else if (this.SubModeName == "None" || this.SubModeName == "All")
 				{
-					string[] BS = this.ActiveMode.Name.Split(new char[]
-					{
-						'-'
-					});
+					string[] BS = this.ActiveMode.Name.Split('-');
 					BS[0] = BS[0].Trim();
 					BS[1] = BS[1].Trim();
 					List<string> VarList2 = new List<string>();
-					DisplayModeInfo[] displayModes = this.DisplayModes;
-					for (int i = 0; i < displayModes.Length; i++)
+					foreach (DisplayModeInfo DM2 in this.DisplayModes)
 					{
-						DisplayModeInfo DM2 = displayModes[i];
 						if (!(DM2.SubModeOf != BS[0]))
 						{
 							VarList2.Add(DM2.Name);
@@ -1797,10 +1722,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					this.ActiveVariableSet = new string[1];
 					this.ActiveVariableSet[0] = this.ActiveMode.Name;
 					ARDIServer ArdiSrv = DataCore.GetCore().GetComponent<ARDIServer>();
-					ARDIServer.Prop[] aRDIProperties2 = ArdiSrv.ARDIProperties.ToArray();
-					for (int i = 0; i < aRDIProperties2.Length; i++)
+					foreach (ARDIServer.Prop P2 in ArdiSrv.ARDIProperties.ToArray())
 					{
-						ARDIServer.Prop P2 = aRDIProperties2[i];
 						if (P2.Name == this.ActiveVariableSet[0] && P2.AreaOfEffect)
 						{
 							Single = true;
@@ -1832,10 +1755,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					this.ActiveVariableSet = new string[1];
 					this.ActiveVariableSet[0] = this.ActiveMode.Name;
 					ARDIServer ArdiSrv2 = DataCore.GetCore().GetComponent<ARDIServer>();
-					ARDIServer.Prop[] aRDIProperties3 = ArdiSrv2.ARDIProperties.ToArray();
-					for (int i = 0; i < aRDIProperties3.Length; i++)
+					foreach (ARDIServer.Prop P3 in ArdiSrv2.ARDIProperties.ToArray())
 					{
-						ARDIServer.Prop P3 = aRDIProperties3[i];
 						if (P3.Name == this.ActiveVariableSet[0] && P3.AreaOfEffect)
 						{
 							Single = true;
@@ -1853,20 +1774,16 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		DisplayComplexData CD = null;
 		RelationshipDetails RD = DataCore.GetCore().GetComponent<RelationshipDetails>();
 		List<string> UseRelationships = new List<string>();
-		List<DisplayModeBase.AOEBake> AOEBakes = new List<DisplayModeBase.AOEBake>();
+		List<AOEBake> AOEBakes = new List<AOEBake>();
 		for (int Pos2 = 0; Pos2 < RD.Relationships.Length; Pos2++)
 		{
 			if (RD.Relationships[Pos2].FlowVariables != null)
 			{
-				string[] flowVariables = RD.Relationships[Pos2].FlowVariables;
-				for (int j = 0; j < flowVariables.Length; j++)
+				foreach (string FV in RD.Relationships[Pos2].FlowVariables)
 				{
-					string FV = flowVariables[j];
 					bool Found = false;
-					string[] activeVariableSet = this.ActiveVariableSet;
-					for (int l = 0; l < activeVariableSet.Length; l++)
+					foreach (string V5 in this.ActiveVariableSet)
 					{
-						string V5 = activeVariableSet[l];
 						if (V5 == FV)
 						{
 							Found = true;
@@ -1957,20 +1874,16 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				if (CD != null)
 				{
-                    this.ToUpdate.Add(new DisplayModeBase.UpdateInfo((Renderer)null, CD));
+                    this.ToUpdate.Add(new UpdateInfo((Renderer)null, CD));
 				}
 				else if (SV != null && this.ActiveMode != null)
 				{
 					bool VIS = false;
 					List<SharedVariable> Rel = new List<SharedVariable>();
-					SharedVariable[] array4 = SV;
-					for (int j = 0; j < array4.Length; j++)
+					foreach (SharedVariable SV2 in SV)
 					{
-						SharedVariable SV2 = array4[j];
-						string[] activeVariableSet = this.ActiveVariableSet;
-						for (int l = 0; l < activeVariableSet.Length; l++)
+						foreach (string V7 in this.ActiveVariableSet)
 						{
-							string V7 = activeVariableSet[l];
 							if (!(V7 != SV2.Name))
 							{
 								Rel.Add(SV2);
@@ -2032,14 +1945,14 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 							{
 								if (this.OtherObjects == null)
 								{
-									this.OtherObjects = new List<DisplayModeBase.OtherObject>();
+									this.OtherObjects = new List<OtherObject>();
 								}
-								this.OtherObjects.Add(new DisplayModeBase.OtherObject(R4.gameObject, R4));
+								this.OtherObjects.Add(new OtherObject(R4.gameObject, R4));
 							}
 							R4.receiveShadows = false;
 							R4.shadowCastingMode = ShadowCastingMode.Off;
 						}
-                        this.ToUpdate.Add(new DisplayModeBase.UpdateInfo(Rc2.ToArray(), Rel));
+                        this.ToUpdate.Add(new UpdateInfo(Rc2.ToArray(), Rel));
 						this.ToUpdate[this.ToUpdate.Count - 1].HadShadows = true;
 						this.ToUpdate[this.ToUpdate.Count - 1].AoE = this.List[Pos3].GetComponent<AreaOfEffect>();
 						this.ToUpdate[this.ToUpdate.Count - 1].HadCollider = true;
@@ -2056,10 +1969,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 						this.ActiveVariables = true;
 						if (this.ActiveMode.Slide != DisplayModeInfo.TextureSlide.none)
 						{
-							Renderer[] r7 = Rc2.ToArray();
-							for (int j = 0; j < r7.Length; j++)
+							foreach (Renderer Vis in Rc2.ToArray())
 							{
-								Renderer Vis = r7[j];
 								SlideScaling SS = Vis.gameObject.GetComponent<SlideScaling>();
 								if (SS != null)
 								{
@@ -2072,7 +1983,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				else if (SV != null)
 				{
 					bool Found2 = false;
-					foreach (DisplayModeBase.UpdateInfo UI in this.ToUpdate)
+					foreach (UpdateInfo UI in this.ToUpdate)
 					{
 						SharedVariable[] sv = SV;
 						foreach (SharedVariable SV4 in sv)
@@ -2082,10 +1993,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 								Found2 = true;
 								if (UI.HadShadows)
 								{
-									Renderer[] r7 = Rc2.ToArray();
-									for (int j = 0; j < r7.Length; j++)
+									foreach (Renderer R5 in Rc2.ToArray())
 									{
-										Renderer R5 = r7[j];
 										R5.receiveShadows = true;
 										R5.castShadows = true;
 									}
@@ -2096,10 +2005,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					}
 					if (!Found2)
 					{
-						Renderer[] array5 = Rc2.ToArray();
-						for (int j = 0; j < array5.Length; j++)
+						foreach (Renderer R6 in Rc2.ToArray())
 						{
-							Renderer R6 = array5[j];
 							R6.receiveShadows = true;
 							R6.castShadows = true;
 						}
@@ -2115,7 +2022,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				if (this.ModeName == string.Empty || this.ModeName == "None")
 				{
 					Clear = true;
-					foreach (DisplayModeBase.RegionInfo RI in this.Regions)
+					foreach (RegionInfo RI in this.Regions)
 					{
 						if (!RI.Region.enabled)
 						{
@@ -2127,10 +2034,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				else
 				{
-					DisplayMode[] array6 = Displays;
-					for (int j = 0; j < array6.Length; j++)
+					foreach (DisplayMode DM3 in Displays)
 					{
-						DisplayMode DM3 = array6[j];
 						if (DM3.Name == "*")
 						{
 							FinalDM = DM3;
@@ -2161,10 +2066,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					{
 						this.DisableBoxMode();
 					}
-					Renderer[] array7 = Rc2.ToArray();
-					for (int j = 0; j < array7.Length; j++)
+					foreach (Renderer Vis2 in Rc2.ToArray())
 					{
-						Renderer Vis2 = array7[j];
 						Vis2.receiveShadows = true;
 						if (FinalDM.Visible == DisplayMode.Visibility.alternateonly)
 						{
@@ -2184,10 +2087,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 							{
 								Vis2.enabled = true;
 							}
-							MonoBehaviour[] activeBehaviours = FinalDM.ActiveBehaviours;
-							for (int j2 = 0; j2 < activeBehaviours.Length; j2++)
+							foreach (MonoBehaviour MB2 in FinalDM.ActiveBehaviours)
 							{
-								MonoBehaviour MB2 = activeBehaviours[j2];
 								MB2.enabled = true;
 							}
 						}
@@ -2199,10 +2100,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 							}
 							if (FinalDM.ActiveBehaviours != null)
 							{
-								MonoBehaviour[] activeBehaviours = FinalDM.ActiveBehaviours;
-								for (int j2 = 0; j2 < activeBehaviours.Length; j2++)
+								foreach (MonoBehaviour MB2 in FinalDM.ActiveBehaviours)
 								{
-									MonoBehaviour MB2 = activeBehaviours[j2];
 									MB2.enabled = false;
 								}
 							}
@@ -2211,10 +2110,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				else
 				{
-					Renderer[] array8 = Rc2.ToArray();
-					for (int j = 0; j < array8.Length; j++)
+					foreach (Renderer Vis3 in Rc2.ToArray())
 					{
-						Renderer Vis3 = array8[j];
 						Texture UseTex2 = this.ActiveMode.ScaleImage;
 						if (this.Differential)
 						{
@@ -2234,10 +2131,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 						if (FinalDM.Visible == DisplayMode.Visibility.normalonly)
 						{
 							Vis3.enabled = false;
-							MonoBehaviour[] activeBehaviours = FinalDM.ActiveBehaviours;
-							for (int j2 = 0; j2 < activeBehaviours.Length; j2++)
+							foreach (MonoBehaviour MB2 in FinalDM.ActiveBehaviours)
 							{
-								MonoBehaviour MB2 = activeBehaviours[j2];
 								MB2.enabled = false;
 							}
 						}
@@ -2246,10 +2141,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 							Vis3.enabled = true;
 							if (FinalDM.ActiveBehaviours != null)
 							{
-								MonoBehaviour[] activeBehaviours = FinalDM.ActiveBehaviours;
-								for (int j2 = 0; j2 < activeBehaviours.Length; j2++)
+								foreach (MonoBehaviour MB2 in FinalDM.ActiveBehaviours)
 								{
-									MonoBehaviour MB2 = activeBehaviours[j2];
 									MB2.enabled = true;
 								}
 							}
@@ -2260,7 +2153,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 		if (Single)
 		{
-			foreach (DisplayModeBase.AOEBake AB in AOEBakes)
+			foreach (AOEBake AB in AOEBakes)
 			{
                 AreaOfEffect Org = AB.Origin.GetComponent<AreaOfEffect>();
 				AreaOfEffect Trg = AB.Destination.GetComponent<AreaOfEffect>();
@@ -2319,17 +2212,12 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			string[] ActiveVariableSet2;
 			if (this.ActiveMode.SubModeOf != string.Empty && (this.SubModeName == "None" || this.SubModeName == "All"))
 			{
-				string[] BS2 = this.ActiveMode.Name.Split(new char[]
-				{
-					'-'
-				});
+				string[] BS2 = this.ActiveMode.Name.Split('-');
 				BS2[0] = BS2[0].Trim();
 				BS2[1] = BS2[1].Trim();
 				List<string> VarList4 = new List<string>();
-				DisplayModeInfo[] displayModes = this.DisplayModes;
-				for (int i = 0; i < displayModes.Length; i++)
+				foreach (DisplayModeInfo DM4 in this.DisplayModes)
 				{
-					DisplayModeInfo DM4 = displayModes[i];
 					if (!(DM4.SubModeOf != BS2[0]))
 					{
 						VarList4.Add(DM4.Name);
@@ -2386,7 +2274,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			ViewSpan = 1f;
 		}
-		List<DisplayModeBase.UpdateInfo> Bin = new List<DisplayModeBase.UpdateInfo>();
+		List<UpdateInfo> Bin = new List<UpdateInfo>();
 		if (this.ToUpdate.Count > 0)
 		{
 			int Total = this.ToUpdate.Count;
@@ -2419,7 +2307,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				{
 					sp = 0;
 				}
-				DisplayModeBase.UpdateInfo Inf = this.ToUpdate[sp];
+				UpdateInfo Inf = this.ToUpdate[sp];
 				float Value;
 				if (this.CustomSamplerEnabled)
 				{
@@ -2429,7 +2317,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				{
 					try
 					{
-						Value = (float)Inf.V[0].AsFloat;
+						Value = Inf.V[0].AsFloat;
 					}
 					catch
 					{
@@ -2643,7 +2531,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				this.LastUIUpdate = 0;
 			}
 		}
-		foreach (DisplayModeBase.UpdateInfo DMU in Bin)
+		foreach (UpdateInfo DMU in Bin)
 		{
 			this.ToUpdate.Remove(DMU);
 		}
@@ -2718,7 +2606,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 	}
 
-	private void Voxify(GameObject G, DisplayModeBase.UpdateInfo TI)
+	private void Voxify(GameObject G, UpdateInfo TI)
 	{
 		if ((1 << G.layer & this.OnlyVoxelAssetsOn.value) == 0)
 		{
@@ -2732,14 +2620,12 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			return;
 		}
-		DisplayModeBase.VoxDetails VD = new DisplayModeBase.VoxDetails();
+		VoxDetails VD = new VoxDetails();
 		Vector3 Min = new Vector3(99999f, 99999f, 99999f);
 		Vector3 Max = new Vector3(-99999f, -99999f, -99999f);
 		Renderer[] Children = G.GetComponentsInChildren<Renderer>();
-		Renderer[] array = Children;
-		for (int i = 0; i < array.Length; i++)
+		foreach (Renderer R in Children)
 		{
-            Renderer R = array[i];
 			if (R.gameObject.layer != 14)
 			{
 				if (R.enabled)
@@ -2764,17 +2650,12 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			{
 				if (this.SubModeName == "None" || this.SubModeName == "All")
 				{
-					string[] BS = this.ActiveMode.Name.Split(new char[]
-					{
-						'-'
-					});
+					string[] BS = this.ActiveMode.Name.Split('-');
 					BS[0] = BS[0].Trim();
 					BS[1] = BS[1].Trim();
 					List<string> VarList = new List<string>();
-					DisplayModeInfo[] displayModes = this.DisplayModes;
-					for (int i = 0; i < displayModes.Length; i++)
+					foreach (DisplayModeInfo DM in this.DisplayModes)
 					{
-                        DisplayModeInfo DM = displayModes[i];
 						if (!(DM.SubModeOf != BS[0]))
 						{
 							VarList.Add(DM.Name);
@@ -2794,25 +2675,21 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				this.ActiveVariableSet[0] = this.ActiveMode.Name;
 			}
 		}
-		List<DisplayModeBase.VoxMatch> VoxVars = new List<DisplayModeBase.VoxMatch>();
+		List<VoxMatch> VoxVars = new List<VoxMatch>();
 		if (!this.AlreadyVoxed.Contains(TI.V[0]))
 		{
-			VoxVars.Add(new DisplayModeBase.VoxMatch(TI.V[0]));
+			VoxVars.Add(new VoxMatch(TI.V[0]));
 		}
 		foreach (Renderer R2 in Children)
 		{
 			SharedVariable[] SV = R2.gameObject.GetComponents<SharedVariable>();
-			SharedVariable[] array2 = SV;
-			for (int j = 0; j < array2.Length; j++)
+			foreach (SharedVariable V in SV)
 			{
-				SharedVariable V = array2[j];
 				if (!(V == TI.V[0]))
 				{
 					bool OK = false;
-					string[] activeVariableSet = this.ActiveVariableSet;
-					for (int k = 0; k < activeVariableSet.Length; k++)
+					foreach (string V2 in this.ActiveVariableSet)
 					{
-						string V2 = activeVariableSet[k];
 						if (V2 == V.Name)
 						{
 							OK = true;
@@ -2823,7 +2700,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					{
 						if (!(V.GetType().Name == "DependentVariable"))
 						{
-							VoxVars.Add(new DisplayModeBase.VoxMatch(V));
+							VoxVars.Add(new VoxMatch(V));
 						}
 					}
 				}
@@ -2846,7 +2723,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			NewCube.GetComponent<Renderer>().material = TI.R[0].material;
 			NewCube.name = "Voxel";
 			NewCube.layer = G.layer;
-            DisplayModeBase.UpdateInfo DMU = new DisplayModeBase.UpdateInfo(NewCube.GetComponent<Renderer>(), VoxVars[0].Var);
+            UpdateInfo DMU = new UpdateInfo(NewCube.GetComponent<Renderer>(), VoxVars[0].Var);
 			DMU.SlidingScale = 0f;
 			DMU.VoxelFor = TI;
 			this.ToUpdate.Add(DMU);
@@ -2868,7 +2745,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					Sum += G.transform.InverseTransformPoint(R4.gameObject.transform.position);
 				}
 			}
-			Sum /= (float)VoxVars.Count;
+			Sum /= VoxVars.Count;
 			for (int l = 0; l < VoxVars.Count; l++)
 			{
 				Renderer R5 = VoxVars[l].Var.gameObject.GetComponent<Renderer>();
@@ -2893,7 +2770,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			float Seg = 1f;
 			if (Axis == 0)
 			{
-				Seg = (B.max.x - B.min.x) / (float)VoxVars.Count;
+				Seg = (B.max.x - B.min.x) / VoxVars.Count;
 				P.x = B.min.x;
 				Thickness.x = Seg;
 				NewSize = new Vector3(Seg, Size.y, Size.z);
@@ -2905,7 +2782,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if (Axis == 1)
 			{
-				Seg = (B.max.y - B.min.y) / (float)VoxVars.Count;
+				Seg = (B.max.y - B.min.y) / VoxVars.Count;
 				P.y = B.min.y;
 				Thickness.y = Seg;
 				NewSize = new Vector3(Size.x, Seg, Size.z);
@@ -2917,7 +2794,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if (Axis == 2)
 			{
-				Seg = (B.max.z - B.min.z) / (float)VoxVars.Count;
+				Seg = (B.max.z - B.min.z) / VoxVars.Count;
 				P.z = B.min.z;
 				Thickness.z = Seg;
 				NewSize = new Vector3(Size.x, Size.y, Seg);
@@ -2942,11 +2819,11 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				NewCube2.GetComponent<Renderer>().material = TI.R[0].material;
 				NewCube2.name = "Voxel" + O.ToString();
 				NewCube2.layer = G.layer;
-                DisplayModeBase.UpdateInfo DMU = new DisplayModeBase.UpdateInfo(NewCube2.GetComponent<Renderer>(), VoxVars[O].Var);
+                UpdateInfo DMU = new UpdateInfo(NewCube2.GetComponent<Renderer>(), VoxVars[O].Var);
                 DMU.SlidingScale = 0f;
                 DMU.VoxelFor = TI;
                 Renderer Other = VoxVars[O].Var.gameObject.GetComponent<Renderer>();
-				foreach (DisplayModeBase.UpdateInfo UX in this.ToUpdate)
+				foreach (UpdateInfo UX in this.ToUpdate)
 				{
 					if (UX.R.Length != 0)
 					{
@@ -2961,11 +2838,11 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				VD.Voxel = NewCube2;
 				VD.UI = DMU;
 				this.Voxels.Add(VD);
-				VD = new DisplayModeBase.VoxDetails();
+				VD = new VoxDetails();
 				VD.ActiveRenderers = null;
 			}
 		}
-		foreach (DisplayModeBase.VoxMatch VM in VoxVars)
+		foreach (VoxMatch VM in VoxVars)
 		{
 			this.AlreadyVoxed.Add(VM.Var);
 		}
@@ -2975,7 +2852,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 	{
 		Debug.Log("Disabling Voxel Mode");
 		this.LastConverted = null;
-		foreach (DisplayModeBase.VoxDetails VD in this.Voxels)
+		foreach (VoxDetails VD in this.Voxels)
 		{
 			VD.Remove(this);
 		}
@@ -3005,7 +2882,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			if (this.OtherObjects == null)
 			{
-				this.OtherObjects = new List<DisplayModeBase.OtherObject>();
+				this.OtherObjects = new List<OtherObject>();
 			}
 			else
 			{
@@ -3022,10 +2899,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 		Camera MainCam = Camera.main;
 		GameObject[] objectList = (GameObject[])UnityEngine.Object.FindObjectsOfType(typeof(GameObject));
-		GameObject[] array = objectList;
-		for (int i = 0; i < array.Length; i++)
+		foreach (GameObject GO in objectList)
 		{
-			GameObject GO = array[i];
 			if (!(GO == MainCam))
 			{
 				if (GO.layer != this.OtherMask)
@@ -3034,7 +2909,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					if (MR != null)
 					{
 						ShaderHistory.AssignMaterial(MR.gameObject, M, this, false, 40, false, true);
-						this.OtherObjects.Add(new DisplayModeBase.OtherObject(GO));
+						this.OtherObjects.Add(new OtherObject(GO));
 					}
 				}
 			}
@@ -3049,7 +2924,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 	public void BumpAlpha(float Alpha)
 	{
 		Color D = new Color(0.5f, 0.5f, 0.5f, Alpha);
-		foreach (DisplayModeBase.OtherObject OO in this.OtherObjects)
+		foreach (OtherObject OO in this.OtherObjects)
 		{
 			for (int Pos = 0; Pos < OO.GO.GetComponent<Renderer>().materials.Length; Pos++)
 			{
@@ -3073,7 +2948,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			return;
 		}
-		foreach (DisplayModeBase.OtherObject OO in this.OtherObjects)
+		foreach (OtherObject OO in this.OtherObjects)
 		{
 			try
 			{
@@ -3122,7 +2997,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 	private void LateUpdate()
 	{
 		ScaleDetails ds = UIScaling.ScaleDetail();
-		Rect Box = new Rect(0f, 0f, (float)Screen.width, 30f * ds.Scaling);
+		Rect Box = new Rect(0f, 0f, Screen.width, 30f * ds.Scaling);
 		ControlSystem.BlockoutRect(Box);
 	}
 
@@ -3162,7 +3037,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 
 		public DisplayComplexData CD;
 
-		public DisplayModeBase.UpdateInfo VoxelFor;
+		public UpdateInfo VoxelFor;
 
 		public AreaOfEffect AoE;
 
@@ -3250,7 +3125,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 
 		public List<Renderer> ActiveRenderers = new List<Renderer>();
 
-		public DisplayModeBase.UpdateInfo UI;
+		public UpdateInfo UI;
 
 		public Bounds Bnds = default(Bounds);
 
@@ -3319,7 +3194,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		}
 	}
 
-	private class VoxMatch : IComparable<DisplayModeBase.VoxMatch>
+	private class VoxMatch : IComparable<VoxMatch>
 	{
 		public SharedVariable Var;
 
@@ -3330,7 +3205,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			this.Var = V;
 		}
 
-		public int CompareTo(DisplayModeBase.VoxMatch other)
+		public int CompareTo(VoxMatch other)
 		{
 			return this.Distance.CompareTo(other.Distance);
 		}
