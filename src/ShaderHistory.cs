@@ -231,10 +231,10 @@ public class ShaderHistory : MonoBehaviour {
 		MeshRenderer MR = G.GetComponent<MeshRenderer>();
 		if(MR == null) return;
 		if(OSH.History.Count == 0) {
-			ShaderHistoryItem SHI1 = new ShaderHistoryItem(null, MR);
-			SHI1.Priority = -999;
-			SHI1.Shared = true;
-			OSH.History.Add(SHI1);
+			ShaderHistoryItem BaseSHI = new ShaderHistoryItem(null, MR);
+			BaseSHI.Priority = -999;
+			BaseSHI.Shared = true;
+			OSH.History.Add(BaseSHI);
 		}
 
 		bool IsNew = false;
@@ -271,10 +271,10 @@ public class ShaderHistory : MonoBehaviour {
 		MeshRenderer MR = G.GetComponent<MeshRenderer>();
 		if(MR == null) return;
 		if(OSH.History.Count == 0) {
-			ShaderHistoryItem SHI1 = new ShaderHistoryItem(null, MR);
-			SHI1.Priority = -999;
-			SHI1.Shared = true;
-			OSH.History.Add(SHI1);
+			ShaderHistoryItem BaseSHI = new ShaderHistoryItem(null, MR);
+			BaseSHI.Priority = -999;
+			BaseSHI.Shared = true;
+			OSH.History.Add(BaseSHI);
 		}
 
 		bool IsNew = false;
@@ -313,10 +313,10 @@ public class ShaderHistory : MonoBehaviour {
 		MeshRenderer MR = G.GetComponent<MeshRenderer>();
 		if(MR == null) return;
 		if(OSH.History.Count == 0) {
-			ShaderHistoryItem SHI1 = new ShaderHistoryItem(null, MR);
-			SHI1.Priority = -999;
-			SHI1.Shared = true;
-			OSH.History.Add(SHI1);
+			ShaderHistoryItem BaseSHI = new ShaderHistoryItem(null, MR);
+			BaseSHI.Priority = -999;
+			BaseSHI.Shared = true;
+			OSH.History.Add(BaseSHI);
 		}
 
 		bool IsNew = false;
@@ -343,9 +343,9 @@ public class ShaderHistory : MonoBehaviour {
 			OSH.History.Add(NewSHI);
 
 		}
-		Collider HCR = G.GetComponent<Collider>();
-		if(HCR != null) {
-			HCR.enabled = false;
+		Collider ObjectCollider = G.GetComponent<Collider>();
+		if(ObjectCollider != null) {
+			ObjectCollider.enabled = false;
 		}
 		OSH.History.Sort();
 		ReapplyShader(G);
@@ -361,17 +361,17 @@ public class ShaderHistory : MonoBehaviour {
 
 
 		//should only happen once, hopfully...
-		Collider HCR = G.GetComponent<Collider>();
-		if(HCR != null) {
-			HCR.enabled = true;
+		Collider ObjectCollider = G.GetComponent<Collider>();
+		if(ObjectCollider != null) {
+			ObjectCollider.enabled = true;
 		}
 		MeshRenderer MR = G.GetComponent<MeshRenderer>();
 		if(MR == null) return;
 		if(OSH.History.Count == 0) {
-			ShaderHistoryItem SHI1 = new ShaderHistoryItem(null, MR);
-			SHI1.Priority = -999;
-			SHI1.Shared = true;
-			OSH.History.Add(SHI1);
+			ShaderHistoryItem BaseSHI = new ShaderHistoryItem(null, MR);
+			BaseSHI.Priority = -999;
+			BaseSHI.Shared = true;
+			OSH.History.Add(BaseSHI);
 		}
 
 		//all we have to do is remove the record of the show, all assignments at lower priority
@@ -412,34 +412,34 @@ public class ShaderHistory : MonoBehaviour {
 				OSH.History.RemoveAt(ActiveRecord);
 			}
 			MR.enabled = true;
-			Collider XollidableBlocks = MR.gameObject.GetComponent<Collider>();
-			if(XollidableBlocks != null) {
-				XollidableBlocks.enabled = true;
+			Collider RendererCollider = MR.gameObject.GetComponent<Collider>();
+			if(RendererCollider != null) {
+				RendererCollider.enabled = true;
 			}
 		} else {
-			ShaderHistoryItem SHInew = null;
+			ShaderHistoryItem ShowSHI = null;
 			if(ActiveRecord != -1) {
-				SHInew = OSH.History[ActiveRecord];
-				SHInew.Priority = Priority;
+				ShowSHI = OSH.History[ActiveRecord];
+				ShowSHI.Priority = Priority;
 			} else {
-				SHInew = new ShaderHistoryItem(Origin);
-				SHInew.Priority = Priority;
-				SHInew.Class = ShaderHistoryItem.ShaderHistoryType.show;
-				OSH.History.Add(SHInew);
+				ShowSHI = new ShaderHistoryItem(Origin);
+				ShowSHI.Priority = Priority;
+				ShowSHI.Class = ShaderHistoryItem.ShaderHistoryType.show;
+				OSH.History.Add(ShowSHI);
 			}
 			OSH.History.Sort();
 
 			if(FoundLevel == -1000 || FoundLevel < Priority) {
 				MR.enabled = true;
-				Collider FollidableBlocks = MR.gameObject.GetComponent<Collider>();
-				if(FollidableBlocks != null) {
-					FollidableBlocks.enabled = true;
+				Collider RendererCollider = MR.gameObject.GetComponent<Collider>();
+				if(RendererCollider != null) {
+					RendererCollider.enabled = true;
 				}
 			} else if(FoundLevel >= Priority) {
 				MR.enabled = false;
-				Collider XollidableBlocks = MR.gameObject.GetComponent<Collider>();
-				if(XollidableBlocks != null) {
-					XollidableBlocks.enabled = false;
+				Collider RendererCollider = MR.gameObject.GetComponent<Collider>();
+				if(RendererCollider != null) {
+					RendererCollider.enabled = false;
 				}
 			}
 		}
@@ -459,10 +459,10 @@ public class ShaderHistory : MonoBehaviour {
 		MeshRenderer MR = G.GetComponent<MeshRenderer>();
 		if(MR == null) return;
 		if(OSH.History.Count == 0) {
-			ShaderHistoryItem SHI1 = new ShaderHistoryItem(null, MR);
-			SHI1.Priority = -999;
-			SHI1.Shared = true;
-			OSH.History.Add(SHI1);
+			ShaderHistoryItem BaseSHI = new ShaderHistoryItem(null, MR);
+			BaseSHI.Priority = -999;
+			BaseSHI.Shared = true;
+			OSH.History.Add(BaseSHI);
 		}
 		Color C = Color.white;
 		if(M.HasProperty("_Color")) {
@@ -634,26 +634,26 @@ public class ShaderHistory : MonoBehaviour {
 
 				}
 			}
-			string Xlpha = "_Color";
+			string ColourProperty = "_Color";
 			Color C = Color.white;
 
 
 
 			bool HasAlpha = true;
 			//check for psuedo alpha...
-			if(!MR.materials[0].HasProperty(Xlpha)) {
-				Xlpha = "_TintColor";
-				if(!MR.materials[0].HasProperty(Xlpha)) {
+			if(!MR.materials[0].HasProperty(ColourProperty)) {
+				ColourProperty = "_TintColor";
+				if(!MR.materials[0].HasProperty(ColourProperty)) {
 					HasAlpha = false;
 				}
 			}
 			//update actual color of the shader IF it's different (stustisians don't have this problem so it'll get it right
 			//for braed members as well
 			if(HasAlpha) {
-				C = MR.materials[0].GetColor(Xlpha);
+				C = MR.materials[0].GetColor(ColourProperty);
 				if(C != TintVal) {
 					foreach(Material Mt in MR.materials) {
-						Mt.SetColor(Xlpha, TintVal);
+						Mt.SetColor(ColourProperty, TintVal);
 					}
 				}
 			}
@@ -678,40 +678,40 @@ public class ShaderHistory : MonoBehaviour {
 
 				}
 			}
-			string Xlpha = "_Color";
+			string ColourProperty = "_Color";
 			Color C = Color.white;
 
 
 
 			bool HasAlpha = true;
 			//check for psuedo alpha...
-			if(!MR.sharedMaterials[0].HasProperty(Xlpha)) {
-				Xlpha = "_TintColor";
-				if(!MR.sharedMaterials[0].HasProperty(Xlpha)) {
+			if(!MR.sharedMaterials[0].HasProperty(ColourProperty)) {
+				ColourProperty = "_TintColor";
+				if(!MR.sharedMaterials[0].HasProperty(ColourProperty)) {
 					HasAlpha = false;
 				}
 			}
 			//update actual color of the shader IF it's different (stustisians don't have this problem so it'll get it right
 			//for braed members as well
 			if(HasAlpha) {
-				C = MR.sharedMaterials[0].GetColor(Xlpha);
+				C = MR.sharedMaterials[0].GetColor(ColourProperty);
 				if(C != TintVal) {
 					foreach(Material Mt in MR.sharedMaterials) {
-						Mt.SetColor(Xlpha, TintVal);
+						Mt.SetColor(ColourProperty, TintVal);
 					}
 				}
 			}
 		}
 
-		Collider Qollider = G.GetComponent<Collider>();
-		if(Qollider != null) {
+		Collider ObjectCollider = G.GetComponent<Collider>();
+		if(ObjectCollider != null) {
 		    if(!ShowMe) {
-		        Qollider.enabled = false;
+		        ObjectCollider.enabled = false;
 		    } else {
 		        if(NewSHI.Collidable) {
-		            Qollider.enabled = true;
+		            ObjectCollider.enabled = true;
 		        } else {
-		            Qollider.enabled = false;
+		            ObjectCollider.enabled = false;
 		        }
 		    }
 		}

@@ -25,10 +25,10 @@ public class SamplerExpression {
 			CurrentFrag=Fragments[i];
 			Working=0f;
 			switch(CurrentFrag.Class) {
-			case SamplerExpression.Fragment.FragType.variable:
+			case Fragment.FragType.variable:
 				Working=CurrentFrag.Var.AsFloat;
 				break;
-			case SamplerExpression.Fragment.FragType.constant:
+			case Fragment.FragType.constant:
 				Working=CurrentFrag.Value;
 				break;
 			default:
@@ -36,19 +36,19 @@ public class SamplerExpression {
 				continue;
 			}
 			switch(LastOp) {
-			case SamplerExpression.Fragment.FragType.variable:
+			case Fragment.FragType.variable:
 				Total=Working;
 				break;
-			case SamplerExpression.Fragment.FragType.plus:
+			case Fragment.FragType.plus:
 				Total+=Working;
 				break;
-			case SamplerExpression.Fragment.FragType.minus:
+			case Fragment.FragType.minus:
 				Total-=Working;
 				break;
-			case SamplerExpression.Fragment.FragType.times:
+			case Fragment.FragType.times:
 				Total*=Working;
 				break;
-			case SamplerExpression.Fragment.FragType.div:
+			case Fragment.FragType.div:
 				Total/=Working;
 				break;
 			}

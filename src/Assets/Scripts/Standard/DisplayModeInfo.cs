@@ -4,7 +4,7 @@ using UnityEngine;
 [Serializable]
 public class DisplayModeInfo:IComparable <DisplayModeInfo> {
 	
-	public UnityEngine.Texture2D Logo;
+	public Texture2D Logo;
 	
 	public enum TextureSlide {none,xaxis,yaxis}
 	public enum OverlayMode {none,scale}
@@ -14,24 +14,24 @@ public class DisplayModeInfo:IComparable <DisplayModeInfo> {
 	public string Name=string.Empty;
 	public string Title=string.Empty;
 	
-	public UnityEngine.Material VariableMaterial;
-	public UnityEngine.Material VariableMaterialUV2;
-	public UnityEngine.Material DifferentialMaterial;
+	public Material VariableMaterial;
+	public Material VariableMaterialUV2;
+	public Material DifferentialMaterial;
 	
 	public string SubModeOf=string.Empty;
 	
 	public bool ReplaceOthers=true;
-	public UnityEngine.KeyCode Hotkey=KeyCode.Alpha0;
+	public KeyCode Hotkey=KeyCode.Alpha0;
 		
-	public UnityEngine.Texture2D ScaleImage;
-	public UnityEngine.Texture2D DifferentialScaleImage;
+	public Texture2D ScaleImage;
+	public Texture2D DifferentialScaleImage;
 		
 	public TextureSlide Slide;
 	public float SlideScale=0.01f;
 	public OverlayMode Overlay;
 		
 	public ViewStyle Style=ViewStyle.plain;
-	public UnityEngine.Vector2 DefaultRange=new UnityEngine.Vector2(0f,100f);
+	public Vector2 DefaultRange=new Vector2(0f,100f);
 	public RangeType RangeStyle=RangeType.zeroup;
 	public string[] SubModes;
 	
