@@ -237,8 +237,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 	private int CompareXmlNodes(XmlNode A, XmlNode B)
 	{
-		string AT = ((XmlNode)A.Attributes ["type"]).Value;
-		string BT = ((XmlNode)B.Attributes ["type"]).Value;
+		string AT = A.Attributes["type"].Value;
+		string BT = B.Attributes["type"].Value;
 
 		if (AT == "FETCHPAGE") {
 			AT = "Z" + AT;
@@ -413,7 +413,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 		foreach (XmlNode np in Doc) {
 			if (np.Name == "properties") {
 				foreach (XmlNode nd in np.ChildNodes) {
-					XmlNode inode = ((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("type");
+					XmlNode inode = nd.Attributes.GetNamedItem ("type");
 					if (inode != null) {
 						if (inode.Value == "LOCATION") {
 							LocationType = "POSITION";
@@ -426,7 +426,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 			}
 			if (np.Name == "alerts") {
 				foreach (XmlNode nd in np) {
-					if (((XmlNode)nd.Attributes ["status"]).Value == "1") {
+					if (nd.Attributes["status"].Value == "1") {
 						Lst.InAlert = true;
 						break;
 					}
@@ -505,8 +505,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
 			if (nd.Name == "properties") {
 				foreach (XmlNode item in nd.ChildNodes) {
 					if (item.Attributes != null) {
-						string LabelName = ((XmlNamedNodeMap)item.Attributes).GetNamedItem ("name").Value;
-						XmlNode AttributeType = ((XmlNamedNodeMap)item.Attributes).GetNamedItem ("type");
+						string LabelName = item.Attributes.GetNamedItem ("name").Value;
+						XmlNode AttributeType = item.Attributes.GetNamedItem ("type");
 
 						if (AttributeType != null) {
 							if (AttributeType.Value == "TAG" || LabelName == "Equipment Tag") {
@@ -634,7 +634,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					UB.URL = URL;
 					UB.UseSSO = UseSSO;
 					dt = FN.GetComponent<Text> ();
-					dt.text = ((XmlNode)URLNode.Attributes ["name"]).Value;
+					dt.text = URLNode.Attributes["name"].Value;
 					UB = FN.GetComponent<URLButton> ();
 					UB.URL = URL;
 					UB.UseSSO = UseSSO;
@@ -738,10 +738,10 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					SectionHeader.transform.localRotation = Quaternion.identity;
 					SectionHeader.transform.localScale = new Vector3 (1, 1, 1);
 					SectionHeader.transform.localPosition = new Vector3 (-10, rh-5, 0);
-					SectionHeader.name = ((XmlNode)RelSection.Attributes ["name"]).Value;
+					SectionHeader.name = RelSection.Attributes["name"].Value;
 					SectionHeader.SetActive(true);
 
-					string sheadname=((XmlNode)RelSection.Attributes ["name"]).Value;
+					string sheadname=RelSection.Attributes["name"].Value;
 					GetTemplateObject(SectionHeader,"Text").GetComponent<Text>().text=sheadname;
 
 					rh -= 35f;
@@ -750,7 +750,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 					while (true) {
 						foreach (XmlNode RelItem in RelSection.ChildNodes) {
-							string direction=((XmlNode)RelItem.Attributes["direction"]).Value;
+							string direction=RelItem.Attributes["direction"].Value;
 
 							if (Switcher && direction!="upstream") {
 								continue;
@@ -767,17 +767,17 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							NewProp.SetActive(true);
 
 							GameObject Btn=GetTemplateObject(NewProp,"Button");
-							string id=((XmlNode)RelItem.Attributes["id"]).Value;
+							string id=RelItem.Attributes["id"].Value;
 							int IntID = -1;
 							try{IntID = int.Parse (id);}catch{};
 							Btn.GetComponent<SearchRelatedAsset>().ARDIID=IntID;
 
-							string AssetName=((XmlNode)RelItem.Attributes["name"]).Value;
+							string AssetName=RelItem.Attributes["name"].Value;
 
 							if (direction=="upstream") {
-								sheadname="This is " + ((XmlNode)RelSection.Attributes ["upname"]).Value;
+								sheadname="This is " + RelSection.Attributes["upname"].Value;
 							} else {
-								sheadname="This " + ((XmlNode)RelSection.Attributes ["downname"]).Value;
+								sheadname="This " + RelSection.Attributes["downname"].Value;
 							}
 
 							GetTemplateObject(NewProp,"RelDesc").GetComponent<Text>().text=sheadname;
@@ -891,7 +891,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 				return c;
 			}
 
-			c = ((XmlNode)Nd.Attributes ["type"]).Value.CompareTo (((XmlNode)other.Nd.Attributes ["type"]).Value);
+			c = Nd.Attributes["type"].Value.CompareTo (other.Nd.Attributes["type"].Value);
 			if (c != 0) {
 				return c;
 			}
@@ -953,8 +953,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					if (nd.Attributes != null) {
 
 						try {
-							string LabelName = ((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("name").Value;
-							XmlNode AttributeType = ((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("type");
+							string LabelName = nd.Attributes.GetNamedItem ("name").Value;
+							XmlNode AttributeType = nd.Attributes.GetNamedItem ("type");
 							if (AttributeType != null) {
 								if (Templts.ContainsKey (AttributeType.Value)) {
 									ctProps++;
@@ -1044,7 +1044,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 				nSecd = np;
 				foreach (XmlNode nd in np.ChildNodes) {
 					if (nd.Attributes != null) {
-						XmlNode AttributeType = ((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("type");
+						XmlNode AttributeType = nd.Attributes.GetNamedItem ("type");
 						if (AttributeType != null) {
 							if (Templts.ContainsKey (AttributeType.Value)) {
 								ctProps++;
@@ -1083,9 +1083,9 @@ public class AR2DElement : MonoBehaviour, IAR2D
 			foreach (XmlNode check in Doc) {
 				if (check.Name == "relationships") {
 					foreach (XmlNode RelSect in check.ChildNodes) {
-						if (((XmlNode)RelSect.Attributes ["name"]).Value == "Location") {
+						if (RelSect.Attributes["name"].Value == "Location") {
 							foreach (XmlNode RelItem in RelSect.ChildNodes) {
-								if (((XmlNode)RelItem.Attributes ["direction"]).Value == "downstream") {
+								if (RelItem.Attributes["direction"].Value == "downstream") {
 									ShowRels (B, Marker, ID, Name, Desc, Doc);
 									return;
 								}
@@ -1151,38 +1151,38 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 			List<MeasurementPoint> RawPoints = new List<MeasurementPoint> ();
 
-			XmlNode booyah = nProps;
+			XmlNode PropsNode = nProps;
 
-			foreach (XmlNode nd in booyah.ChildNodes) {
+			foreach (XmlNode nd in PropsNode.ChildNodes) {
 				if (nd.Attributes == null) {
 					continue;
 				}
 
-				XmlNode ZATT = ((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("type");
+				XmlNode TypeAttribute = nd.Attributes.GetNamedItem ("type");
 				
-				if (ZATT==null) continue;
+				if (TypeAttribute==null) continue;
 				
 				string prgx = string.Empty;
 				
-				XmlNode prg=((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("group");
+				XmlNode prg=nd.Attributes.GetNamedItem ("group");
 				if (prg!=null) {
 					prgx=prg.Value;
 				}
 
-					string st = ZATT.Value;
+					string st = TypeAttribute.Value;
 
-					if (ZATT != null && Templts.ContainsKey (st)) {
-						if (ZATT.Value == "TAG") {
+					if (TypeAttribute != null && Templts.ContainsKey (st)) {
+						if (TypeAttribute.Value == "TAG") {
 							continue;
 						}
 
-						if (ZATT.Value == "MEASUREMENT" || ZATT.Value == "STATUS" || ZATT.Value == "STATE" || ZATT.Value == "ENUM" || ZATT.Value == "LOOKUP") {
+						if (TypeAttribute.Value == "MEASUREMENT" || TypeAttribute.Value == "STATUS" || TypeAttribute.Value == "STATE" || TypeAttribute.Value == "ENUM" || TypeAttribute.Value == "LOOKUP") {
 							MeasurementPoint MP=new MeasurementPoint();
 							MP.Nd=nd;
-							MP.Name=((XmlNode)nd.Attributes ["name"]).Value;
-							MP.Source=int.Parse(((XmlNode)nd.Attributes ["source"]).Value);
+							MP.Name=nd.Attributes["name"].Value;
+							MP.Source=int.Parse(nd.Attributes["source"].Value);
 							MP.Group=prgx;
-							MP.Classify(((XmlNode)nd.Attributes ["class"]).Value);
+							MP.Classify(nd.Attributes["class"].Value);
 							if (MP.Cls==MeasurementPoint.Classification.local) {
 								MP.Source=ID;
 							}
@@ -1225,33 +1225,33 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					Alert.transform.localRotation = Quaternion.identity;
 					Alert.transform.localScale = new Vector3 (1, 1, 1);
 					Alert.transform.localPosition = new Vector3 (0, rh, 0);
-					Alert.name = "Alert " + ((XmlNode)nda.Attributes ["id"]).Value;
+					Alert.name = "Alert " + nda.Attributes["id"].Value;
 					vm.AddElement(Alert);
 					Grp.AddChild(Alert);
 					
 					string qd=string.Empty;
 					string UnderID=ID.ToString();
 
-					XmlNode iode=((XmlNamedNodeMap)nda.Attributes).GetNamedItem ("asset");
+					XmlNode iode=nda.Attributes.GetNamedItem ("asset");
 					if (iode!=null) {
 						UnderID=iode.Value;
 						qd=qd + "-" + iode.Value;
 					}
 
-					if (((XmlNode)nda.Attributes ["status"]).Value != "0") {
+					if (nda.Attributes["status"].Value != "0") {
 						Alert.SetActive(true);
 					}
 
 					GameObject FN2=GetTemplateObject(Alert,"FieldName");
 					Text dt2=FN2.GetComponent<Text>();
-					dt2.text=CleanPropName(((XmlNode)nda.Attributes ["name"]).Value);
+					dt2.text=CleanPropName(nda.Attributes["name"].Value);
 
 					GameObject OGs =GetTemplateObject(Alert,"Origin");
 
 					if (iode!=null) {
-						string lsd = ((XmlNode)nda.Attributes ["assetern"]).Value;
+						string lsd = nda.Attributes["assetern"].Value;
 						if (lsd == string.Empty) {
-							lsd=((XmlNode)nda.Attributes ["assetname"]).Value;
+							lsd=nda.Attributes["assetname"].Value;
 						}
 
 						OGs.GetComponent<Text>().text = lsd;
@@ -1266,7 +1266,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					Srv = DataCore.GetCore ().GetComponent<ARDIServer> ();
 					FN2=GetTemplateObject(Alert,"URLButton");
 					URLButton UB=FN2.GetComponent<URLButton>();
-					UB.URL="http://" + Srv.WebURL + "/alert/" + ((XmlNode)nda.Attributes ["id"]).Value;
+					UB.URL="http://" + Srv.WebURL + "/alert/" + nda.Attributes["id"].Value;
 					UB.UseSSO=true;
 
 					if (fnd) {
@@ -1275,7 +1275,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					}
 
 					SharedVariable Var = B.AddComponent<SharedVariable> ();
-					Var.Name = ((XmlNode)nda.Attributes ["name"]).Value+qd;
+					Var.Name = nda.Attributes["name"].Value+qd;
 					Var.Value = "0";
 					Var.Format = "{0}";
 					Var.Minimum = 0;
@@ -1283,20 +1283,20 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 					Lst.AddAlarmProperty (Var);
 
-					string qff = UnderID + ":-1:" + ((XmlNode)nda.Attributes ["id"]).Value;
+					string qff = UnderID + ":-1:" + nda.Attributes["id"].Value;
 
 					try {
 						VariableNames.Add (qff, Var);
 					} catch {
 					}
 					
-					if (((XmlNode)nda.Attributes ["status"]).Value == "1") {
+					if (nda.Attributes["status"].Value == "1") {
 						Alert.GetComponent<Animator>().SetBool("Active",true);
 						Alert.GetComponent<Animator>().SetBool("Unknown",false);
 						Var.Value = "1";
 					}
 
-					if (((XmlNode)nda.Attributes ["status"]).Value == "^") {
+					if (nda.Attributes["status"].Value == "^") {
 						Alert.GetComponent<Animator>().SetBool("Unknown",true);
 						Alert.GetComponent<Animator>().SetBool("Active",true);
 						Var.Value = "1";
@@ -1320,14 +1320,14 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 			foreach (MeasurementPoint ms in RawPoints) {
 				XmlNode MeasurementNode = ms.Nd;
-				XmlNode ZATT=((XmlNamedNodeMap)MeasurementNode.Attributes).GetNamedItem ("type");
-				string cl=((XmlNode)MeasurementNode.Attributes ["class"]).Value;
+				XmlNode TypeAttribute=MeasurementNode.Attributes.GetNamedItem ("type");
+				string cl=MeasurementNode.Attributes["class"].Value;
 				if (cl=="overridden") {
 					cl="local";
 				}
 
-				string cll = ((XmlNode)MeasurementNode.Attributes ["class"]).Value;
-				string sid = ((XmlNode)MeasurementNode.Attributes ["source"]).Value;
+				string cll = MeasurementNode.Attributes["class"].Value;
+				string sid = MeasurementNode.Attributes["source"].Value;
 				if (cll == "template") {
 					sid = ID.ToString();
 				}
@@ -1340,7 +1340,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					SectionHeader.transform.localRotation = Quaternion.identity;
 					SectionHeader.transform.localScale = new Vector3 (1, 1, 1);
 					SectionHeader.transform.localPosition = new Vector3 (-10, rh, 0);
-					SectionHeader.name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+					SectionHeader.name = MeasurementNode.Attributes["name"].Value;
 					vm.AddElement (SectionHeader);
 					SectionHeader.SetActive(true);
 					SectionHeader.GetComponentInChildren<Text>().text="Additional Properties";
@@ -1370,7 +1370,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					SectionHeader.transform.localRotation = Quaternion.identity;
 					SectionHeader.transform.localScale = new Vector3 (1, 1, 1);
 					SectionHeader.transform.localPosition = new Vector3 (-10, rh, 0);
-					SectionHeader.name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+					SectionHeader.name = MeasurementNode.Attributes["name"].Value;
 
 					vm.AddElement(SectionHeader);
 
@@ -1386,22 +1386,22 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						if (int.Parse(sid)==ID) {
 							sheadname="Measured Here";
 						} else {
-							sheadname="From " + ((XmlNode)MeasurementNode.Attributes ["sourcename"]).Value;
+							sheadname="From " + MeasurementNode.Attributes["sourcename"].Value;
 						}
 					} else {
-						sheadname="From " + ((XmlNode)MeasurementNode.Attributes ["sourcename"]).Value;
+						sheadname="From " + MeasurementNode.Attributes["sourcename"].Value;
 					}
 					GetTemplateObject(SectionHeader,"Text").GetComponent<Text>().text = sheadname;
 					
 					rh -= 35f;
 				}
 				
-				GameObject NewProp=GameObject.Instantiate(Templts [ZATT.Value]);
+				GameObject NewProp=GameObject.Instantiate(Templts [TypeAttribute.Value]);
 				NewProp.transform.SetParent(od.transform);
 				NewProp.transform.localRotation = Quaternion.identity;
 				NewProp.transform.localScale = new Vector3 (1, 1, 1);
 				NewProp.transform.localPosition = new Vector3 (0, rh, 0);
-				NewProp.name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+				NewProp.name = MeasurementNode.Attributes["name"].Value;
 				vm.AddElement (NewProp);
 
 				if (Grp!=null) {
@@ -1411,12 +1411,12 @@ public class AR2DElement : MonoBehaviour, IAR2D
 				}
 
 				string Quality = "good";
-				try{Quality = ((XmlNode)MeasurementNode.Attributes ["quality"]).Value;}catch{};
+				try{Quality = MeasurementNode.Attributes["quality"].Value;}catch{};
 
-				string pname = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
-				try{POb.Add(new PropertyObject( int.Parse( ((XmlNode)MeasurementNode.Attributes ["id"]).Value), pname, ZATT.Value, NewProp));}catch{};
+				string pname = MeasurementNode.Attributes["name"].Value;
+				try{POb.Add(new PropertyObject( int.Parse( MeasurementNode.Attributes["id"].Value), pname, TypeAttribute.Value, NewProp));}catch{};
 
-				if (ZATT.Value == "MEASUREMENT") {
+				if (TypeAttribute.Value == "MEASUREMENT") {
 					if (Quality == "isolated") {
 						GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName (pname);
 						Text TU = GetTemplateObject (NewProp, "Value").GetComponent<Text> ();
@@ -1465,11 +1465,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					}
 					
 					XmlNode valpath = GetXmlNode (MeasurementNode, "measurement");
-					XmlNode vanode = ((XmlNamedNodeMap)valpath.Attributes).GetNamedItem ("node");
+					XmlNode vanode = valpath.Attributes.GetNamedItem ("node");
 
 					GameObject TrendBuild = GetTemplateObject (NewProp, "InfoButton");
 					URLButton UBtn = TrendBuild.GetComponent<URLButton> ();
-					UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + ((XmlNode)MeasurementNode.Attributes ["source"]).Value + "/" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value;
+					UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + MeasurementNode.Attributes["source"].Value + "/" + MeasurementNode.Attributes["id"].Value;
 					UBtn.UseSSO = true;
 
 					TrendBuild.SetActive (false);
@@ -1479,7 +1479,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 					if (vanode != null) {
 						SharedVariable Var = B.AddComponent<SharedVariable> ();
-						Var.Name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+						Var.Name = MeasurementNode.Attributes["name"].Value;
 						Var.Value = unval;
 						Var.Format = fmt;
 						try {
@@ -1499,7 +1499,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						TUR.ToUpdate = TF;
 
 						try {
-							string qff = ((XmlNode)MeasurementNode.Attributes ["source"]).Value + ":" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value + ":" + vanode.Value;
+							string qff = MeasurementNode.Attributes["source"].Value + ":" + MeasurementNode.Attributes["id"].Value + ":" + vanode.Value;
 							VariableNames.Add (qff, Var);
 
 							PinThis pn = PinB.GetComponent<PinThis> ();
@@ -1518,7 +1518,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					rh -= NewProp.GetComponent<RectTransform> ().rect.height + 5f;
 				}
 				
-				if (ZATT.Value == "STATUS") {
+				if (TypeAttribute.Value == "STATUS") {
 					string unval = GetXml (MeasurementNode, "state");
 					string unoff = GetXml (MeasurementNode, "off");
 					string unon = GetXml (MeasurementNode, "on");
@@ -1536,11 +1536,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					}
 					
 					XmlNode valpath = GetXmlNode (MeasurementNode, "state");
-					XmlNode vanode = ((XmlNamedNodeMap)valpath.Attributes).GetNamedItem ("node");
+					XmlNode vanode = valpath.Attributes.GetNamedItem ("node");
 					
 					if (vanode != null) {
 						SharedVariable Var = B.AddComponent<SharedVariable> ();
-						Var.Name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+						Var.Name = MeasurementNode.Attributes["name"].Value;
 						Var.Value = innerVal;
 						Var.Format = "|0=" + unoff + "|1=" + unon;
 						try {
@@ -1559,7 +1559,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 						GameObject TrendBuild = GetTemplateObject (NewProp, "BGImage");
 						URLButton UBtn = TrendBuild.GetComponent<URLButton> ();
-						UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + ((XmlNode)MeasurementNode.Attributes ["source"]).Value + "/" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value;
+						UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + MeasurementNode.Attributes["source"].Value + "/" + MeasurementNode.Attributes["id"].Value;
 						UBtn.UseSSO = true;
 
 						TextUIBoolResponse TUR = NewProp.gameObject.AddComponent<TextUIBoolResponse> ();
@@ -1574,7 +1574,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 						try{
 							PropertyDisplay pd=DataCore.GetCore().GetComponent<PropertyDisplay>();
-							int tid=int.Parse(((XmlNode)MeasurementNode.Attributes ["id"]).Value);
+							int tid=int.Parse(MeasurementNode.Attributes["id"].Value);
 
 							foreach (PropertyDisplay.Digital Checker in pd.Digitals) {
 								if (Checker.ID==tid) {
@@ -1592,7 +1592,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						Spr.VarName=B.name + "." + Var.Name;
 
 						try {
-							string qff = ((XmlNode)MeasurementNode.Attributes ["source"]).Value + ":" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value + ":" + vanode.Value;
+							string qff = MeasurementNode.Attributes["source"].Value + ":" + MeasurementNode.Attributes["id"].Value + ":" + vanode.Value;
 							VariableNames.Add (qff, Var);
 							DontAnimate.Add(qff);
 
@@ -1610,7 +1610,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					rh -= NewProp.GetComponent<RectTransform> ().rect.height + 25f;
 				}
 				
-				if (ZATT.Value == "STATE") {
+				if (TypeAttribute.Value == "STATE") {
 					string unval = GetXml (MeasurementNode, "text");
 					GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName (pname);
 					Text TF = GetTemplateObject (NewProp, "Value").GetComponent<Text> ();
@@ -1621,16 +1621,16 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 					GameObject TrendBuild = GetTemplateObject (NewProp, "InfoButton");
 					URLButton UBtn = TrendBuild.GetComponent<URLButton> ();
-					UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + ((XmlNode)MeasurementNode.Attributes ["source"]).Value + "/" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value;
+					UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + MeasurementNode.Attributes["source"].Value + "/" + MeasurementNode.Attributes["id"].Value;
 					UBtn.UseSSO = true;
 
 					TrendBuild.SetActive (false);
 					XmlNode valpath = GetXmlNode (MeasurementNode, "text");
-					XmlNode vanode = ((XmlNamedNodeMap)valpath.Attributes).GetNamedItem ("node");
+					XmlNode vanode = valpath.Attributes.GetNamedItem ("node");
 					
 					if (vanode != null) {
 						SharedVariable Var = B.AddComponent<SharedVariable> ();
-						Var.Name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+						Var.Name = MeasurementNode.Attributes["name"].Value;
 						Var.Value = unval;
 						Var.Format = "{0}";
 						try {
@@ -1653,7 +1653,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						}
 
 						try {
-							string qff = ((XmlNode)MeasurementNode.Attributes ["source"]).Value + ":" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value + ":" + vanode.Value;
+							string qff = MeasurementNode.Attributes["source"].Value + ":" + MeasurementNode.Attributes["id"].Value + ":" + vanode.Value;
 							VariableNames.Add (qff, Var);
 							DontAnimate.Add(qff);
 
@@ -1672,7 +1672,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					rh -= NewProp.GetComponent<RectTransform> ().rect.height + 25f;
 				}
 				
-				if (ZATT.Value == "ENUM") {
+				if (TypeAttribute.Value == "ENUM") {
 					string unval = GetXml (MeasurementNode, "value");
 					
 					GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName (pname);
@@ -1708,11 +1708,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					PinB.SetActive (false);
 					
 					XmlNode valpath = GetXmlNode (MeasurementNode, "value");
-					XmlNode vanode = ((XmlNamedNodeMap)valpath.Attributes).GetNamedItem ("node");
+					XmlNode vanode = valpath.Attributes.GetNamedItem ("node");
 					
 					if (vanode != null) {
 						SharedVariable Var = B.AddComponent<SharedVariable> ();
-						Var.Name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+						Var.Name = MeasurementNode.Attributes["name"].Value;
 						Var.Value = unval;
 						Var.Format = "{0}";
 						try {
@@ -1752,7 +1752,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 						GameObject TrendBuild = GetTemplateObject (NewProp, "InfoButton");
 						URLButton UBtn = TrendBuild.GetComponent<URLButton> ();
-						UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + ((XmlNode)MeasurementNode.Attributes ["source"]).Value + "/" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value;
+						UBtn.URL = "http://" + Srv.WebURL + "/chart/trend/live/" + MeasurementNode.Attributes["source"].Value + "/" + MeasurementNode.Attributes["id"].Value;
 						UBtn.UseSSO = true;
 
 						if (fnd) {
@@ -1766,7 +1766,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						TUR.ToUpdate = TF;
 
 						try {
-							string qff = ((XmlNode)MeasurementNode.Attributes ["source"]).Value + ":" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value + ":" + vanode.Value;
+							string qff = MeasurementNode.Attributes["source"].Value + ":" + MeasurementNode.Attributes["id"].Value + ":" + vanode.Value;
 							VariableNames.Add (qff, Var);
 							DontAnimate.Add(qff);
 
@@ -1784,7 +1784,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					rh -= NewProp.GetComponent<RectTransform> ().rect.height + 25f;
 				}
 				
-				if (ZATT.Value == "LOOKUP") {
+				if (TypeAttribute.Value == "LOOKUP") {
 					string unval = GetXml (MeasurementNode, "value");
 					
 					GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName (pname);
@@ -1797,11 +1797,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
 					PinB.SetActive (false);
 					
 					XmlNode valpath = GetXmlNode (MeasurementNode, "value");
-					XmlNode vanode = ((XmlNamedNodeMap)valpath.Attributes).GetNamedItem ("node");
+					XmlNode vanode = valpath.Attributes.GetNamedItem ("node");
 					
 					if (vanode != null) {
 						SharedVariable Var = B.AddComponent<SharedVariable> ();
-						Var.Name = ((XmlNode)MeasurementNode.Attributes ["name"]).Value;
+						Var.Name = MeasurementNode.Attributes["name"].Value;
 						Var.Value = unval;
 						Var.Format = "{0}";
 						try {
@@ -1829,7 +1829,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 						}
 
 						try {
-							string qff = ((XmlNode)MeasurementNode.Attributes ["source"]).Value + ":" + ((XmlNode)MeasurementNode.Attributes ["id"]).Value + ":text";
+							string qff = MeasurementNode.Attributes["source"].Value + ":" + MeasurementNode.Attributes["id"].Value + ":text";
 							VariableNames.Add (qff, Var);
 							DontAnimate.Add(qff);
 
@@ -1884,26 +1884,26 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 
 		//Secondaries
-		XmlNode booyahz = nProps;
+		XmlNode PropertiesNode = nProps;
 		
 		bool scp=false;
 
 		List<XmlNode> Nodes=new List<XmlNode>();
 
-		foreach (XmlNode nd in booyahz.ChildNodes) {
-			XmlNode ZATT=((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("type");
-			if (ZATT==null) continue;
-			string st = ZATT.Value;
+		foreach (XmlNode nd in PropertiesNode.ChildNodes) {
+			XmlNode TypeAttribute=nd.Attributes.GetNamedItem ("type");
+			if (TypeAttribute==null) continue;
+			string st = TypeAttribute.Value;
 			if (st == "IPADDRESS") {
 				st = "TEXT";
 			}
 
-			if (ZATT != null && Templts.ContainsKey (st)) {
-				if (ZATT.Value == "TAG") {
+			if (TypeAttribute != null && Templts.ContainsKey (st)) {
+				if (TypeAttribute.Value == "TAG") {
 					continue;
 				}
 
-				if (ZATT.Value == "MEASUREMENT" || ZATT.Value == "STATUS" || ZATT.Value == "STATE") {
+				if (TypeAttribute.Value == "MEASUREMENT" || TypeAttribute.Value == "STATUS" || TypeAttribute.Value == "STATE") {
 					continue;
 				}
 
@@ -1915,16 +1915,16 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
 		foreach (XmlNode nd in Nodes) {
 			if (nd.Attributes != null) {
-				XmlNode ZATT = ((XmlNamedNodeMap)nd.Attributes).GetNamedItem ("type");
+				XmlNode TypeAttribute = nd.Attributes.GetNamedItem ("type");
 				GameObject NewProp = null;
-				if (ZATT != null) {
-					string zsd=ZATT.Value;
+				if (TypeAttribute != null) {
+					string zsd=TypeAttribute.Value;
 					if (Templts.ContainsKey (zsd)) {
-						if (ZATT.Value == "TAG") {
+						if (TypeAttribute.Value == "TAG") {
 							continue;
 						}
 
-						if (ZATT.Value == "MEASUREMENT" || ZATT.Value == "STATUS" || ZATT.Value == "STATE" || ZATT.Value == "ENUM" || ZATT.Value == "LOOKUP") {
+						if (TypeAttribute.Value == "MEASUREMENT" || TypeAttribute.Value == "STATUS" || TypeAttribute.Value == "STATE" || TypeAttribute.Value == "ENUM" || TypeAttribute.Value == "LOOKUP") {
 							continue;
 						}
 
@@ -1935,7 +1935,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							SectionHeader.transform.localRotation = Quaternion.identity;
 							SectionHeader.transform.localScale = new Vector3 (1, 1, 1);
 							SectionHeader.transform.localPosition = new Vector3 (-10, rh, 0);
-							SectionHeader.name = ((XmlNode)nd.Attributes ["name"]).Value;
+							SectionHeader.name = nd.Attributes["name"].Value;
 							vm.AddElement (SectionHeader);
 							SectionHeader.SetActive (true);
 							GetTemplateObject (SectionHeader, "Text").GetComponent<Text> ().text = "Properties";
@@ -1943,18 +1943,18 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							rh -= 35f;
 						}
 						
-						NewProp = GameObject.Instantiate (Templts [ZATT.Value]);
+						NewProp = GameObject.Instantiate (Templts [TypeAttribute.Value]);
 						NewProp.transform.SetParent (od.transform);
 						NewProp.transform.localRotation = Quaternion.identity;
 						NewProp.transform.localScale = new Vector3 (1, 1, 1);
 						NewProp.transform.localPosition = new Vector3 (0, rh, 0);
-						NewProp.name = ((XmlNode)nd.Attributes ["name"]).Value;
+						NewProp.name = nd.Attributes["name"].Value;
 						vm.AddElement (NewProp);
 						NewProp.SetActive (true);
-						string nam = ((XmlNode)nd.Attributes ["name"]).Value;
-						try{POb.Add(new PropertyObject( int.Parse( ((XmlNode)nd.Attributes ["id"]).Value), nam, ZATT.Value, NewProp));}catch{};
+						string nam = nd.Attributes["name"].Value;
+						try{POb.Add(new PropertyObject( int.Parse( nd.Attributes["id"].Value), nam, TypeAttribute.Value, NewProp));}catch{};
 						
-						if (ZATT.Value == "TEXT" || ZATT.Value == "DETAIL") {
+						if (TypeAttribute.Value == "TEXT" || TypeAttribute.Value == "DETAIL") {
 							string txtv = string.Empty;
 							try {
 								txtv = GetXml (nd, "text");
@@ -1978,7 +1978,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							}
 						}
 						
-						if (ZATT.Value == "IPADDRESS") {
+						if (TypeAttribute.Value == "IPADDRESS") {
 							string txtv = string.Empty;
 							try {
 								txtv = GetXml (nd, "ipv4");
@@ -1996,7 +1996,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							}
 						}
 
-						if (ZATT.Value == "ASSETREF") {
+						if (TypeAttribute.Value == "ASSETREF") {
 							string txtv = string.Empty;
 							try {
 								txtv = GetXml (nd, "shortname");
@@ -2004,7 +2004,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							} catch {
 							}
 							GetTemplateObject (NewProp, "RelTo").GetComponent<Text> ().text = txtv;
-							GetTemplateObject (NewProp, "RelDesc").GetComponent<Text> ().text = CleanPropName(((XmlNode)nd.Attributes ["name"]).Value);
+							GetTemplateObject (NewProp, "RelDesc").GetComponent<Text> ().text = CleanPropName(nd.Attributes["name"].Value);
 
 							GameObject BTG = GetTemplateObject (NewProp, "Button");
 							
@@ -2014,8 +2014,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							BTG.GetComponent<SearchRelatedAsset> ().ARDIID = RelID;
 						}
 
-						if (ZATT.Value == "URL") {
-							GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName(((XmlNode)nd.Attributes ["name"]).Value);
+						if (TypeAttribute.Value == "URL") {
+							GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName(nd.Attributes["name"].Value);
 
 							GameObject BTz = GetTemplateObject (NewProp, "URLButton");
 							BTz.GetComponent<URLButton> ().URL = GetXml (nd, "address");
@@ -2024,7 +2024,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							BTz.GetComponent<URLButton> ().URL = GetXml (nd, "address");
 						}
 						
-						if (ZATT.Value == "WARNINGS") {
+						if (TypeAttribute.Value == "WARNINGS") {
 							GameObject Pb = GetTemplateObject (NewProp, "Indicator");
 							string txtv = GetXml (nd, "warnings");
 							
@@ -2060,8 +2060,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							Pb.SetActive (false);
 						}
 						
-						if (ZATT.Value == "FETCHPAGE") {
-							GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName(((XmlNode)nd.Attributes ["name"]).Value);
+						if (TypeAttribute.Value == "FETCHPAGE") {
+							GetTemplateObject (NewProp, "FieldName").GetComponent<Text> ().text = CleanPropName(nd.Attributes["name"].Value);
 							
 							GameObject BTz = GetTemplateObject (NewProp, "URLButton");
 							BTz.GetComponent<URLButton> ().URL = GetXml (nd, "url");
@@ -2070,7 +2070,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 							BTz.GetComponent<URLButton> ().URL = GetXml (nd, "url");
 						}
 						
-						if (ZATT.Value == "STATUSPAGE") {
+						if (TypeAttribute.Value == "STATUSPAGE") {
 							bool isYes = false;
 							string txtv = GetXml (nd, "state");
 							
