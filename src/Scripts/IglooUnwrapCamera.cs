@@ -109,18 +109,18 @@ public class IglooUnwrapCamera : IglooSpoutCamera3D
                 // child == Left and Right Camera
                 if (child.name.Contains(cameraName))
                 {
-                    string num = child.name;
-                    string camNum = num.Substring(cameraName.Length, (num.Length - cameraName.Length));
-                    int camNumStr;
-                    if (!int.TryParse(camNum, out camNumStr))
+                    string childName = child.name;
+                    string camNumStr = childName.Substring(cameraName.Length, (childName.Length - cameraName.Length));
+                    int camNum;
+                    if (!int.TryParse(camNumStr, out camNum))
                     {
-                        Debug.LogError("IglooSpoutCamera - String could not be parsed" + num);
+                        Debug.LogError("IglooSpoutCamera - String could not be parsed" + childName);
                     }
-                    if ((camNumStr > 0) && (camNumStr <= numberOfCameras))
+                    if ((camNum > 0) && (camNum <= numberOfCameras))
                     {
                         cam3D.leftEye = child.GetComponent<Camera>();
                     }
-                    if ((camNumStr > 0) && (camNumStr > numberOfCameras))
+                    if ((camNum > 0) && (camNum > numberOfCameras))
                     {
                         cam3D.rightEye = child.GetComponent<Camera>();
                     }
